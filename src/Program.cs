@@ -1,0 +1,26 @@
+using System;
+using OTK3.basic;
+using OTK3._apps.action_2023;
+using OTK3._main;
+
+namespace OTK3
+{
+    class Program
+    {
+        /// <summary>
+        /// Windows Forms and the Wintab tablet API expect a single-threaded apartment on the UI
+        /// thread.
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+
+            using (HWWindow window = new HWWindow(1280, 720, "empty window"))
+            {
+                App ap = new AppPolyBlocks();
+
+                window.run(ap);
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace OTK3._main
+{
+    class AudioRenderer
+    {
+        public AudioRenderer()
+        {
+        }
+
+    }
+}

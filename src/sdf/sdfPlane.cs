@@ -1,0 +1,4 @@
+namespace OTK3.sdf {
+    class sdfPlane {
+    }
+}
