@@ -163,7 +163,7 @@ namespace mesh {
 		
 		
 		
-		public OpenTK.Vector4 getVertex(Patch patch, int id, float fac) {
+		public OpenTK.Vector4 getVertex(Patch patch, int id, float fac = 0) {
 			OpenTK.Vector4 res;
 			
 			res = new OpenTK.Vector4();

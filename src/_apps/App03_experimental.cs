@@ -9,7 +9,6 @@ using OTK3.mesh;
 using OTK3.basic;
 using OTK3.move;
 
-using MOD = OTK3.mesh.Modifier;
 
 namespace OTK3._apps
 {

@@ -12,8 +12,6 @@ using OTK3.move;
 using OTK3._main;
 
 using FHT = OTK3.basic.HWTexture;
-using FMESH = OTK3.basic.MeshStruct;
-using FIO = OTK3.IO.IOutils;
 
 namespace OTK3._apps
 {

@@ -5,13 +5,8 @@ using System.Linq;
 using System.Text;
 using System.Timers;
 using OpenTK.Graphics.OpenGL;
-using OTK3._three.dd;
-using OTK3._three.basic;
-using OTK3._three.core;
 
 using OTK3.basic;
-using Group = OTK3._three.core.Group;
-using Object3D = OTK3._three.core.Object3D;
 
 namespace OTK3._apps
 {

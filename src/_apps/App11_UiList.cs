@@ -3,7 +3,6 @@ using OpenTK;
 using OpenTK.Input;
 using OTK3.basic;
 using OTK3.layout;
-using OTK3.util;
 using OTK3._main;
 using System.Collections.Generic;
 using System;

@@ -230,10 +230,7 @@ namespace OTK3._apps {
             rbo.FS(@"    vec4 tex = texture(diffuse, uv);");
             rbo.FS(@"    if(tex.w<0.5)discard;");
             rbo.FS(@"    vec3 nrm = normalize(normal);");
-            rbo.FS(@"    ");
-            rbo.FS(@"    ");
-            rbo.FS(@"    ");
-            rbo.FS(@"    ");
+            rbo.FS(@"    vec3 lit = tex.xyz*(nrm.y+1);");
             rbo.FS(@"    FragColor = vec4(lit*0.5*vec3(0.7,0.8,0.3),1);");
             rbo.FS(@"}   ");
             return rbo;

@@ -6,7 +6,6 @@ using OTK3.mesh;
 using OTK3._main;
 using OTK3.shader;
 using OTK3.move;
-using OTK3.ode;
 using OTK3.sdf;
 using OTK3.layout;
 
@@ -217,7 +216,7 @@ namespace OTK3._apps
 
                 steer.dim(0.5f, 0.5f, 1);
 
-                cam.steer(rz: -cam.Right.Y * 10);
+                cam.steer(z: -cam.Right.Y * 10);
                 
             }
 

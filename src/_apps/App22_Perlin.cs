@@ -64,7 +64,7 @@ namespace OTK3._apps
             sh.FS("out vec4 FragColor; ");
 
             sh.FS("float rand(vec2 n) {");
-            sh.FS("");
+            sh.FS("    return fract(sin(dot(n, vec2(12.9898, 4.1414))) * 43758.5453);");
             sh.FS("}");
 
             sh.FS("float noise(vec2 p){");

@@ -6,7 +6,6 @@ using OTK3.basic;
 using OTK3.mesh;
 using OTK3.move;
 using OTK3.shader;
-using OTK3.util;
 using OTK3._main;
 
 namespace OTK3._apps

@@ -7,7 +7,6 @@ using OpenTK.Input;
 using OTK3.basic;
 using OTK3.mesh;
 using OTK3.move;
-using OTK3.util;
 using OTK3._main;
 using System.Media;
 using System.Runtime.InteropServices;
@@ -39,7 +38,7 @@ namespace OTK3._apps
             /// </summary>
             SND_RESOURCE = 0x00040004
         }
-        [DllImport("winmm.DLL", EntryPoint = "PlaySound", SetLastError = true, CharSet = CharSet.Unicode, ThrowOnUnmappableChar = true)]
+        [DllImport("winmm.dll", EntryPoint = "PlaySound", SetLastError = true, CharSet = CharSet.Unicode, ThrowOnUnmappableChar = true)]
         private static extern bool PlaySound(string szSound, IntPtr hMod, PlaySoundFlags flags);
 
         [DllImport("winmm.dll", SetLastError = true)]
@@ -60,7 +59,7 @@ namespace OTK3._apps
             title = "soundcheck";
 
 
-            player.playMusic(@"ressources\piano2.wav");
+            player.playMusic("ressources/piano2.wav");
         }
 
         public static void PlayMusic_Repeat(string p_FileName)
@@ -72,7 +71,7 @@ namespace OTK3._apps
             if (input.mClick)
             {
                 // Fires on every frame where mClick is set, so each click starts a new playback.
-                player.playSound(@"ressources\button.xps", SoundType.WAV);
+                player.playSound("ressources/button.xps", SoundType.WAV);
             }
         }
 

@@ -11,7 +11,6 @@ using OTK3.mesh;
 using OTK3.move;
 using OTK3.sdf;
 using OTK3.sound;
-using OTK3.util;
 using OTK3._main;
 
 namespace OTK3._apps

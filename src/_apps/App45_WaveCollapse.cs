@@ -2,8 +2,6 @@ using OpenTK;
 using OTK3._main;
 using OTK3.basic;
 using OTK3.io;
-using OTK3.util;
-using OTK3.utilIO;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,12 +5,9 @@ using OpenTK;
 using OTK3.basic;
 using OTK3.mesh;
 using OTK3.io;
-using OTK3.lang;
 using OTK3.math;
 using OTK3.sdf;
 using OTK3.move;
-using OTK3.text;
-using OTK3.topo;
 using OTK3._main;
 namespace OTK3._apps
 {

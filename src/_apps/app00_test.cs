@@ -2,7 +2,6 @@ using OTK3._main;
 using OTK3.basic;
 using OTK3.layout;
 using OTK3.move;
-using OTK3.text;
 using OpenTK;
 using OpenTK.Graphics;
 using OpenTK.Graphics.OpenGL4;

@@ -1,13 +1,10 @@
 using System.Collections.Generic;
 using OpenTK;
-using OTK3.lang;
 using OTK3.basic;
 using OTK3._main;
 using OTK3.io;
 using OTK3.math;
 using OTK3.move;
-using OTK3.text;
-using OTK3.topo;
 using OTK3._apps.delaunay;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Timers;
 using OpenTK.Graphics.OpenGL;
-using WintabDN;
 
 namespace OTK3._main
 {

@@ -13,6 +13,7 @@ namespace OTK3.basic {
 		public bool mouseLock = false;
 		public string title="empty app";
 		public Rect viewport = new Rect(0,0,100,100);
+		public string pathscene = paths.ress;
 
 		public View3D guiView=new View3D(0, 0.01f, 10000);
 		public GuiRenderer guiRenderer=new GuiRenderer();
@@ -22,5 +23,8 @@ namespace OTK3.basic {
 		public virtual void close() {
 			window.Close();
 		}
+
+		public static Vector4 v4(float x, float y, float z, float w) { return new Vector4(x, y, z, w); }
+		public static Vector4 v4(Vector3 v, float w) { return new Vector4(v, w); }
 	}
 }

@@ -48,7 +48,7 @@ namespace OTK3.io
             this.extension = extension;
             // filename keeps the extension from earlier edits, so this checks the name exactly as
             // it is shown.
-            fileExists = File.Exists(path + "\\" + filename);
+            fileExists = File.Exists(Path.Combine(path, filename));
             dirs = Directory.GetDirectories(path);
             files = Directory.GetFiles(path,"*."+extension);
             for (int i = 0; i < dirs.Length; i++)
@@ -178,7 +178,7 @@ namespace OTK3.io
                 }
                 if (spot.click)
                 {
-                    file = path + "\\" + filename;
+                    file = Path.Combine(path, filename);
                     canceled = false;
                     exit = true;
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using OpenTK;
 using OTK3.basic;
 
@@ -14,17 +15,15 @@ namespace OTK3.io {
 				return 0;
 		}
 		public static Vector2 getVector2(string[] arr){
-			// Index 0 is skipped, so arr[1..] hold the values. Dots are turned into commas before
-			// float.Parse, which uses the current culture, so results depend on the system's
-			// decimal separator.
-			float x = float.Parse(String.Join(",", arr[1].Split('.')));
-			float y = float.Parse(String.Join(",", arr[2].Split('.')));
+			// Index 0 is skipped, so arr[1..] hold the values, read with '.' as decimal separator.
+			float x = float.Parse(arr[1], CultureInfo.InvariantCulture);
+			float y = float.Parse(arr[2], CultureInfo.InvariantCulture);
 			return new Vector2(x, y);
 		}
 		public static Vector3 getVector3(string[] arr){
-			float x = float.Parse(String.Join(",", arr[1].Split('.')));
-			float y = float.Parse(String.Join(",", arr[2].Split('.')));
-			float z = float.Parse(String.Join(",", arr[3].Split('.')));
+			float x = float.Parse(arr[1], CultureInfo.InvariantCulture);
+			float y = float.Parse(arr[2], CultureInfo.InvariantCulture);
+			float z = float.Parse(arr[3], CultureInfo.InvariantCulture);
 			return new Vector3(x, y, z);			
 		}
 		/// <summary>

@@ -1,12 +1,10 @@
 using OTK3.basic;
 using OTK3.mesh;
-using OTK3.wintab;
 using OTK3.sdf;
 
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Utils;
 
 using OpenTK;
 using OpenTK.Input;
@@ -308,7 +306,7 @@ namespace OTK3.math
     class Noise
     {
         public uint seed;
-        public Noise(uint seed)
+        public Noise(uint seed = 0)
         {
             this.seed = seed;
         }

@@ -928,7 +928,7 @@ namespace OTK3.mesh {
             Vector4 a = new Vector4(-sx, sy, -sz, 1) * sys.mat;
             Vector4 b = new Vector4(sx, sy, -sz, 1) * sys.mat;
             Vector4 c = new Vector4(sx, -sy, -sz, 1) * sys.mat;
-            Vector4 d = new Vector4(-sx, -sy, -sz, 1) * sys.mat;
+            Vector4 d2 = new Vector4(-sx, -sy, -sz, 1) * sys.mat;
             Vector4 e = new Vector4(-sx, sy, sz, 1) * sys.mat;
             Vector4 f = new Vector4(sx, sy, sz, 1) * sys.mat;
             Vector4 g = new Vector4(sx, -sy, sz, 1) * sys.mat;
@@ -937,7 +937,7 @@ namespace OTK3.mesh {
             int id0 = addPoint(a);
             int id1 = addPoint(b);
             int id2 = addPoint(c);
-            int id3 = addPoint(d);
+            int id3 = addPoint(d2);
             int id4 = addPoint(e);
             int id5 = addPoint(f);
             int id6 = addPoint(g);

@@ -14,5 +14,7 @@ namespace OTK3.move {
         SIXDOF2,
         SIXDOFLOCK,
         DOLLY,
+        FPS,
+        AIRPLANE,
     }
 }

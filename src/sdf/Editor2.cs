@@ -83,7 +83,7 @@ namespace OTK3.sdf
         /// Converts the camera-plane drag since the last call into a move on sys's plane, seen from
         /// the camera, and consumes it by resetting pickPos.
         /// </summary>
-        public Vector3 getMove(PickSet<T> pickSet, basic.System3D sys, basic.HWLayer debugGfx)
+        public Vector3 getMove(PickSet<T> pickSet, basic.System3D sys, basic.HWLayer debugGfx = null)
         {
             Vector3 move = new Vector3();
 
@@ -122,7 +122,7 @@ namespace OTK3.sdf
         /// <summary>
         /// Per-frame pick state; flags and killID reset each call, so they last one frame.
         /// </summary>
-        public void check(PickSet<T> pickSet, bool focus, float rad)
+        public void check(PickSet<T> pickSet, bool focus = true, float rad = 0)
         {
             float hitT = -1;
             pickSet.touchID = -1;

@@ -138,7 +138,7 @@ namespace OTK3.sdf
             return new Vector4(pos.Xyz + grad * dist, 1);
         }
 
-        public virtual float castRay(Vector4 p0, Vector4 p1, float rad, float precision = 1E-04f)
+        public virtual float castRay(Vector4 p0, Vector4 p1, float rad = 0, float precision = 1E-04f)
         {
             float t = 0.0f;
             float m = 1.0f;
@@ -179,7 +179,7 @@ namespace OTK3.sdf
         /// Walks in steps of at most precision (as a fraction of len) and returns the t where the
         /// distance was smallest, not the first hit.
         /// </summary>
-        public virtual float rayDist(Ray3D ray, float len, float rad, float precision = 1E-04f)
+        public virtual float rayDist(Ray3D ray, float len, float rad = 0, float precision = 1E-04f)
         {
             float rt = 1.0f;
             float rd = len;

@@ -83,14 +83,14 @@ namespace OTK3.shader
             shader.FS("uniform sampler2D diffuse;");
             shader.FS("out vec4 FragColor; ");
             shader.FS("vec3 cubelight(in vec3 nrm){");
-            shader.FS("");
+            shader.FS("    vec3 f=nrm*0.5+0.5;");
             shader.FS("    vec3 lit = rt.xyz*f.x+lt.xyz*(1-f.x);");
             shader.FS("    lit += tp.xyz*f.y+bt.xyz*(1-f.y);");
             shader.FS("    lit += fd.xyz*f.z+bk.xyz*(1-f.z);");
             shader.FS("    return lit*0.5;");
             shader.FS("}");
             shader.FS("vec3 cubelight2(in vec3 nrm){");
-            shader.FS("");
+            shader.FS("    vec3 f0=clamp(nrm,0,1);");
             shader.FS("    vec3 f1=clamp(-nrm,0,1);");
             shader.FS("    vec3 lit = rt.xyz*f0.x+lt.xyz*f1.x;");
             shader.FS("    lit += tp.xyz*f0.y+bt.xyz*f1.y;");

@@ -348,14 +348,14 @@ namespace OTK3.shader
 
 
                 sh.FS("vec3 cubelight(in vec3 nrm){");
-                sh.FS("");
+                sh.FS("    vec3 f=nrm*0.5+0.5;");
                 sh.FS("    vec3 lit = rt.xyz*f.x+lt.xyz*(1-f.x);");
                 sh.FS("    lit += tp.xyz*f.y+bt.xyz*(1-f.y);");
                 sh.FS("    lit += fd.xyz*f.z+bk.xyz*(1-f.z);");
                 sh.FS("    return lit*0.5;");
                 sh.FS("}");
                 sh.FS("vec3 cubelight2(in vec3 nrm){");
-                sh.FS("");
+                sh.FS("    vec3 f0=clamp(nrm,0,1);");
                 
                 sh.FS("    vec3 f1=clamp(-nrm,0,1);");
                 sh.FS("    vec3 lit = rt.xyz*f0.x+lt.xyz*f1.x;");

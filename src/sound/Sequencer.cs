@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 
 using OTK3.io;
 using OTK3.math;
-using OTK3.controls;
 
 namespace OTK3.sound
 {

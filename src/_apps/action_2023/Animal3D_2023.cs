@@ -4,16 +4,13 @@ using OpenTK;
 using OpenTK.Graphics;
 using OpenTK.Input;
 
-using _math2 = OTK3.math.math2;
     
 using  OTK3._main;
 using OTK3.basic;
-using OTK3.easings;
 using OTK3.layout;
 using OTK3.move;
 using OTK3.shader;
 using OTK3.math;
-using OTK3.model;
 
 namespace OTK3._apps.action_2023
 {

@@ -1,15 +1,11 @@
 using OpenTK;
 using System;
 
-using _math2 = OTK3.math.math2;
 using OTK3._main;
 using OTK3.basic;
-using OTK3.easings;
 using OTK3.layout;
 
-using _math2root = OTK3.math.math2;
 using OTK3.math;
-using OTK3.model;
 
 namespace OTK3._apps.action_2023
 {
@@ -31,11 +27,11 @@ namespace OTK3._apps.action_2023
         string song = "";
         string switchSong = "";
 
-        string song1 = "ressources\\music1.wav";
-        string song2 = "ressources\\ambient2.wav";
-        string song3 = "ressources\\m2\\sz1.wav";
-        string song4 = "ressources\\m2\\sz2.wav";
-        string song5 = "ressources\\m2\\sztomb.wav";
+        string song1 = "ressources/music1.wav";
+        string song2 = "ressources/ambient2.wav";
+        string song3 = "ressources/m2/sz1.wav";
+        string song4 = "ressources/m2/sz2.wav";
+        string song5 = "ressources/m2/sztomb.wav";
 
         string state = "menu";
         string level = "";
@@ -43,7 +39,7 @@ namespace OTK3._apps.action_2023
 
         Layout layout = new Layout(24);
 
-        string path = "ressources\\";
+        string path = "ressources/";
 
         public AppBasicShooter()
         {
@@ -363,7 +359,7 @@ namespace OTK3._apps.action_2023
                 if (!playing)
                     window.audio.stopMusic();
                 else
-                    window.audio.playMusic("ressources\\loop1.wav");
+                    window.audio.playMusic("ressources/loop1.wav");
             }
             if (input.keyFire == "M")
                 state = "menu";

@@ -193,7 +193,7 @@ namespace OTK3._apps.action_2023{
                     killEntity(collEvent.opponent);
                 }
                 if (collEvent.keys == "player:trigger"){
-                    if (collEvent.state == CollState.ENTER || collEvent.state == CollState.STAY){
+                    if (collEvent.state == CollState.ENTER || collEvent.state == CollState.TOUCH){
                         if (triggers.TryGetValue(collEvent.opponent, out string name)) {
                             Console.WriteLine("trigger " + name + " " + collEvent.state.ToString());
                         }

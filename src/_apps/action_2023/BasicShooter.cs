@@ -1,7 +1,6 @@
 using OpenTK;
 using OTK3._main;
 using OTK3.basic;
-using OTK3.com;
 using OTK3.logics;
 using OTK3.math;
 using OTK3.move;

@@ -1,6 +1,5 @@
 using OpenTK;
 using OTK3.basic;
-using OTK3.com;
 using OTK3.math;
 using OTK3.move;
 using OTK3.sdf;

@@ -3,7 +3,6 @@ using OpenTK.Audio.OpenAL;
 using OTK3.basic;
 using OTK3.math;
 using OTK3.sdf;
-using OTK3.shader.shaders;
 using System;
 using System.Linq;
 

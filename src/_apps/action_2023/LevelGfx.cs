@@ -14,7 +14,6 @@ using OTK3.move;
 using OTK3.sdf;
 using OTK3.shader;
 using OTK3._main;
-using OTK3.shader3D;
 
 namespace OTK3._apps.action_2023 {
     // static map + static dynamics
@@ -30,7 +29,7 @@ namespace OTK3._apps.action_2023 {
         Vector4 drk0, drk1;
         public float day;
         public float tgLight;
-        public Boolean NdotL;
+        public bool NdotL;
 
         // GRAPHICS
         HWTexture texWht;
@@ -157,7 +156,7 @@ namespace OTK3._apps.action_2023 {
         }
 
         public HWTexture loadTeture(string filename) {
-            return new HWTexture("ressources\\" + filename, 4);
+            return new HWTexture("ressources/" + filename, 4);
         }
 
         /// <summary>

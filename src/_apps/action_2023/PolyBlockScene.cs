@@ -5,13 +5,9 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using OpenTK;
 
-using OTK3.Value;
 using OTK3.io;
 using OTK3.math;
-using World;
 using OTK3;
-using OTK3.controls;
-using Shapes;
 
 namespace OTK3._apps.action_2023
 {

@@ -7,21 +7,15 @@ namespace OTK3._apps.animate
 	using OpenTK;
 	using OTK3._main;
 	using OTK3.basic;
-	using OTK3.graph;
 	using OTK3.io;
 	using OTK3.layout;
 	using OTK3.math;
 	using OTK3.move;
 	using OTK3.sdf;
 	using OTK3.shader;
-	using OTK3.widget;
 	using System;
-	using OTK3.platform;
 
-	using static OTK3.widget.Painter;
 	using static System.Net.Mime.MediaTypeNames;
-	using TouchType = OTK3.widget.TouchType;
-	using OTK3.gui;
 
 
 	class AnimationEditor

@@ -156,7 +156,7 @@ namespace OTK3._apps.animate
 			sh.FS("out vec4 FragColor; ");
 
 			sh.FS("vec3 cubelight(in vec3 nrm){");
-			sh.FS("");
+			sh.FS("    vec3 f=nrm*0.5+0.5;");
 			sh.FS("    vec3 lit = rt.xyz*f.x+lt.xyz*(1-f.x);");
 			sh.FS("    lit += tp.xyz*f.y+bt.xyz*(1-f.y);");
 			sh.FS("    lit += fd.xyz*f.z+bk.xyz*(1-f.z);");
@@ -165,7 +165,7 @@ namespace OTK3._apps.animate
 
 			//optimized cubelight
 			sh.FS("vec3 cubelight2(in vec3 nrm){");
-			sh.FS("");
+			sh.FS("    vec3 f0=clamp(nrm,0,1);");
 			sh.FS("    vec3 f1=clamp(-nrm,0,1);");
 			sh.FS("    vec3 lit = rt.xyz*f0.x+lt.xyz*f1.x;");
 			sh.FS("    lit += tp.xyz*f0.y+bt.xyz*f1.y;");

@@ -5,7 +5,6 @@ using OpenTK;
 using OTK3.basic;
 using OTK3.shader;
 using OTK3.math;
-using OTK3.platform;
 using OTK3._main;
 using OTK3.layout;
 using Vec2Bool = System.Collections.Generic.Dictionary<string, OpenTK.Vector2>;

@@ -4,7 +4,6 @@ using OTK3.math;
 using OTK3.mesh;
 using OTK3.sdf;
 using OTK3.shader;
-using OTK3.softbody;
 using System;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using OpenTK;
 using OTK3.layout;
 using System.Windows.Forms;
-using static WintabDN.WintabFuncs;
 
 namespace OTK3._apps.editor {
     //

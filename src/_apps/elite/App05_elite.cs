@@ -4,7 +4,6 @@ using OTK3._apps;
 using OTK3.basic;
 using OTK3.layout;
 using OTK3.sdf;
-using OTK3.test;
 using OTK3.shader;
 using OTK3.sound;
 using OTK3.mesh;

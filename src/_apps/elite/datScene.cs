@@ -1,10 +1,7 @@
 using OpenTK;
 using OpenTK.Input;
 using OTK3._apps;
-using OTK3._apps.playground;
-using OTK3._apps.surface;
 using OTK3.basic;
-using OTK3.gfx;
 using OTK3.logics;
 using OTK3.math;
 using OTK3.mesh;

@@ -2,7 +2,6 @@ using OpenTK;
 using OpenTK.Input;
 using OTK3._main;
 using OTK3.basic;
-using OTK3.gfx;
 using OTK3.logics;
 using OTK3.math;
 using OTK3.mesh;

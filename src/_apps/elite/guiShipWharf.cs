@@ -2,7 +2,6 @@ using OpenTK;
 using OTK3._main;
 using OTK3.basic;
 using OTK3.layout;
-using OTK3.setup;
 using OTK3.shader;
 using System;
 using Vector3 = OpenTK.Vector3;

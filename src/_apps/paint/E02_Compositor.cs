@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using OpenTK;
-using OTK3.api;
 using OTK3.basic;
-using OTK3.jsonex;
 using OTK3.layout;
 using OTK3.mesh;
 using OTK3.move;

@@ -1,7 +1,6 @@
 using OpenTK;
 using OTK3._main;
 using OTK3.basic;
-using OTK3.jsonex;
 using OTK3.layout;
 using OTK3.move;
 

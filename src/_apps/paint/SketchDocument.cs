@@ -6,15 +6,12 @@ using OpenTK.Input;
 using OpenTK.Graphics;
 using OpenTK.Graphics.OpenGL;
 using System.Drawing;
-using WintabDN;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using OTK3;
 using OTK3.basic;
 using OTK3._main;
 using OTK3._apps.paint;
-using OTK3._apps.paint.panels;
-using OTK3._apps.paint.brushes;
 
 namespace OTK3._apps.paint
 {
@@ -383,10 +380,10 @@ namespace OTK3._apps.paint
 
 					g.FS("    #define colLayer(tint,map,pos) vec4(tint.rgb,texture(map, pos.xy).r)");
 					g.FS("    #define rgbLayer(map,pos) texture(map, pos.xy)");
-					g.FS("");
-					g.FS("");
-					g.FS("");
-					g.FS("");
+					g.FS("    #define blend(Src,Dst) (Src+Dst*(1-Src.a))");
+					g.FS("    #define screen(Src,Dst) (Src+Dst*(1-Src))");
+					g.FS("    #define mul(Src,Dst) (Dst*(1-Src.a+Src))");
+					g.FS("    #define add(Src,Dst) (Dst+vec4(Src.rgb,0))");
 			g.FS ("    #define inv(Src,Dst) (blend(vec4((1-Dst.rgb)*Src.a,Src.a),Dst))");
 			g.FS ("    #define lum(Src,Dst) (blend(vec4(grey(Dst.rgb)*Src.a,Src.a),Dst))");
 			g.FS ("    #define map(Src,Dst,shift) (blend(vec4(colMap(Dst.rgb, shift.rgb)*Src.a,Src.a),Dst))");

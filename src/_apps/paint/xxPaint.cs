@@ -1,7 +1,6 @@
 using System;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
-using WintabDN;
 
 using System.Drawing;
 

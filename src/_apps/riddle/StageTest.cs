@@ -3,7 +3,6 @@ using OTK3._main;
 using OTK3.basic;
 using OTK3.layout;
 using OTK3.mesh;
-using OTK3.render;
 using OTK3.sdf;
 using OTK3.shader;
 using System;

@@ -8,7 +8,6 @@ using OTK3.logics;
 using OTK3.math;
 using OTK3.mesh;
 using OTK3.move;
-using OTK3.uiTools;
 
 namespace OTK3._apps.space
 {

@@ -3,7 +3,6 @@ using OpenTK.Graphics.OpenGL;
 using OTK3.basic;
 using OTK3.mesh;
 using OTK3.move;
-using OTK3.render;
 
 namespace OTK3._apps.swamp {
     internal class Motor {

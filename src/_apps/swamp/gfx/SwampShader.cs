@@ -216,11 +216,11 @@ namespace OTK3._apps.swamp.gfx {
 				shader.FS("    return noise(p)*0.5+noise(p*2)*0.25+noise(p*4)*0.125;");
 				shader.FS("}");
 				shader.FS("vec2 turbulence(vec2 p, float s, float w){");
-				shader.FS("//    vec2 st = s * p;");
-				shader.FS("//    vec2 ht = vec2(");
-				shader.FS("//        noise(st.yx),");
-				shader.FS("//        noise(st.xy));");
-				shader.FS("//    return p+ht * w;");
+				shader.FS("    vec2 st = s * p;");
+				shader.FS("    vec2 ht = vec2(");
+				shader.FS("        noise(st.yx),");
+				shader.FS("        noise(st.xy));");
+				shader.FS("    return p+ht * w;");
 				shader.FS("}");
 				shader.FS("void main(){    ");
 				shader.FS("         vec3 p=wpos.xyz;");
