@@ -236,7 +236,7 @@ namespace OTK3.basic
 				float ly = (float)Math.Round(y);
 				foreach (Glyph g in line)
 					if (g.c != ' ')
-						quad(g.f.tex, (float)Math.Round(lx + g.x - g.f.ox), ly + lh[i] - g.f.height, g.f.cw[g.c], g.f.height, g.f.uv[g.c], color, clip);
+						quad(g.f.tex, (float)Math.Round(lx + g.x - g.f.ox), ly + lh[i] - g.f.height, g.f.cw[g.c], g.f.ch, g.f.uv[g.c], color, clip);
 				y += lh[i];
 			}
 		}

@@ -94,12 +94,14 @@ namespace OTK3.basic
 	{
 		public HWTexture tex;
 		public float height; // line height in pixels
+		public float ch; // quad height: glyphs reach a little below the line
 		public float[] adv = new float[256]; // advance per code
 		public float[] cw = new float[256]; // quad width per code
 		public float ox; // quad starts ox left of the pen
 		public Vector4[] uv = new Vector4[256]; // u0,v0,u1,v1
 
 		static Dictionary<string, GuiFont> cache = new Dictionary<string, GuiFont>();
+		static Dictionary<string, Bitmap> sheets = new Dictionary<string, Bitmap>();
 
 		public static GuiFont get(string sheet, int px, bool bold)
 		{
@@ -107,7 +109,8 @@ namespace OTK3.basic
 			GuiFont f;
 			if (!cache.TryGetValue(key, out f))
 			{
-				Bitmap bmp = loadSheet(sheet);
+				Bitmap bmp;
+				if (!sheets.TryGetValue(sheet, out bmp)) sheets.Add(sheet, bmp = loadSheet(sheet));
 				f = new GuiFont();
 				if (bmp != null) f.fromSheet(bmp, px);
 				else f.fromSystem(px, bold);
@@ -139,7 +142,7 @@ namespace OTK3.basic
 		void fromSheet(Bitmap bmp, int px)
 		{
 			float w = bmp.Width / 16f, h = bmp.Height / 16f, s = px / h;
-			height = px;
+			height = ch = px;
 			for (int c = 32; c < 256; c++)
 			{
 				adv[c] = cw[c] = w * s;
@@ -153,8 +156,9 @@ namespace OTK3.basic
 			Font fnt = new Font(FontFamily.GenericSansSerif, px, bold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel);
 			StringFormat sf = new StringFormat(StringFormat.GenericTypographic);
 			sf.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
-			int pad = px / 8 + 1, ch = (int)Math.Ceiling(fnt.GetHeight()) + 1, W = px < 40 ? 512 : 1024;
-			height = ch;
+			int pad = px / 8 + 1, lh = (int)Math.Ceiling(fnt.GetHeight()), ch = lh + 3, W = px < 40 ? 512 : 1024;
+			height = lh;
+			this.ch = ch;
 			ox = pad;
 			// measure and pack the cells in rows
 			int[] cx = new int[256], cy = new int[256];
