@@ -33,7 +33,7 @@ namespace OTK3._apps
 			sketcher = new E01_SketchCanvas(mySketch);
 			builder = new E02_BuildCanvas(mySketch);
 
-			projects.loadFile(@"C:\Users\Dratafen\Documents\CSharp\_testfiles\temp.tmp");
+			projects.loadFile(System.IO.Path.GetTempPath() + "dsketch.json");
 		}
 
 		public override void mainloop(Rect viewport, InputData input)

@@ -3,6 +3,29 @@ using OpenTK;
 
 namespace OTK3._apps
 {
+    /// <summary>
+    /// Wall piece on the plan: dir 0 runs along X at Y = p, dir 1 along Y at X = p, from a to e.
+    /// </summary>
+    class MazeWall
+    {
+        public int dir;
+        public float p, a, e;
+
+        public MazeWall(int dir, float p, float a, float e)
+        { this.dir = dir; this.p = p; this.a = a; this.e = e; }
+    }
+
+    /// <summary>
+    /// Plan line from (x0,y0) to (x1,y1).
+    /// </summary>
+    class wLine
+    {
+        public Vector4 a, e;
+
+        public wLine(float x0, float y0, float x1, float y1)
+        { a = new Vector4(x0, y0, 0, 1); e = new Vector4(x1, y1, 0, 1); }
+    }
+
     class MazeWall2
     {
         public Vector3 pos;

@@ -18,12 +18,13 @@ namespace OTK3._apps
         HWLayer gfxPoints = new HWLayer(FillMode.Points, BlendFunc.Normal);
         HWLayer gfxLines = new HWLayer(FillMode.Lines, BlendFunc.Normal);
         HWLayer gfxLines2 = new HWLayer(FillMode.Lines, BlendFunc.Normal);
+        View3D view = new View3D(-1);
 
         public App62_Delaunay3()
         {
             // Points are generated in an 800 by 600 box and shifted by -400/-300 below so that box
             // is centred on the origin.
-            List<Point> points = delaunay.GeneratePoints(3, 800, 600);
+            List<Point> points = delaunay.GeneratePoints(60, 800, 600);
             gfxPoints.color(1, 0, 0, 1);
             foreach (Point point in points)
             {
@@ -60,8 +61,10 @@ namespace OTK3._apps
 
         public override void render(HWRenderer renderer)
         {
-             // gfxLines2 holds the cell edges but is not drawn here, so only the triangulation and
-             // points appear.
+             view.resize(viewport);
+             renderer.setViewport(view);
+             renderer.clearScreen(0);
+             renderer.drawLayer(gfxLines2);
              renderer.drawLayer(gfxLines);
              renderer.drawLayer(gfxPoints);
         }

@@ -118,7 +118,7 @@ namespace OTK3._main {
 			else GL.Disable(EnableCap.DepthTest);
 			GL.DepthMask(l.depthWrite);
 			if (l.cullFace == 0) GL.Disable(EnableCap.CullFace);
-			else { GL.Enable(EnableCap.CullFace); GL.CullFace(l.cullFace > 0 ? CullFaceMode.Back : CullFaceMode.Front); }
+			else { GL.Enable(EnableCap.CullFace); GL.CullFace(l.cullFace > 0 ? CullFaceMode.Front : CullFaceMode.Back); }
 			GL.LineWidth(l.lineWidth);
 			GL.PointSize(l.pointSize);
 			setBlend(l.blend);

@@ -11,9 +11,9 @@ namespace OTK3.ai {
     /// </summary>
     internal class Stable1111 {
         /// <summary>
-        /// web API
+        /// web API; the server address is the setting OTK3_SD_URL (environment), by default the local server
         /// </summary>
-        public WebAPI api = new WebAPI("http://127.0.0.1:7860");
+        public WebAPI api = new WebAPI(Environment.GetEnvironmentVariable("OTK3_SD_URL") ?? "http://127.0.0.1:7860");
         /// <summary>
         /// Paths are joined to the api base address by WebAPI.
         /// </summary>
@@ -92,8 +92,8 @@ namespace OTK3.ai {
         /// </summary>
         public HWTexture tex = new HWTexture();
 
-        public HWTexture initImg    = new HWTexture(@"C:\Users\Talvovel\Desktop\test\car03.png");
-        public HWTexture initImg2   = new HWTexture(@"C:\Users\Talvovel\Desktop\test\img2.png");
+        public HWTexture initImg    = new HWTexture(paths.ress + "test/car03.png");
+        public HWTexture initImg2   = new HWTexture(paths.ress + "test/img2.png");
 
         /// <summary>
         /// Both requests go out at construction, so models and currentModel stay null and "" until

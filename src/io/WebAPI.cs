@@ -54,6 +54,8 @@ namespace OTK3.io {
 			if (response != null && handler!=null) {
 				handler(response);
 			}
+			// frees the connection even if the handler left the reply unread (2 per server at a time)
+			response?.Close();
 		}
 		public T readDataAs<T>(WebResponse response){
 			// Any read error yields an empty string, which deserializes to the type's default.
@@ -77,7 +79,7 @@ namespace OTK3.io {
 			HWTexture tex = new HWTexture(Convert.FromBase64String(imagedata), 4);
 			tex.channels = 3;
 			if(save){
-				tex.bitmap.Save("C:\\Users\\user\\Desktop\\test\\test.png");
+				tex.bitmap.Save(Path.Combine(Path.GetTempPath(), "test.png"));
 			}
 			return tex;
 		}

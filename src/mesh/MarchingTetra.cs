@@ -182,4 +182,15 @@ namespace OTK3.mesh
 			return v0 + (v1 - v0) * t;
 		}
 	}
+
+	/// <summary>
+	/// Demo iso-surface, meshed at construction: a sphere smoothly joined to a tilted ring.
+	/// </summary>
+	internal class MarchingTetraDemo : MarchingTetra
+	{
+		public MarchingTetraDemo()
+		{
+			update(new sdfUnion(new sdfSphere(new Vector4(0, 0, 0, 1), 2), new sdfTorus(3, 0.6f) { sys = new basic.System3D(0, 0, 0, 60, 0, 0) }) { smooth = 0.5f }, 4, 0.4f);
+		}
+	}
 }

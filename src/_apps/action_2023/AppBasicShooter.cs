@@ -367,6 +367,8 @@ namespace OTK3._apps.action_2023
             // Reaching zero life switches to the death screen on the next frame.
             if (logics.playerLife <= 0)
                 state = "died";
+            if (logics.won)
+                state = "won";
         }
 
         public override void render(HWRenderer renderer)

@@ -455,6 +455,7 @@ namespace OTK3._apps.action_2023
                     int idx = 0;
 
                     selPoly = null;
+                    selPoint = selLine = -1;
                     if (overPolys.Count > 0)
                     {
                         selPoly = overPolys[idx];
@@ -635,7 +636,7 @@ namespace OTK3._apps.action_2023
             //delete
             if (spot.input.keyFire == "Delete")
             {
-                if (selPoint != -1)
+                if (selPoint != -1 && poly.verts.Count >= 2)
                 {
                     poly.verts.RemoveAt(selPoint);
                     overPoint = selPoint = -1;

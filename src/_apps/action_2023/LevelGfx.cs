@@ -60,9 +60,9 @@ namespace OTK3._apps.action_2023 {
 
         // ====================================  OPERATORS
 
-        public QDSMesh vase1 = new QDSMesh("C:\\Users\\exampleuser\\Documents\\CSharp\\_ressources\\bones\\egypt\\vase1.qds");
-        public QDSMesh vase2 = new QDSMesh("C:\\Users\\exampleuser\\Documents\\CSharp\\_ressources\\bones\\egypt\\vase2.qds");
-        public QDSMesh statuette = new QDSMesh("C:\\Users\\exampleuser\\Documents\\CSharp\\_ressources\\bones\\egypt\\statuette.qds");
+        public QDSMesh vase1 = new QDSMesh(paths.ress + "bones/egypt/vase1.qds");
+        public QDSMesh vase2 = new QDSMesh(paths.ress + "bones/egypt/vase2.qds");
+        public QDSMesh statuette = new QDSMesh(paths.ress + "bones/egypt/statuette.qds");
 
         public LevelGfx() {
             envShader = BasicShader.getAtmoShader();

@@ -319,10 +319,9 @@ internal class MazeLevel {
         var splitter = new MazeRoom(room.rect.clipBy(splitterIn.rect), splitterIn.color, splitterIn.type, splitterIn.dir);
         var destr = split(room, splitter, out nr1, out nr2, out mid);
         if (nr1.rect.degenerated2(minR, minR) || nr2.rect.degenerated2(minR, minR)) mid = null;
-        // Only the width/height ratio is tested, so a half that is very wide and short still
-        // passes.
-        if ((nr1.rect.Width / nr1.rect.Height) < 0.1f || (nr1.rect.Width / nr1.rect.Height) < 0.1f) mid = null;
-        if ((nr2.rect.Width / nr2.rect.Height) < 0.1f || (nr2.rect.Width / nr2.rect.Height) < 0.1f) mid = null;
+        // Halves thinner than 1:10 either way are refused.
+        if ((nr1.rect.Width / nr1.rect.Height) < 0.1f || (nr1.rect.Height / nr1.rect.Width) < 0.1f) mid = null;
+        if ((nr2.rect.Width / nr2.rect.Height) < 0.1f || (nr2.rect.Height / nr2.rect.Width) < 0.1f) mid = null;
 
         if (mid == null) {
             newRooms.Add(room);

@@ -453,6 +453,7 @@ namespace OTK3._apps.paint
 
             if (!preview)
             {
+                renderer.drawLayer(myMesh.gfxTriangles);
                 renderer.drawLayer(myMesh.gfxPoints);
                 renderer.drawLayer(myMesh.gfxLines);
                 renderer.drawLayer(gfxPreviewPoint);

@@ -23,7 +23,7 @@ namespace OTK3._apps.paint
         public float sketch= 0.5f;
         public float shift;
         public float brightness;
-        public bool visible;
+        public bool visible = true;
         public List<LightMap> lightmaps = new List<LightMap>();
         public Vector4 col = new Vector4(0, 0, 0, 1);
         public int texSize;

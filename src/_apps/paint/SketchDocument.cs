@@ -427,7 +427,7 @@ namespace OTK3._apps.paint
 			g.FS ("    float f=pos.z*2.0;");
 			g.FS ("    vec4 p=pos/f;");
 			g.FS ("");
-			g.FS ("    p.y+=0.5;");
+			g.FS ("    p.xy+=0.5;");
 
 					g.FS("    renderLayer(mode0, tint0, val0, p);");
 					g.FS("    renderLayer(mode1, tint1, val1, p);");

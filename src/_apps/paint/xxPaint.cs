@@ -191,7 +191,7 @@ namespace OTK3._apps.paint
 		public float roll;
 		public Vector4 orientation;
 		public int flip;
-		public HWTexture brushTex = new HWTexture(@"C: \Users\devuser\Documents\CSharp\_ressources\brushes\brushes01.png", 4, false);
+		public HWTexture brushTex = new HWTexture(paths.ress + "brushes/brushes01.png", 4, false);
 		Random rnd = new Random();
 		public float hue = 1;
 		public float actualSize;
