@@ -17,8 +17,8 @@ namespace OTK3
 
             using (HWWindow window = new HWWindow(1280, 720, "empty window"))
             {
-                // the first argument names the App class to run
-                App ap = args.Length == 0 ? new AppPolyBlocks() : (App)Activator.CreateInstance(
+                // the first argument names the App (or Workspace) class to run
+                App ap = args.Length == 0 ? new AppPolyBlocks() : _apps.WorkspaceApp.create(args[0]) ?? (App)Activator.CreateInstance(
                     Array.Find(typeof(App).Assembly.GetTypes(), t => t.Name == args[0] && t.IsSubclassOf(typeof(App))));
 
                 window.run(ap);

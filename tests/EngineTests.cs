@@ -35,8 +35,11 @@ namespace OTK3.Tests
 		static HWRenderer pixelFrame()
 		{
 			HWWindow w = TestWindow.get();
-			w.renderer.startFrame(new Rect(0, 0, w.ClientSize.Width, w.ClientSize.Height));
-			w.renderer.clearScreen(0);
+			Rect vp = new Rect(0, 0, w.ClientSize.Width, w.ClientSize.Height);
+			w.renderer.startFrame(vp);
+			View3D pixels = new View3D(0);
+			pixels.resize(vp);
+			w.renderer.setViewport(pixels);
 			return w.renderer;
 		}
 

@@ -23,7 +23,7 @@ namespace OTK3._apps
 
 		Steer steer = new Steer(InputType.SIXDOF);
 
-		HWTexture defTex = new HWTexture(@"C:\Users\Dratafen\Documents\CSharp\_ressources\devtex.png", 4, false);
+		HWTexture defTex = new HWTexture(paths.ress + "devtex.png", 4, false);
 
 		System3D cam = new System3D(0, 0, -10);
 

@@ -101,14 +101,14 @@ namespace OTK3._apps
 
 			// Uniform locations are read again each frame, and -1 means the shader has no such
 			// uniform, so that upload is skipped.
+			GL.UseProgram(s.handle);
 			int id = GL.GetUniformLocation(s.handle, "numLights");
-			// numLights is set to the float count, so with two lights it is 6, not 2.
-			if (id != -1) { GL.Uniform1(id, lights.Length); }
+			// Three floats per light.
+			if (id != -1) { GL.Uniform1(id, lights.Length / 3); }
 
 			id = GL.GetUniformLocation(s.handle, "lightPos");
-			// The count is given in vec3 units, so min(6, 30) asks GL for six vec3s from a
-			// six-float array.
-			if (id != -1) { GL.Uniform3(id, Math.Min(lights.Length,30), lights); }
+			// The count is given in vec3 units, at most 30.
+			if (id != -1) { GL.Uniform3(id, Math.Min(lights.Length / 3, 30), lights); }
 
 			// Each index buffer key stands for a material; textures t1 and t2 are bound before
 			// drawing material 1 and 2, and any other key keeps the last bound texture.

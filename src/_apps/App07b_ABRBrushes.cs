@@ -63,7 +63,7 @@ namespace OTK3._apps
 	
 	class App07b_ABRBrushes: App
     {
-		private string fileName = "C:/Users/Mara/Documents/CSharp/_ressources/brushes.abr";
+		private string fileName = paths.ress + "brushes.abr";
 
         public App07b_ABRBrushes()
         {

@@ -27,7 +27,7 @@ namespace OTK3._apps
         System3D cam = new System3D(0, 0, -256);
         System3D tcam = new System3D(0, 0, -256);
 
-        HWTexture tex = new HWTexture(@"C: \Users\Dratafen\Documents\CSharp\_ressources\brushes\cloud4.png");
+        HWTexture tex = new HWTexture(paths.ress + "brushes/cloud4.png");
         Vector4 gry  = new Vector4(0.5f,0.5f,0.5f,1);
         Vector4 wht = new Vector4(1, 1, 1, 1);
         Vector4 blk = new Vector4(0, 0, 0, 1);

@@ -66,17 +66,17 @@ namespace OTK3._apps
             gfx.shader = getBlendModeShader();
             gfx.drawTexQuad(10, 10);
 
-            layers.Add(new DummyLayer(0, "checker", @"C:\Users\Dratafen\Documents\CSharp\_ressources\blend\checker.png", "normal"));
-            layers.Add(new DummyLayer(0, "mask0", @"C:\Users\Dratafen\Documents\CSharp\_ressources\blend\mask0.png", "normal"));
-            layers.Add(new DummyLayer(1, "sky0", @"C:\Users\Dratafen\Documents\CSharp\_ressources\blend\sky0.png", "add"));
-            layers.Add(new DummyLayer(1, "sun0", @"C:\Users\Dratafen\Documents\CSharp\_ressources\blend\sun0.png", "add"));
-            layers.Add(new DummyLayer(1, "albedo0", @"C:\Users\Dratafen\Documents\CSharp\_ressources\blend\albedo0.png", "multiply"));
+            layers.Add(new DummyLayer(0, "checker", paths.ress + "blend/checker.png", "normal"));
+            layers.Add(new DummyLayer(0, "mask0", paths.ress + "blend/mask0.png", "normal"));
+            layers.Add(new DummyLayer(1, "sky0", paths.ress + "blend/sky0.png", "add"));
+            layers.Add(new DummyLayer(1, "sun0", paths.ress + "blend/sun0.png", "add"));
+            layers.Add(new DummyLayer(1, "albedo0", paths.ress + "blend/albedo0.png", "multiply"));
 
-            layers.Add(new DummyLayer(0, "mask1", @"C:\Users\Dratafen\Documents\CSharp\_ressources\blend\mask1.png", "normal"));
-            layers.Add(new DummyLayer(1, "sky1", @"C:\Users\Dratafen\Documents\CSharp\_ressources\blend\sky1.png", "add"));
-            layers.Add(new DummyLayer(1, "sun1", @"C:\Users\Dratafen\Documents\CSharp\_ressources\blend\sun1.png", "add"));
-            layers.Add(new DummyLayer(1, "albedo1", @"C:\Users\Dratafen\Documents\CSharp\_ressources\blend\albedo1.png", "multiply"));
-            layers.Add(new DummyLayer(0, "hello", @"C:\Users\Dratafen\Documents\CSharp\_ressources\blend\hello.png", "screen"));
+            layers.Add(new DummyLayer(0, "mask1", paths.ress + "blend/mask1.png", "normal"));
+            layers.Add(new DummyLayer(1, "sky1", paths.ress + "blend/sky1.png", "add"));
+            layers.Add(new DummyLayer(1, "sun1", paths.ress + "blend/sun1.png", "add"));
+            layers.Add(new DummyLayer(1, "albedo1", paths.ress + "blend/albedo1.png", "multiply"));
+            layers.Add(new DummyLayer(0, "hello", paths.ress + "blend/hello.png", "screen"));
 
             // Prints the layers top-down, reversed to match the on-screen list where the last
             // added layer is shown first.

@@ -38,11 +38,11 @@ namespace OTK3._apps {
         List<objQuad> quads = new List<objQuad>();
         List<HWTexture> foliages = new List<HWTexture>();
         void loadTex(string filename) {
-            HWTexture htex = new HWTexture(@"C:\Users\Talvovel\Documents\CSharp\_ressources\trees\"+filename, 4, false);
+            HWTexture htex = new HWTexture(paths.ress + "trees/"+filename, 4, false);
             foliages.Add(htex);
         }
         void importObj() {
-            string[] aa = File.ReadAllLines(@"C:\Users\Talvovel\Documents\CSharp\_ressources\trees\treemesh3.obj");
+            string[] aa = File.ReadAllLines(paths.ress + "trees/treemesh3.obj");
             foreach (string line in aa) {
                 string[] vals = line.Split(' ');
                 switch (vals[0]) {

@@ -62,8 +62,8 @@ namespace OTK3._apps
 
         GuiRenderer gfxLabels = new GuiRenderer();
 
-        HWTexture tex2 = new HWTexture("C: \\Users\\Dratafen\\Documents\\CSharp\\_ressources\\elite\\celestials.png", 4, false);
-        HWTexture tex = new HWTexture("C: \\Users\\Dratafen\\Documents\\CSharp\\_ressources\\devtex.png", 4, false);
+        HWTexture tex2 = new HWTexture(paths.ress + "elite/celestials.png", 4, false);
+        HWTexture tex = new HWTexture(paths.ress + "devtex.png", 4, false);
 
         View3D view = new View3D(90, 0.01f, 10000);
         View3D labelView = new View3D(0, 0.01f, 10000);
@@ -128,8 +128,8 @@ namespace OTK3._apps
             gfxLabels.clear();
             // Labels are projected with the 3D view but rendered through the flat labelView, so
             // the text stays screen-aligned.
-            gfxLabels.writeText3D(view, new Vector4(0,0,0,1), "origin",viewport,"h1");
-            gfxLabels.writeText3D(view, new Vector4(.5f, .5f, 0, 1), "0.5/0.5/0", viewport,"");
+            gfxLabels.writeText3D(view, new Vector4(0,0,0,1), "origin",view.viewport,"h1");
+            gfxLabels.writeText3D(view, new Vector4(.5f, .5f, 0, 1), "0.5/0.5/0", view.viewport,"");
             labelView.resize(viewport);
             gfxLabels.render(labelView, renderer);
         }
@@ -141,9 +141,7 @@ namespace OTK3._apps
             sh.requireLayout("position", 3);
             sh.requireLayout("vcolor", 4);
             sh.requireLayout("vtexcoord", 2);
-            // The normal is registered with 2 components, while the vertex shader declares vnormal
-            // as vec3.
-            sh.requireLayout("vnormal", 2);
+            sh.requireLayout("vnormal", 3);
 
             sh.VS("# version 330 core  ");
             sh.VS("layout (location = 0) in vec3 position;    ");

@@ -18,7 +18,6 @@ namespace OTK3._apps
         HWLayer gfxPoints = new HWLayer(FillMode.Points, BlendFunc.Normal);
         HWLayer gfxLines = new HWLayer(FillMode.Lines, BlendFunc.Normal);
         HWLayer gfxLines2 = new HWLayer(FillMode.Lines, BlendFunc.Normal);
-        View3D view = new View3D(-1);
 
         public App62_Delaunay3()
         {
@@ -61,9 +60,6 @@ namespace OTK3._apps
 
         public override void render(HWRenderer renderer)
         {
-             view.resize(viewport);
-             renderer.setViewport(view);
-             renderer.clearScreen(0);
              renderer.drawLayer(gfxLines2);
              renderer.drawLayer(gfxLines);
              renderer.drawLayer(gfxPoints);

@@ -14,7 +14,7 @@ namespace OTK3._main {
 		/// the full window (client) rectangle, top-left origin, y down
 		public Rect vpWindow;
 
-		View3D view, pixelView = new View3D(0);
+		View3D view, frameView = new View3D(-1);
 		Rect vp;
 		HWShader fallback = HWLayer.defaultShader();
 		int vao;
@@ -29,12 +29,14 @@ namespace OTK3._main {
 		}
 
 		/// <summary>
-		/// Sets vpWindow, binds the window framebuffer and makes a full-window pixel view current.
+		/// Sets vpWindow, binds and clears the window framebuffer and makes the frame's first view
+		/// current: the whole window, one unit a pixel around the origin at its centre, y down.
 		/// </summary>
 		public void startFrame(Rect clientRect) {
 			vpWindow = clientRect;
-			pixelView.resize(clientRect);
-			setViewport(pixelView);
+			frameView.resize(clientRect);
+			setViewport(frameView);
+			clearScreen(0);
 		}
 
 		/// <summary>

@@ -15,6 +15,10 @@ namespace OTK3.ai {
         public TextEdit prompt = new TextEdit("");
         public TextEdit negprompt = new TextEdit("");
         private HWLayer gfxImage = new HWLayer();
+        /// <summary>
+        /// ortho view, one unit per pixel, centred on the canvas spot
+        /// </summary>
+        private View3D canvas = new View3D(-1);
 
         public StableUi(Stable1111 sd) {
             this.sd = sd;
@@ -90,7 +94,12 @@ namespace OTK3.ai {
                     sd.sdProgress.progress > 0 ? Math.Floor(sd.sdProgress.progress * 100) + " %" :
                     sd.api.online ? "online" : "offline";
             }
+            if (spot.name == "canvas") {
+                canvas.resize(spot.rect);
+            }
             if (spot.name == "progress") {
+                // polls the server's progress (and ends the job's polling) once per frame
+                sd.update(spot.input.elapsed);
                 spot.valueX = sd.sdProgress.progress;
                 spot.caption = Math.Floor(sd.sdProgress.progress * 100) + "%";
             }
@@ -125,6 +134,7 @@ namespace OTK3.ai {
         }
 
         public override void renderTo(HWRenderer renderer) {
+            renderImage(renderer);
             prompt.renderTo(renderer);
             negprompt.renderTo(renderer);
         }
@@ -134,6 +144,7 @@ namespace OTK3.ai {
         /// </summary>
         /// <param name="renderer"></param>
         public void renderImage(HWRenderer renderer) {
+            renderer.setViewport(canvas);
             gfxImage.clear();
             // The quad uses the requested size, not the size of the returned texture.
             gfxImage.drawTexQuad(sd.txtToImgData.width, sd.txtToImgData.height);

@@ -125,10 +125,10 @@ namespace OTK3.move
                 return;
             }
 
-            // Torque-like axis: cross of push direction and lever arm from the part's origin; its
-            // length is used as the angle.
+            // Torque-like axis: lever arm from the part's origin crossed with the push direction (it
+            // turns the arm toward the push); its length is used as the angle.
             Vector3 ray = hitPos.Xyz - tSys.Pos.Xyz;
-            Vector3 axis = Vector3.Cross(hitDir, ray);
+            Vector3 axis = Vector3.Cross(ray, hitDir);
             float angle = axis.Length;
             if (angle > 0 && rotate)
             {

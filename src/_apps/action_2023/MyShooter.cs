@@ -144,7 +144,7 @@ namespace OTK3._apps.action_2023
 		/// </summary>
 		public void handleDynamicInstances(InputData input, bool mouseLock)
 		{
-			float dt = (float)Math.Min(input.elapsed, 0.05);
+			float dt = (float)Math.Min(input.elapsed, 0.1);
 			time += dt;
 			PhysComponent ph = physLoop.hulls.getFor(playerId);
 			physSteer(ph, input, mouseLock);
@@ -161,9 +161,13 @@ namespace OTK3._apps.action_2023
 				DynObject o = dynamics.components[i];
 				if (o.name == "enemy" && o.life > 0) enemy(o, physLoop.hulls.getFor(dynamics.entities[i]), dt);
 			}
-			foreach (PhysComponent h in physLoop.hulls.components)
-				if (h.dynamic && h.rad >= 0) h.update(dt);
-			run();
+			// physics in steps of at most 1/30 s, so slow frames neither sink nor tunnel
+			for (float s = dt; s > 0; s -= 1 / 30f)
+			{
+				foreach (PhysComponent h in physLoop.hulls.components)
+					if (h.dynamic && h.rad >= 0) h.update(Math.Min(s, 1 / 30f));
+				run();
+			}
 		}
 
 		// a mummy wanders around its base until it sees the player, then walks to where it saw him last
@@ -223,7 +227,7 @@ namespace OTK3._apps.action_2023
 				if (contact && m.key == "enemy" && !sandbox && dynamics.tryGetFor(ev.eOpponent, out o) && o.reload <= 0)
 				{
 					o.reload = 1;
-					playerLife = Math.Max(0, playerLife - 0.15f);
+					playerLife = Math.Max(0, playerLife - 0.1f);
 					red = 0.6f;
 					lines.Add("a mummy hits you");
 				}

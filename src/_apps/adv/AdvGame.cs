@@ -54,8 +54,6 @@ namespace OTK3._apps.adv
 
 		public AdvGame()
 		{
-			// relative paths (the pack, sounds) start at the folder holding ressources/
-			Directory.SetCurrentDirectory(Path.GetFullPath(paths.ress + ".."));
 			quad.depthTest = quad.depthWrite = false;
 		}
 
@@ -126,7 +124,7 @@ namespace OTK3._apps.adv
 		}
 
 		/// enters the scenes rules asked for, then rebuilds the current one with no command pending
-		void update()
+		internal void update()
 		{
 			while (nextScene != null)
 			{
@@ -160,6 +158,7 @@ namespace OTK3._apps.adv
 			if (playingMusic != music) window.audio.playMusic(music = playingMusic);
 			bar = new List<string>(verbs);
 			bar.AddRange(icons.FindAll(n => sm.readState(n) == "inv"));
+			if (!bar.Contains(item)) item = "";
 			float k = Math.Min(viewport.Width / 1920f, (viewport.Height - icon - 8) / 1080f);
 			frame = new Rect((viewport.Width - 1920 * k) / 2, (viewport.Height - icon - 8 - 1080 * k) / 2, 1920 * k, 1080 * k);
 

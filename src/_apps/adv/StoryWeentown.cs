@@ -15,9 +15,9 @@ namespace OTK3._apps.adv
         {
             path = "unpackedRessources\\";
 
-            playingMusic = "ressources/piano1.wav";
+            playingMusic = paths.ress + "piano1.wav";
 
-            // Collects all scene images into ressources/assets.xpc. Every layer a scene adds
+            // Collects all scene images into the pack assets.xpc. Every layer a scene adds
             // through getAsset or addLayer has to be listed here under the same relative path.
             pack.begin(false);
             pack.add(path + "blk.xpc");
@@ -60,7 +60,7 @@ namespace OTK3._apps.adv
             pack.add(path + "p2\\p2003_id.png");
             pack.add(path + "p2\\turmspitze.png");
             pack.add(path + "p2\\turmspitze_an.png");
-            pack.end("ressources/assets.xpc");
+            pack.end(paths.ress + "assets.xpc");
         }
 
         public void start(AdvScene scene)
@@ -133,7 +133,7 @@ namespace OTK3._apps.adv
             // plant at the green spots in vorplatz.
             exec("x:unknown;gap:unknown;knife:boots;key:plant;ticket:floor");
 
-            sndKlick = "ressources/button.xps";
+            sndKlick = paths.ress + "button.xps";
 
             stdComments.Add("use mailbox", "Nein. Hier wohne ich nicht.#Nein. Fremde Briefkästen - das gehört sich nicht.#Nein. Das ist nicht meiner.#Nein, in fremder Post wühlen, das gibt nur Ärger.");
             //

@@ -1,4 +1,5 @@
 using OTK3.basic;
+using OTK3.io;
 using OTK3.layout;
 using OTK3.math;
 using OTK3.mesh;
@@ -179,6 +180,8 @@ namespace OTK3._apps.editor
 
         HWLayer gfxGizmo = new HWLayer(FillMode.Lines, BlendFunc.Normal);
         public Vector3 bgCol = new Vector3(0.4f, 0.4f, 0.4f);
+        /// scene file of "open" and "save"
+        public string file = paths.ress + "scene.bin";
         NGizmo gizmo = new NGizmo();
         string tool = "select";
 
@@ -409,60 +412,44 @@ namespace OTK3._apps.editor
             {
                 if (spot.click)
                 {
-                    openDlg("C:\\", "*.txt");
+                    openScene();
                 }
             }
             if (spot.name == "save")
             {
                 if (spot.click)
                 {
-                    saveDlg("test", "C:\\", "*.txt");
+                    saveScene();
                 }
             }
         }
         /// <summary>
-        /// Returns the file's text, or an empty string if the dialog is cancelled.
+        /// Replaces the scene with the objects in file; a missing file leaves it as it is.
         /// </summary>
-        string openDlg(string path = "c:\\", string type = "*.txt")
+        void openScene()
         {
-            string text = string.Empty;
-            using (System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog())
-            {
-                ofd.InitialDirectory = path;
-                ofd.Filter = "txt files (" + type + ")|" + type + "|All files (*.*)|*.*";
-                // FilterIndex is 1-based, so 2 preselects "All files".
-                ofd.FilterIndex = 2;
-                ofd.RestoreDirectory = true;
-                if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-                {
-                    using (System.IO.StreamReader sr = new System.IO.StreamReader(ofd.OpenFile()))
-                    {
-                        //Read the contents of the file into a stream
-                        text = sr.ReadToEnd();
-                    }
-                    Console.WriteLine(text);
-                }
-            }
-            return text;
+            MemStream2 ms = new MemStream2();
+            if (!ms.load(file)) return;
+            datScene.clear();
+            selObj = overObj = null;
+            for (int n = ms.readInt(); n > 0; n--)
+                datScene.addObject(new sdfPrimitive((sdfType)ms.readInt(), new System3D { mat = ms.readMat() }, ms.readVec().Xyz), ms.readVec());
         }
-        void saveDlg(string contents, string path = "c:\\", string type = "*.txt")
+        /// <summary>
+        /// Writes each object's type, pose, radii and colour to file (mirror links are not kept).
+        /// </summary>
+        void saveScene()
         {
-            using (System.Windows.Forms.SaveFileDialog sfd = new System.Windows.Forms.SaveFileDialog())
+            MemStream2 ms = new MemStream2();
+            ms.writeInt(datScene.objects.Count);
+            foreach (SDFMesh obj in datScene.objects)
             {
-                sfd.InitialDirectory = path;
-                sfd.Filter = "txt files (" + type + ")|" + type + "|All files (*.*)|*.*";
-                sfd.FilterIndex = 2;
-                sfd.RestoreDirectory = true;
-                if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-                {
-                    using (System.IO.StreamWriter sw = new System.IO.StreamWriter(sfd.OpenFile()))
-                    {
-                        //Write contents of file into a stream
-                        sw.Write(contents);
-                    }
-                    Console.WriteLine(sfd.FileName);
-                }
+                ms.writeInt((int)obj.sdf.type);
+                ms.writeMat(obj.sdf.sys.mat);
+                ms.writeVec(new Vector4(obj.sdf.radii, 0));
+                ms.writeVec(obj.color);
             }
+            ms.save(file);
         }
         /// <summary>
         /// Each call handles one of the name, red, green or blue sub-spots, with every channel kept
@@ -618,6 +605,7 @@ namespace OTK3._apps.editor
             st.globalUp = spot.globalUp;
             st.lClick = (spot.click && !spot.input.mRightDown);
             st.lDown = (spot.down && !spot.input.mRightDown);
+            st.down = spot.down;
 
             // ray
             this.view3D.resize(spot.rect, this.cam.sys);

@@ -39,9 +39,9 @@ namespace OTK3._apps.elite
         WaveData sndMusic;
 
         HWLayer gfxSphere = new HWLayer(FillMode.Faces, BlendFunc.Normal);
-        WaveData sndOver = new WaveData(paths.snd+"ui-sfx-set\\rollover3.wav");
+        WaveData sndOver = new WaveData(paths.snd+"ui-sfx-set/rollover3.wav");
         WaveData sndKlick = new WaveData(paths.snd + "button.wav");
-        WaveData sndMusic4 = new WaveData(paths.snd + "loops\\585571__loopartist__arp-v-loopartist.wav");
+        WaveData sndMusic4 = new WaveData(paths.snd + "loops/585571__loopartist__arp-v-loopartist.wav");
         string lastOver = "";
 
         public App05_elite()

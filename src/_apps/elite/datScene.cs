@@ -51,10 +51,10 @@ namespace OTK3._apps.elite
         public int boxmat;
 
         //sounds
-        WaveData sndCollide = new WaveData("C:/Users/Dratafen/Documents/CSharp/_ressources/sound/260435__sampleauthor__metal-impact-ceramic-piece-in-sink.wav");
-        WaveData sndScratch = new WaveData("C:/Users/Dratafen/Documents/CSharp/_ressources/sound/noise01.wav");
-        WaveData sndEnter = new WaveData("C:/Users/Dratafen/Documents/CSharp/_ressources/sound/won.wav");
-        WaveData sndLeave = new WaveData("C:/Users/Dratafen/Documents/CSharp/_ressources/sound/lost.wav");
+        WaveData sndCollide = new WaveData(paths.ress + "sound/260435__sampleauthor__metal-impact-ceramic-piece-in-sink.wav");
+        WaveData sndScratch = new WaveData(paths.ress + "sound/noise01.wav");
+        WaveData sndEnter = new WaveData(paths.ress + "sound/won.wav");
+        WaveData sndLeave = new WaveData(paths.ress + "sound/lost.wav");
 
         //procedural
         Noise noise = new Noise(123);
@@ -112,9 +112,9 @@ namespace OTK3._apps.elite
         ECSPhysLoop physLoop = new ECSPhysLoop();
 
         //scene props
-        HWTexture texCelestial = new HWTexture("C:/Users/Dratafen/Documents/CSharp/_ressources/elite/celestials.png");
-        HWTexture texShip = new HWTexture("C:/Users/Dratafen/Documents/CSharp/_ressources/elite/tex01.png");
-        HWTexture texHud = new HWTexture("C:/Users/Dratafen/Documents/CSharp/_ressources/elite/hud.png");
+        HWTexture texCelestial = new HWTexture(paths.ress + "elite/celestials.png");
+        HWTexture texShip = new HWTexture(paths.ress + "elite/tex01.png");
+        HWTexture texHud = new HWTexture(paths.ress + "elite/hud.png");
 
         public CubeLight lightDome = new CubeLight();
 

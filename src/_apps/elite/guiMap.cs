@@ -41,7 +41,7 @@ namespace OTK3._apps.elite
         HWLayer gfxBuoyTexts = new HWLayer(FillMode.Faces, BlendFunc.Normal);
         GuiRenderer gfxLabels = new GuiRenderer();
         mesh.GridPlane grid = new mesh.GridPlane();
-        HWTexture tex = new HWTexture("C:\\Users\\Dratafen\\Documents\\CSharp\\_ressources\\elite\\map.png");
+        HWTexture tex = new HWTexture(paths.ress + "elite/map.png");
 
         float physRad = 5;
         float starSize = 0.25f;

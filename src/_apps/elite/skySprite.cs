@@ -37,7 +37,7 @@ namespace OTK3._apps.elite
 
     internal class NearSkyGfx
     {
-        HWTexture texCelestial = new HWTexture("C:\\Users\\Dratafen\\Documents\\CSharp\\_ressources\\elite\\celestials.png");
+        HWTexture texCelestial = new HWTexture(paths.ress + "elite/celestials.png");
         public Vector3 starDir;
         public Vector4 starcol;
         public List<skySprite> objects = new List<skySprite>();

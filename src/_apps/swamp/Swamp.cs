@@ -10,10 +10,9 @@ using OTK3.sdf;
 
 namespace OTK3._apps.swamp {
 	/// <summary>
-	/// The swamp of the older prototype: a w by d ground of cell-sized squares from the origin (land
-	/// where SwampBase.wDepth is above 0.6, else water), harvestable lights, loot boxes and tech
-	/// parts on item grids inside it, and the boat hull. cam is the hull's frame, so moving the hull
-	/// moves the view and setting cam places the boat.
+	/// The swamp of the older prototype: harvestable lights, loot boxes and tech parts on item grids
+	/// within w by d units from the origin, kept rad cells around the camera, and the boat hull. cam
+	/// is the hull's frame, so moving the hull moves the view and setting cam places the boat.
 	/// </summary>
 	class Swamp {
 		public System3D cam = new System3D(0, 1.2f, 0);
@@ -23,24 +22,16 @@ namespace OTK3._apps.swamp {
 		public bool showCollider;
 		public GfxLayer lights, lootBoxes1, lootBoxes2, techstuff1;
 
-		HWLayer gfxGround = new HWLayer(FillMode.Faces, BlendFunc.Normal);
 		Evaluation inside;
 
-		public Swamp(int w, int d, int cell) {
-			for (int x = 0; x < w; x += cell)
-				for (int z = 0; z < d; z += cell) {
-					bool land = SwampBase.wDepth(new Vector4(x, 0, z, 1)) > 0.6f;
-					gfxGround.color(land ? new Vector4(0.25f, 0.3f, 0.12f, 1) : new Vector4(0.08f, 0.14f, 0.13f, 1));
-					gfxGround.drawRectXZ(new Rect(x, z, cell, cell));
-				}
+		public Swamp(int w, int d, int rad) {
 			inside = p => p.X >= 0 && p.Z >= 0 && p.X < w && p.Z < d ? 1 : 0;
-
-			lights = new GfxLayer(null, 123, 25, 4, 300);
+			lights = new GfxLayer(null, 123, 25, rad, 300);
 			lights.gfx.blend = BlendFunc.Add;
 			lights.gfx.depthWrite = false;
-			lootBoxes1 = new GfxLayer(shader, 56, 40, 3, 300, 0.5f);
-			lootBoxes2 = new GfxLayer(shader, 57, 60, 3, 300, 0.5f);
-			techstuff1 = new GfxLayer(shader, 1221, 80, 3, 300, 0.5f);
+			lootBoxes1 = new GfxLayer(shader, 56, 40, rad, 300, 0.5f);
+			lootBoxes2 = new GfxLayer(shader, 57, 60, rad, 300, 0.5f);
+			techstuff1 = new GfxLayer(shader, 1221, 80, rad, 300, 0.5f);
 
 			// the boat and one static hull made of the boxes' and tech parts' colliders
 			ECSWorld world = new ECSWorld(physLoop.hulls);
@@ -70,7 +61,7 @@ namespace OTK3._apps.swamp {
 
 		/// <summary>
 		/// Refreshes the item grids around cam (harvested items regenerate over elapsed seconds) and
-		/// draws ground and items, with the colliders when showCollider is set.
+		/// draws the items, with their colliders when showCollider is set.
 		/// </summary>
 		public void renderTo(HWRenderer renderer, System3D cam, double elapsed) {
 			lights.update(cam, elapsed, inside, (l, s, c, seed) => {
@@ -81,9 +72,8 @@ namespace OTK3._apps.swamp {
 			lootBoxes2.update(cam, elapsed, inside, item(0.6f, new Vector4(0.35f, 0.25f, 0.2f, 1)));
 			techstuff1.update(cam, elapsed, inside, item(0.5f, new Vector4(0.4f, 0.5f, 0.6f, 1)));
 
-			gfxGround.shader = shader;
-			renderer.drawLayer(gfxGround);
 			foreach (GfxLayer l in new[] { lootBoxes1, lootBoxes2, techstuff1, lights }) {
+				if (l != lights) l.gfx.shader = shader;
 				renderer.drawLayer(l.gfx);
 				if (showCollider) renderer.drawLayer(l.gfxDebug);
 			}
