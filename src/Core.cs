@@ -391,10 +391,10 @@ namespace mesh {
 		
 		public basic.System3D pickCam0 = new basic.System3D(0, 0, -3);
 		
-		public string texfile = @"C:\Users\Dratafen\Documents\CSharp\_ressources\bones\putin01.png";
-		public string depthfile = @"C:\Users\Dratafen\Documents\CSharp\_ressources\bones\putin01_d.png";
-		string wtexfile = @"C:\Users\Dratafen\Documents\CSharp\_ressources\wht.png";
-		public basic.HWTexture texDepth = new basic.HWTexture(@"C:\Users\Dratafen\Documents\CSharp\_ressources\bones\depth\putin01_d.png", 4, false);
+		public string texfile = paths.ress + "bones/putin01.png";
+		public string depthfile = paths.ress + "bones/putin01_d.png";
+		string wtexfile = paths.ress + "wht.png";
+		public basic.HWTexture texDepth = new basic.HWTexture(paths.ress + "bones/depth/putin01_d.png", 4, false);
 		public basic.HWTexture tex;
 		public basic.HWTexture wtex = new basic.HWTexture(32 ,32, 4);
 		public List<BuildObject> shapes = new List<BuildObject>();
@@ -434,7 +434,7 @@ namespace mesh {
 			if(texfile == "")
 				texfile = wtexfile;
 			
-			tex = new basic.HWTexture(texfile, 4, false);
+			tex = new basic.HWTexture(this.texfile = texfile, 4, false);
 			wtex = new basic.HWTexture(wtexfile, 4, false);
 			wtex.fill(new OpenTK.Vector4(1, 1, 1, 1));
 			generateMesh();

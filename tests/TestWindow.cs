@@ -26,7 +26,7 @@ namespace OTK3.Tests
 		public static void frames(App app, int n = 3)
 		{
 			HWWindow w = get();
-			for (int i = 0; i < n; i++) { w.ProcessEvents(); w.step(app); }
+			for (int i = 0; i < n; i++) w.step(app);
 		}
 	}
 }

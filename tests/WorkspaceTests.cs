@@ -65,7 +65,6 @@ namespace OTK3.Tests
 			Assert.Null(WorkspaceApp.create("AppPolyBlocks"));
 			WorkspaceApp app = open("EditUi");
 			EditUi ed = (EditUi)app.ws;
-			ed.file = Path.GetTempFileName();
 			// drag a BOX from the objects list onto the work plane in the canvas
 			Rect box = spot(app, "obj0").rect, canvas = spot(app, "canvas").rect;
 			float x = canvas.Width / 2, y = canvas.Height * 0.75f;
@@ -82,19 +81,19 @@ namespace OTK3.Tests
 			mouse(app, x + 60, y, false);
 			Vector4 p1 = ed.selObj.sdf.sys.Pos;
 			Assert.True(p1.X - p0.X > 0.5f && Math.Abs(p1.Z - p0.Z) < 0.01f, p0 + " " + p1);
-			// save; drag it on; open brings back the saved scene, where it is picked again
-			click(app, "save");
+			// what "save" writes; drag it on; what "open" reads brings back the saved scene, where it is
+			// picked again (the buttons put up modal file dialogs)
+			string saved = ed.sceneText();
 			mouse(app, x + 60, y, true);
 			mouse(app, x + 120, y, true);
 			mouse(app, x + 120, y, false);
 			Assert.True(ed.selObj.sdf.sys.Pos.X - p1.X > 0.5f);
-			click(app, "open");
+			ed.readScene(saved);
 			Assert.Null(ed.selObj);
 			click(app, "select");
 			click(app, x + 60, y);
 			Assert.Equal(sdfType.BOX, ed.selObj.sdf.type);
 			Assert.True((ed.selObj.sdf.sys.Pos - p1).Length < 0.001f);
-			File.Delete(ed.file);
 		}
 
 		[Fact]

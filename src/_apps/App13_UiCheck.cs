@@ -83,7 +83,7 @@ namespace OTK3._apps
         public override void mainloop(Rect viewport, InputData input)
         {
             layout.clear(viewport);
-            
+            layout.divideV("", "test:hSlider-|.", 4);
             layout.processSurface(input);
 
             for (int i = 0; i < layout.spots.Count; i++)

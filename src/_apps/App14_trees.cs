@@ -120,7 +120,7 @@ namespace OTK3._apps {
                     int vc = q.verts[2];
                     int vd = q.verts[3];
                     gfx.writeData("vtexcoord", new float[] { 0, 0, 1, 0, 1, 1, 0, 1 });
-                    gfx.writeData("vnormal", new Vector4[] { normals[va], normals[vb], normals[vc], normals[vd] });
+                    gfx.writeData("vnormal", new Vector4[] { normals[q.normals[0]], normals[q.normals[1]], normals[q.normals[2]], normals[q.normals[3]] });
                     gfx.writeQuad(vertices[va], vertices[vb], vertices[vc], vertices[vd]);
                 }
             }

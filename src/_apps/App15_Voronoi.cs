@@ -23,7 +23,7 @@ namespace OTK3._apps {
         private int overId = -1;
         private int selId = -1;
         private float anim = 1;
-        private HWTexture tex = new HWTexture(@"C:\Users\Talvovel\Documents\CSharp\_ressources\bones\veggie01.png", 4);
+        private HWTexture tex = new HWTexture(paths.ress + "bones/veggie01.png", 4);
         public App15_Voronoi() {
             title = "textwist";
             gfxPoints.pointSize = 4;

@@ -576,7 +576,7 @@ namespace OTK3._apps {
 
           // Delete or Backspace removes the selected shape and clears both indices, because the
           // indices of later shapes shift.
-          if( spot.input.keys[ Key.Delete ] || spot.input.keys[ Key.Back ] ) {
+          if( spot.focus && (spot.input.keys[ Key.Delete ] || spot.input.keys[ Key.Back ]) ) {
             if( sel != null ) {
               boneMesh.shapes.Remove( sel );
             }

@@ -31,7 +31,7 @@ namespace OTK3._apps {
         HWLayer gfxMesh = new HWLayer(FillMode.Lines, BlendFunc.Normal);
         HWLayer gfxFaces = new HWLayer(FillMode.Faces, BlendFunc.Normal);
         HWLayer gfxGrid = new HWLayer(FillMode.Lines, BlendFunc.Normal);
-        public HWTexture tex = new HWTexture(@"C:\Users\Talvovel\Documents\CSharp\_ressources\devtex.png");
+        public HWTexture tex = new HWTexture(paths.ress + "devtex.png");
 
         /// <summary>
         /// Poses are stored into this skeleton in the constructor. Pose 0 is the start layout and

@@ -84,6 +84,7 @@ namespace OTK3._apps
 
         public void onRun(string name, float value) {
             powers.write(name, value);
+            if (name == "pumpkins") yield = value;
         }
     }
 

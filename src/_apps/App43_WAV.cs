@@ -59,7 +59,7 @@ namespace OTK3._apps
             title = "soundcheck";
 
 
-            player.playMusic("ressources/piano2.wav");
+            player.playMusic(paths.ress + "piano2.wav");
         }
 
         public static void PlayMusic_Repeat(string p_FileName)
@@ -71,7 +71,7 @@ namespace OTK3._apps
             if (input.mClick)
             {
                 // Fires on every frame where mClick is set, so each click starts a new playback.
-                player.playSound("ressources/button.xps", SoundType.WAV);
+                player.playSound(paths.ress + "button.xps", SoundType.WAV);
             }
         }
 

@@ -184,7 +184,7 @@ namespace OTK3._apps
 	/// </summary>
 	class App45_WaveCollapse : App
 	{
-		private HWTexture tex = new HWTexture("C:/Users/Dratafen/Documents/CSharp/_ressources/wht.png", 4, false);
+		private HWTexture tex = new HWTexture(paths.ress + "wht.png", 4, false);
 
 		TileList pattern;
 		TileList output = new TileList(20, 20, "");

@@ -39,9 +39,9 @@ namespace OTK3.move
 				: input.mDown && (six || t == InputType.DOLLY || t == InputType.AIRPLANE) ? input.mSpeed : Vector2.Zero;
 			r.X += d.Y * 0.1f;
 			r.Y += d.X * 0.1f;
-			// SIXDOF2 gives rates per second (its caller multiplies by elapsed)
+			// SIXDOF2 turns by degrees per second (its caller multiplies by elapsed)
 			float f = t == InputType.SIXDOF2 ? 60 : 1;
-			moves += m * moveScale * f;
+			moves += m * moveScale;
 			rotations += r * rotScale * f;
 		}
 

@@ -32,12 +32,17 @@ def pngDecode(data):
 	raw, stride, prev, rows = zlib.decompress(idat), w * bpp, bytearray(w * bpp), []
 	for y in range(h):
 		f, line = raw[y * (stride + 1)], bytearray(raw[y * (stride + 1) + 1:(y + 1) * (stride + 1)])
-		for i in range(stride):
-			a, b, c = line[i - bpp] if i >= bpp else 0, prev[i], prev[i - bpp] if i >= bpp else 0
-			p = a + b - c
-			line[i] = (line[i] + (0, a, b, (a + b) // 2, a if abs(p - a) <= min(abs(p - b), abs(p - c)) else b if abs(p - b) <= abs(p - c) else c)[f]) & 255
-		prev = line
-		rows.append(bytes(v for x in range(w) for v in (line[x * bpp:x * bpp + 3] if bpp > 2 else line[x * bpp:x * bpp + 1] * 3)))
+		if f == 1:
+			for i in range(bpp, stride): line[i] = (line[i] + line[i - bpp]) & 255
+		elif f == 2: line = bytearray((a + b) & 255 for a, b in zip(line, prev))
+		elif f > 2:
+			for i in range(stride):
+				a, b, c = line[i - bpp] if i >= bpp else 0, prev[i], prev[i - bpp] if i >= bpp else 0
+				p = a + b - c
+				line[i] = (line[i] + ((a + b) // 2 if f == 3 else a if abs(p - a) <= min(abs(p - b), abs(p - c)) else b if abs(p - b) <= abs(p - c) else c)) & 255
+		prev, px = line, bytearray(line)
+		if bpp == 4: del px[3::4]
+		rows.append(bytes(px) if bpp == 3 or bpp == 4 else bytes(v for v in px[::bpp] for k in (0, 1, 2)))
 	return w, h, rows
 
 def generate(req):
@@ -47,26 +52,28 @@ def generate(req):
 	seed = int(req.get("seed", -1))
 	if seed == -1: seed = random.randrange(1 << 32)
 	rnd = random.Random(model["model_name"] + "|" + req.get("prompt", "") + "|" + str(seed))
-	cols = [[rnd.random() for c in range(3)] for i in range(3)]
+	cols = [[rnd.random() * 255 for c in range(3)] for i in range(3)]
 	waves = [(rnd.uniform(-.05, .05), rnd.uniform(-.05, .05), rnd.uniform(0, 6.3)) for i in range(3)]
-	sx = [[(math.sin(fx * x), math.cos(fx * x)) for x in range(w)] for fx, fy, p in waves]
-	sy = [[(math.sin(fy * y + p), math.cos(fy * y + p)) for y in range(h)] for fx, fy, p in waves]
-	grain, strength = 80.0 / steps, float(req.get("denoising_strength", 1))
+	# the pattern value v = sum of three waves sin(fx x + fy y + p), in -3..3; lut: its colour at v = i / 100 - 3
+	lut = [int((cols[0][c] * t + cols[1][c] * (1 - t)) * (.5 + .5 * math.cos(v * 3)) + cols[2][c] / 4)
+		for v in (i / 100 - 3 for i in range(601)) for t in [.5 + .5 * math.sin(v * 2)] for c in range(3)]
+	colTab = [tuple(f(fx * x) for fx, fy, p in waves for f in (math.sin, math.cos)) for x in range(w)]
+	clip, grain = bytes(256) + bytes(range(256)) + b"\xff" * 256, int(80 / steps)
+	noise = [rnd.randint(-grain, grain) + 256 for i in range(w * 3 + 997)]
+	strength = float(req.get("denoising_strength", 1))
 	init = pngDecode(base64.b64decode(req["init_images"][0])) if req.get("init_images") else None
+	xmap = [x * init[0] // w * 3 + c for x in range(w) for c in range(3)] if init else None
 	rows = []
 	for s in range(steps):
 		for y in range(len(rows), (s + 1) * h // steps):
-			row = bytearray(w * 3)
-			src = init[2][y * init[1] // h] if init else None
-			for x in range(w):
-				v = sum(a[x][0] * b[y][1] + a[x][1] * b[y][0] for a, b in zip(sx, sy))
-				t, u = .5 + .5 * math.sin(v * 2), .5 + .5 * math.cos(v * 3)
-				n = rnd.uniform(-grain, grain)
-				for c in range(3):
-					g = 255 * (cols[0][c] * t + cols[1][c] * (1 - t)) * (.5 + .5 * u) + cols[2][c] * 60 + n
-					if src: g = src[x * init[0] // w * 3 + c] * (1 - strength) + g * strength
-					row[x * 3 + c] = max(0, min(255, int(g)))
-			rows.append(bytes(row))
+			b0, b1, b2, b3, b4, b5 = (f(fy * y + p) for fx, fy, p in waves for f in (math.cos, math.sin))
+			idx = [int((a0 * b0 + a1 * b1 + a2 * b2 + a3 * b3 + a4 * b4 + a5 * b5) * 100 + 300.5) * 3 for a0, a1, a2, a3, a4, a5 in colTab]
+			o = y * 331 % 997
+			row = bytes(clip[lut[i + c] + noise[o + j + c]] for j, i in zip(range(0, 3 * w, 3), idx) for c in (0, 1, 2))
+			if init:
+				src = init[2][y * init[1] // h]
+				row = bytes(int(src[i] * (1 - strength) + g * strength) for i, g in zip(xmap, row))
+			rows.append(row)
 		time.sleep(stepTime)
 		job["step"] = s + 1
 	png, info = pngEncode(w, h, rows), dict(req, seed=seed, sd_model_name=model["model_name"], init_images=None)

@@ -1,5 +1,4 @@
 using OTK3.basic;
-using OTK3.io;
 using OTK3.layout;
 using OTK3.math;
 using OTK3.mesh;
@@ -10,6 +9,7 @@ using OpenTK;
 using OpenTK.Input;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace OTK3._apps.editor
 {
@@ -180,8 +180,6 @@ namespace OTK3._apps.editor
 
         HWLayer gfxGizmo = new HWLayer(FillMode.Lines, BlendFunc.Normal);
         public Vector3 bgCol = new Vector3(0.4f, 0.4f, 0.4f);
-        /// scene file of "open" and "save"
-        public string file = paths.ress + "scene.bin";
         NGizmo gizmo = new NGizmo();
         string tool = "select";
 
@@ -412,44 +410,90 @@ namespace OTK3._apps.editor
             {
                 if (spot.click)
                 {
-                    openScene();
+                    readScene(openDlg(paths.ress, "*.txt"));
                 }
             }
             if (spot.name == "save")
             {
                 if (spot.click)
                 {
-                    saveScene();
+                    saveDlg(sceneText(), paths.ress, "*.txt");
                 }
             }
         }
         /// <summary>
-        /// Replaces the scene with the objects in file; a missing file leaves it as it is.
+        /// Returns the file's text, or an empty string if the dialog is cancelled.
         /// </summary>
-        void openScene()
+        string openDlg(string path = "c:\\", string type = "*.txt")
         {
-            MemStream2 ms = new MemStream2();
-            if (!ms.load(file)) return;
-            datScene.clear();
-            selObj = overObj = null;
-            for (int n = ms.readInt(); n > 0; n--)
-                datScene.addObject(new sdfPrimitive((sdfType)ms.readInt(), new System3D { mat = ms.readMat() }, ms.readVec().Xyz), ms.readVec());
+            string text = string.Empty;
+            using (System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog())
+            {
+                ofd.InitialDirectory = path;
+                ofd.Filter = "txt files (" + type + ")|" + type + "|All files (*.*)|*.*";
+                // FilterIndex is 1-based, so 2 preselects "All files".
+                ofd.FilterIndex = 2;
+                ofd.RestoreDirectory = true;
+                if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    using (System.IO.StreamReader sr = new System.IO.StreamReader(ofd.OpenFile()))
+                    {
+                        //Read the contents of the file into a stream
+                        text = sr.ReadToEnd();
+                    }
+                    Console.WriteLine(text);
+                }
+            }
+            return text;
+        }
+        void saveDlg(string contents, string path = "c:\\", string type = "*.txt")
+        {
+            using (System.Windows.Forms.SaveFileDialog sfd = new System.Windows.Forms.SaveFileDialog())
+            {
+                sfd.InitialDirectory = path;
+                sfd.Filter = "txt files (" + type + ")|" + type + "|All files (*.*)|*.*";
+                sfd.FilterIndex = 2;
+                sfd.RestoreDirectory = true;
+                if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    using (System.IO.StreamWriter sw = new System.IO.StreamWriter(sfd.OpenFile()))
+                    {
+                        //Write contents of file into a stream
+                        sw.Write(contents);
+                    }
+                    Console.WriteLine(sfd.FileName);
+                }
+            }
         }
         /// <summary>
-        /// Writes each object's type, pose, radii and colour to file (mirror links are not kept).
+        /// Replaces the scene with the objects in text, one a line: type, pose matrix, radii, colour.
         /// </summary>
-        void saveScene()
+        public void readScene(string text)
         {
-            MemStream2 ms = new MemStream2();
-            ms.writeInt(datScene.objects.Count);
+            if (text == "") return;
+            datScene.objects.Clear();
+            selObj = overObj = null;
+            foreach (string line in text.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                float[] v = Array.ConvertAll(line.Split(' '), x => float.Parse(x, CultureInfo.InvariantCulture));
+                Matrix4 m = new Matrix4(v[1], v[2], v[3], v[4], v[5], v[6], v[7], v[8], v[9], v[10], v[11], v[12], v[13], v[14], v[15], v[16]);
+                datScene.addObject(new sdfPrimitive((sdfType)v[0], new System3D { mat = m }, new Vector3(v[17], v[18], v[19])), new Vector4(v[20], v[21], v[22], v[23]));
+            }
+        }
+        /// <summary>
+        /// The scene as text for "save": each object's type, pose, radii and colour (mirror links are not kept).
+        /// </summary>
+        public string sceneText()
+        {
+            string text = "";
             foreach (SDFMesh obj in datScene.objects)
             {
-                ms.writeInt((int)obj.sdf.type);
-                ms.writeMat(obj.sdf.sys.mat);
-                ms.writeVec(new Vector4(obj.sdf.radii, 0));
-                ms.writeVec(obj.color);
+                Matrix4 m = obj.sdf.sys.mat;
+                float[] v = { (int)obj.sdf.type, m.M11, m.M12, m.M13, m.M14, m.M21, m.M22, m.M23, m.M24, m.M31, m.M32, m.M33, m.M34, m.M41, m.M42, m.M43, m.M44,
+                    obj.sdf.radii.X, obj.sdf.radii.Y, obj.sdf.radii.Z, obj.color.X, obj.color.Y, obj.color.Z, obj.color.W };
+                text += string.Join(" ", Array.ConvertAll(v, x => x.ToString("R", CultureInfo.InvariantCulture))) + "\n";
             }
-            ms.save(file);
+            return text;
         }
         /// <summary>
         /// Each call handles one of the name, red, green or blue sub-spots, with every channel kept
@@ -660,9 +704,9 @@ namespace OTK3._apps.editor
             {
                 selObj = overObj;
             }
-            if (state.down)
+            if (state.down && tool != "draw")
             {
-                overObj = null; // don't allow hover when dragging
+                overObj = null; // don't allow hover when dragging (the brush paints onto it)
             }
             if (state.kill && selObj != null)
             {

@@ -266,6 +266,9 @@ namespace OTK3._apps.elite
             boxmat = gfxThingieFaces.matId + 1;
             gfxThingieFaces.matId = boxmat;
             gfxThingieFaces.drawBox(new System3D(0, 0, 0), 0.1f, 0.1f, 0.1f, new Vector4(1f, 0.5f, 0f, 1f), 0, 0, 0, -1f);
+
+            // the system's sun: the main light of lightDome (the wharf's light)
+            createCelestial(1, seed, new Vector4(0, 0, 0, 1), new Vector3(1000, 1000, 1000), new Vector3(1, 1, 1), 0, 0, 2, true);
         }
 
         /// <summary>
