@@ -19,9 +19,9 @@ namespace OTK3._apps
 		Vector4 wht = new Vector4(1, 1, 1, 1);
 		Vector4 gry = new Vector4(0.5f, 0.5f, 0.5f, 1);
 
-		HWTexture devTex = new HWTexture(@"C:\Users\Dratafen\Documents\CSharp\_ressources\devtex.png", 4, false);
-		HWTexture t1 = new HWTexture(@"C:\Users\Dratafen\Documents\CSharp\_ressources\tex1.png", 4, false);
-		HWTexture t2 = new HWTexture(@"C:\Users\Dratafen\Documents\CSharp\_ressources\wood1.png", 4, false);
+		HWTexture devTex = new HWTexture(paths.ress + "devtex.png", 4, false);
+		HWTexture t1 = new HWTexture(paths.ress + "tex1.png", 4, false);
+		HWTexture t2 = new HWTexture(paths.ress + "wood1.png", 4, false);
 
 		System3D cam = new System3D(0, 0, -3);
 

@@ -24,7 +24,7 @@ namespace OTK3._apps
         }
         public override void mainloop(Rect viewport, InputData input)
         {
-            view.resize(viewport);
+            
         }
         private void test()
         {
@@ -117,7 +117,6 @@ namespace OTK3._apps
         public override void render(HWRenderer renderer)
         {
             renderer.clearScreen(0.3f);
-            renderer.setViewport(view);
 
             renderer.drawLayer(lines);
             // Drawn before points so the grey quadratic samples end up on top of the red cubic

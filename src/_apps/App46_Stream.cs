@@ -12,7 +12,7 @@ namespace OTK3._apps
 
 		private HWLayer gfxFaces = new HWLayer(FillMode.Faces, BlendFunc.Normal);
 		AssetPack pack = new AssetPack();
-		String path = "wressources/";
+		String path = paths.ress + "wressources/";
 
 		
 
@@ -66,7 +66,7 @@ namespace OTK3._apps
 			pack.add(path + "p2/turmspitze.png");
 			pack.add(path + "p2/turmspitze_an.png");
 
-			pack.end("assets.xpc");
+			pack.end(System.IO.Path.GetTempPath() + "assets.xpc");
 
 			// Lookup uses the same path string the file was added with.
 			var a = pack.tryRead(path + "p1/p1005.png");

@@ -8,7 +8,8 @@ namespace OTK3._apps
 {
 	/// <summary>
 	/// Runs a Workspace as an App: each frame the layout is cleared to the viewport, built by
-	/// layoutUi and processed with the workspace's handle; render draws the workspace, then the GUI.
+	/// layoutUi and processed with the workspace's handle; render draws the GUI, then the workspace over it (its
+	/// canvases and text boxes).
 	/// </summary>
 	class WorkspaceApp : App
 	{
@@ -39,8 +40,8 @@ namespace OTK3._apps
 		public override void render(HWRenderer renderer)
 		{
 			renderer.clearScreen(0.25f);
-			ws.renderTo(renderer);
 			guiRenderer.render(guiView, renderer);
+			ws.renderTo(renderer);
 		}
 	}
 }

@@ -146,8 +146,9 @@ namespace OTK3.ai {
         public void renderImage(HWRenderer renderer) {
             renderer.setViewport(canvas);
             gfxImage.clear();
-            // The quad uses the requested size, not the size of the returned texture.
-            gfxImage.drawTexQuad(sd.txtToImgData.width, sd.txtToImgData.height);
+            // The quad uses the requested size, not the size of the returned texture; the negative
+            // height puts v 0 (the image's top row) at the top of the y-down view.
+            gfxImage.drawTexQuad(sd.txtToImgData.width, -sd.txtToImgData.height);
             gfxImage.shader.setSampler("diffuse", sd.tex);
             renderer.drawLayer(gfxImage);
         }

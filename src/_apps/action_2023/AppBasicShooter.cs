@@ -27,11 +27,11 @@ namespace OTK3._apps.action_2023
         string song = "";
         string switchSong = "";
 
-        string song1 = "ressources/music1.wav";
-        string song2 = "ressources/ambient2.wav";
-        string song3 = "ressources/m2/sz1.wav";
-        string song4 = "ressources/m2/sz2.wav";
-        string song5 = "ressources/m2/sztomb.wav";
+        string song1 = paths.ress + "music1.wav";
+        string song2 = paths.ress + "ambient2.wav";
+        string song3 = paths.ress + "m2/sz1.wav";
+        string song4 = paths.ress + "m2/sz2.wav";
+        string song5 = paths.ress + "m2/sztomb.wav";
 
         string state = "menu";
         string level = "";
@@ -39,7 +39,7 @@ namespace OTK3._apps.action_2023
 
         Layout layout = new Layout(24);
 
-        string path = "ressources/";
+        string path = paths.ress;
 
         public AppBasicShooter()
         {
@@ -359,7 +359,7 @@ namespace OTK3._apps.action_2023
                 if (!playing)
                     window.audio.stopMusic();
                 else
-                    window.audio.playMusic("ressources/loop1.wav");
+                    window.audio.playMusic(paths.ress + "loop1.wav");
             }
             if (input.keyFire == "M")
                 state = "menu";

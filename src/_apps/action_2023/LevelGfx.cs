@@ -156,7 +156,7 @@ namespace OTK3._apps.action_2023 {
         }
 
         public HWTexture loadTeture(string filename) {
-            return new HWTexture("ressources/" + filename, 4);
+            return new HWTexture(paths.ress + filename, 4);
         }
 
         /// <summary>

@@ -196,7 +196,7 @@ namespace OTK3._apps.action_2023
 			Vector3 way = o.targetPos - pos;
 			way.Y = 0;
 			h.velocity.Xz = Vector2.Zero;
-			if (way.Length > 0.8f)
+			if (way.Length > 0.85f)
 			{
 				h.sys.lookAt2(way);
 				h.velocity.Xz = way.Normalized().Xz * (o.state == "hunt" ? 0.05f : 0.015f);

@@ -205,7 +205,6 @@ namespace OTK3._apps.elite
             }
             else
             {
-                renderer.clearScreen(0);
                 if (this.scene.cockpitActive)
                     this.scene.renderTo(renderer);
                 if (this.activeApp != null)

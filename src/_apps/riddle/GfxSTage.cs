@@ -155,9 +155,9 @@ namespace OTK3._apps.riddle
 		public string path;
 		GfxSprite actSprite;
 
-		public GfxStage(string path = @"C:\Users\devuser\Documents\CSharp\_ressources\") {
+		public GfxStage(string path = null) {
 			gfxLines.blend = BlendFunc.Alpha;
-			this.path = path;
+			this.path = path ?? paths.ress;
 		}
 
 		public void update(Rect viewport, InputData input) {

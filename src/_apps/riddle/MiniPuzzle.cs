@@ -37,7 +37,7 @@ namespace OTK3._apps.riddle
 		const float dist = 8;
 		System3D cam = new System3D(0,0,-8);
 		int counter;
-		string path = @"C:\Users\devuser\Documents\CSharp\_ressources\riddle\";
+		string path = paths.ress + "riddle/";
 		Quad actQuad;
 
 		List<Quad> quads = new List<Quad>();
@@ -121,6 +121,7 @@ namespace OTK3._apps.riddle
 			this.layout.divideV("right", "canvas:canvas#|.|bottom--", 0, 0, 0);
 			this.layout.divideH("bottom", "count:label#|reset:button.|solve:button.", 0, 0, 0);
 			this.layout.processSurface(input, handle, true);
+			guiRenderer.draw(layout.spots, true);
 
 			gfxFields.clear();
 			gfxFaces.clear();
@@ -254,6 +255,7 @@ namespace OTK3._apps.riddle
 			gfxMap.shader.setSampler("diffuse", texMap);
 			renderer.drawLayer(gfxMap);
 			renderer.drawLayer(gfxFaces);
+			guiRenderer.render(guiView, renderer);
 		}
 	}
 }

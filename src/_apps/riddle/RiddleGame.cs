@@ -10,7 +10,7 @@ using System.Collections.Generic;
 
 namespace OTK3._apps.riddle {
     class RiddleGame : App {
-        string path = @"C:\Users\Dratafen\Documents\CSharp\_ressources\riddle\";
+        string path = paths.ress + "riddle/";
 
         string currImg = "";
         string nextImg = "";
@@ -47,7 +47,7 @@ namespace OTK3._apps.riddle {
         Tween fade = new Tween();
 
         MiniPuzzle puzzle = new MiniPuzzle();
-        GfxStage stage = new GfxStage(@"C:\Users\Dratafen\Documents\CSharp\_ressources\");
+        GfxStage stage = new GfxStage(paths.ress);
 
         public RiddleGame() {
 
@@ -58,7 +58,7 @@ namespace OTK3._apps.riddle {
             gfxChars.shader = ExampleShaders.getTexShader();
             gfxChars.blend = BlendFunc.Alpha;
             
-            chr = new HWTexture(path + @"char0.png", 4, false);
+            chr = new HWTexture(path + "char0.png", 4, false);
 
             // locations
             addLocation("img0", 0, 0, -27);
@@ -117,8 +117,11 @@ namespace OTK3._apps.riddle {
 
             // interface
             layout.clear(viewport);
-            layout.divideH("", "canvas:canvas", 0, 0, 0);
-            layout.processSurface(input, handle2, true);
+            // the map beside a 1:2 scene (its picture fills the view) and a column with the buttons
+            layout.divideH("", "map:canvas.|stage#", 0, 0, 0);
+            layout.divideH("stage", "scene:canvas.|side.", 0, 0, 0);
+            layout.divideV("side", "ways:button-|exit:button-|.", 0, 0, 0);
+            layout.processSurface(input, handle, true);
             guiRenderer.draw(layout.spots, true);
 
             guiRenderer.draw(puzzle.layout.spots, false);
@@ -356,6 +359,16 @@ namespace OTK3._apps.riddle {
         public override void render(HWRenderer renderer) {
             renderer.clearScreen(new Vector4(0.32f, 0.30f, 0.28f, 1f), true);
             stage.renderTo(renderer);
+            renderer.setViewport(viewScene);
+            gfx.setSampler("diffuse", img);
+            renderer.drawLayer(gfx);
+            renderer.drawLayer(gfxExits);
+            gfxChars.setSampler("diffuse", chr);
+            renderer.drawLayer(gfxChars);
+            renderer.setViewport(viewMap);
+            renderer.drawLayer(gfxWays);
+            renderer.drawLayer(gfxMap);
+            guiRenderer.render(guiView, renderer);
         }
     }
 }

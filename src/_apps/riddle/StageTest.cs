@@ -10,7 +10,7 @@ using System;
 namespace OTK3._apps.riddle {
     class StageTest : App {
 
-        GfxStage stage = new GfxStage(@"C:\Users\Dratafen\Documents\CSharp\_ressources\");
+        GfxStage stage = new GfxStage(paths.ress);
 
         GfxLayer layBg, layChars;
         GfxSprite actSprite, prevSprite;
@@ -24,7 +24,7 @@ namespace OTK3._apps.riddle {
         }
 
         public void build2D() {
-            stage.path += @"riddle\";
+            stage.path += "riddle/";
             layBg = stage.addLayer("map01", false, 1, 1);
             var mapSpr = layBg.addSprite(9, 9);
 
@@ -137,7 +137,7 @@ namespace OTK3._apps.riddle {
 
         // 3d:
         public void build3D() {
-            stage.path += @"riddle\";
+            stage.path += "riddle/";
 
             stage.cam.setTo(0, 1.5f, 0);
             

@@ -17,7 +17,7 @@ namespace OTK3._apps.swamp
 	class App71_Swamp2 : basic.App
 	{
 		//sets resource folder
-		const string path = @"C:\Users\Dratafen\Desktop\zfx\2022_action\assets\";
+		static readonly string path = paths.ress + "assets/";
 
 		//frame data
 		double ti = 0;
@@ -373,6 +373,7 @@ namespace OTK3._apps.swamp
 			if (update)
 			{
 				//update grid world
+				foreach (var l in gWorld.layers) l.updateKeyRegeneration(input.elapsed);
 				gWorld.update(sPos, sDir * 0);
 				//simple proximity tests
 				handleInteraction(input);
@@ -450,6 +451,8 @@ namespace OTK3._apps.swamp
 				}
 
 				ph.update(input.elapsed);
+				// velocity is a displacement per 1/60 s frame: units/s times 3.6, smoothed 90/10
+				kmh = kmh * 0.9f + 0.1f * ph.velocity.Length * 60 * 3.6f;
 
 				// Pins the hull to a fixed height above the water plane, whatever the physics step
 				// did to Y.

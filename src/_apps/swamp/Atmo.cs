@@ -8,7 +8,7 @@ namespace OTK3._apps.swamp {
     /// through one item shader.
     /// </summary>
     internal class Atmo {
-        private const string path = "C:\\Users\\Dratafen\\Desktop\\zfx\\2022_action\\assets\\";
+        private static readonly string path = paths.ress + "assets/";
 
         public Vector4 biomeAtmo;
 

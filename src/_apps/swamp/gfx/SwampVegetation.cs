@@ -343,7 +343,7 @@ namespace OTK3._apps.swamp.gfx
 			// The lift is half the size times t3, raising the base to about the sprite middle.
 			item.sys.mat.Row3.Y = t2 / 2 * t3;
 
-			string type = SwampBase.select(t4, new string[] { "blossom1", "blosom2", "blossom3", "blossom4" });
+			string type = SwampBase.select(t4, new string[] { "blossom1", "blossom2", "blossom3", "blossom4" });
 			SwampBase.drawCross(type, layer.gfx, item.sys, t2 * 2, t2, 1);
 			return true;
 		}
