@@ -11,8 +11,8 @@ namespace OTK3.mesh
 	/// </summary>
 	class GridPlane
 	{
-		public Vector4 color = new Vector4(0.5f, 0.5f, 0.5f, 0.5f);
-		HWLayer gfx = new HWLayer(FillMode.Lines);
+		public Vector4 color = new Vector4(1, 1, 1, 0.5f);
+		HWLayer gfx = new HWLayer(FillMode.Lines, BlendFunc.Alpha);
 		const int n = 50;
 
 		public void renderTo(System3D cam, HWRenderer renderer, System3D place)
