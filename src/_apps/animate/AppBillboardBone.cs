@@ -10,7 +10,7 @@ namespace OTK3._apps.animate
 	class AppBillboardBone : App
 	{
 		HWLayer gfx = new OTK3.basic.HWLayer(OTK3.basic.FillMode.Faces, OTK3.basic.BlendFunc.Alpha);
-		HWTexture tex = new HWTexture(@"C:\Users\Talvovel\Documents\CSharp\_ressources\bones\part01.png");
+		HWTexture tex = new HWTexture(paths.ress + "bones/part01.png");
 		View3D view = new View3D(90, 0.01f, 10000f);
 		FlyCam cam = new FlyCam(0, 0, -30);
 		System3D objSys = new System3D(0, 0f, 0f);

@@ -1,0 +1,165 @@
+using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using OpenTK;
+using OpenTK.Input;
+using OpenTK.Graphics.OpenGL;
+using Xunit;
+using OTK3._apps.action_2023;
+using OTK3._apps.animate;
+using OTK3._main;
+using OTK3.basic;
+using OTK3.layout;
+
+namespace OTK3.Tests
+{
+	/// mondrian maze, maze stub, capsule distance, billboard bones and the Grabräuber app, run through their own code
+	public class AppsE2Tests
+	{
+		static HWWindow w { get { return TestWindow.get(); } }
+
+		static T field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		/// the last drawn frame as r, g, b of each pixel from the top left
+		static int[,,] frame()
+		{
+			int wd = w.ClientSize.Width, h = w.ClientSize.Height;
+			byte[] p = new byte[wd * h * 4];
+			GL.ReadPixels(0, 0, wd, h, PixelFormat.Rgba, PixelType.UnsignedByte, p);
+			var f = new int[wd, h, 3];
+			for (int y = 0; y < h; y++)
+				for (int x = 0; x < wd; x++)
+					for (int c = 0; c < 3; c++) f[x, h - 1 - y, c] = p[(y * wd + x) * 4 + c];
+			return f;
+		}
+
+		/// number of pixels of the last frame that match
+		static int count(Func<int, int, int, bool> match)
+		{
+			var f = frame();
+			int n = 0;
+			for (int x = 0; x < f.GetLength(0); x++)
+				for (int y = 0; y < f.GetLength(1); y++)
+					if (match(f[x, y, 0], f[x, y, 1], f[x, y, 2])) n++;
+			return n;
+		}
+
+		static void key(App app, Key k)
+		{
+			w.input.keyEvent(k, true);
+			w.step(app);
+			w.input.keyEvent(k, false);
+			w.step(app);
+		}
+
+		static void click(App app, float x, float y)
+		{
+			w.input.mouseMove(x, y);
+			w.step(app);
+			w.input.mouseButton(MouseButton.Left, true);
+			w.step(app);
+			w.input.mouseButton(MouseButton.Left, false);
+			w.step(app);
+		}
+
+		[DllImport("libX11")] static extern IntPtr XOpenDisplay(IntPtr name);
+		[DllImport("libX11")] static extern int XSetInputFocus(IntPtr dpy, IntPtr win, int revert, IntPtr time);
+		[DllImport("libX11")] static extern int XCloseDisplay(IntPtr dpy);
+
+		/// gives the window the X input focus (win) or takes it away (0), as a window manager would
+		static void focus(IntPtr win)
+		{
+			IntPtr d = XOpenDisplay(IntPtr.Zero);
+			XSetInputFocus(d, win, 1, IntPtr.Zero);
+			XCloseDisplay(d);
+			for (int i = 0; i < 50 && w.Focused != (win != IntPtr.Zero); i++) { System.Threading.Thread.Sleep(10); w.ProcessEvents(); }
+		}
+
+		/// the mondrian maze is drawn as lit boxes over the grey; G ghosts it (additive, no depth), which changes the picture
+		[Fact]
+		public void maze5DrawsTheMazeAndGhostsItOnG()
+		{
+			var app = new App111_Maze5();
+			TestWindow.frames(app, 2);
+			Assert.True(count((r, g, b) => r != 51 || g != 51 || b != 51) > 10000);
+			var solid = frame();
+			key(app, Key.G);
+			Assert.True(field<bool>(app, "ghosted"));
+			var ghost = frame();
+			int diff = 0;
+			for (int x = 0; x < 640; x++) for (int y = 0; y < 480; y++) if (Math.Abs(ghost[x, y, 0] - solid[x, y, 0]) > 20) diff++;
+			Assert.True(diff > 1000, "" + diff);
+		}
+
+		/// the stub draws its wall bar and the upright rectangle as lines right of and below the centre
+		[Fact]
+		public void maze6DrawsItsTwoRectangles()
+		{
+			TestWindow.frames(new App112_Maze6(), 2);
+			Assert.True(count((r, g, b) => r > 100) > 300);
+			var f = frame();
+			for (int x = 0; x < 640; x++)
+				for (int y = 0; y < 480; y++)
+					if (f[x, y, 0] > 100) Assert.True(x >= 318 && x <= 471 && y >= 229 && y <= 341, x + " " + y);
+		}
+
+		/// the capsule on the mouse shows red while it overlaps the one at the centre, green when moved away
+		[Fact]
+		public void capsuleTurnsRedOnOverlap()
+		{
+			var app = new AppCapsule();
+			w.input.mouseMove(320, 240);
+			TestWindow.frames(app, 2);
+			Assert.True(count((r, g, b) => r > 200 && g < 50) > 300);
+			Assert.Equal(0, count((r, g, b) => g > 200 && r < 50));
+			w.input.mouseMove(639, 479);
+			TestWindow.frames(app, 2);
+			Assert.Equal(0, count((r, g, b) => r > 200 && g < 50));
+			Assert.True(count((r, g, b) => g > 200 && r < 50) > 300);
+		}
+
+		/// the bone quads show the bone texture (ressources/bones/part01.png) at the centre; moving the mouse turns them
+		[Fact]
+		public void billboardBoneShowsItsTextureAndTurnsWithTheMouse()
+		{
+			var app = new AppBillboardBone();
+			w.input.mouseMove(320, 240);
+			TestWindow.frames(app, 2);
+			int[,,] f = frame();
+			Assert.True(f[320, 240, 0] - f[320, 240, 2] > 20, f[320, 240, 0] + " " + f[320, 240, 2]);
+			Matrix4 m = field<System3D>(app, "objSys").mat;
+			w.input.mouseMove(400, 260);
+			TestWindow.frames(app, 2);
+			Assert.NotEqual(m, field<System3D>(app, "objSys").mat);
+		}
+
+		/// Level 1 from the menu starts the game; W walks the player forward, M goes back to the menu
+		[Fact]
+		public void basicShooterLevel1WalkAndMenu()
+		{
+			var app = new AppBasicShooter();
+			focus(w.WindowInfo.Handle);
+			try
+			{
+				w.step(app);
+				Hotspot s;
+				Assert.True(field<Layout>(app, "layout").tryGetSpot("Level 1", out s));
+				click(app, s.rect.X + 20, s.rect.Y + 10);
+				Assert.Equal("game", field<string>(app, "state"));
+				MyShooter game = field<MyShooter>(app, "logics");
+				Vector2 p = game.playerSys.Pos.Xz;
+				w.input.keyEvent(Key.W, true);
+				TestWindow.frames(app, 40);
+				w.input.keyEvent(Key.W, false);
+				Assert.True((game.playerSys.Pos.Xz - p).Length > 1.5f);
+				Assert.StartsWith("life 100%   caskets 0/", game.data);
+				key(app, Key.M);
+				Assert.Equal("menu", field<string>(app, "state"));
+			}
+			finally { focus(IntPtr.Zero); }
+		}
+	}
+}
