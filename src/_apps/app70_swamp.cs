@@ -21,7 +21,7 @@ namespace OTK3._apps
         /// the scene.
         /// </summary>
         Swamp swamp = new Swamp(500,500,5);
-        const string path = "C:\\Users\\Dratafen\\Desktop\\zfx\\2022_action\\assets\\";
+        static readonly string path = paths.ress + "assets/";
         Layout layout = new Layout(24);
         HWLayer gfxMoon = new HWLayer(FillMode.Faces, BlendFunc.Normal);
         HWLayer gfxSky = new HWLayer(FillMode.Faces, BlendFunc.Normal);

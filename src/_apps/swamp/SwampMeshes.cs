@@ -6,7 +6,7 @@ using OTK3.mesh;
 namespace OTK3._apps.swamp {
 	class SwampMeshes : SCad {
 		public SwampMeshes() : base() {
-			var texdir = "C:\\Users\\Dratafen\\Desktop\\zfx\\2022_action\\assets\\";
+			var texdir = paths.ress + "assets/";
 			this.tex = new HWTexture(texdir + "veg01.png",4, false);
 			target.shader = global::OTK3._apps.swamp.gfx.SwampShader.getItemShader();
 			defPart("tree0",125,41,199, 466);

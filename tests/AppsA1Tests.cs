@@ -1,0 +1,119 @@
+using System;
+using System.Reflection;
+using OpenTK;
+using OpenTK.Input;
+using OpenTK.Graphics.OpenGL;
+using Xunit;
+using OTK3._apps;
+using OTK3._apps.swamp;
+using OTK3._main;
+using OTK3.basic;
+using OTK3.layout;
+
+namespace OTK3.Tests
+{
+	/// apps of helper a1 (App01, App03_experimental, App70_swamp), run through their own code
+	public class AppsA1Tests
+	{
+		static HWWindow w { get { return TestWindow.get(); } }
+
+		static T field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		static Rect spot(App app, string name)
+		{
+			Hotspot s;
+			Assert.True(field<Layout>(app, "layout").tryGetSpot(name, out s), name);
+			return s.rect;
+		}
+
+		/// pixel of the last drawn frame at x, y from the top left, as r, g, b in 0..255
+		static int[] pixel(float x, float y)
+		{
+			byte[] p = new byte[4];
+			GL.ReadPixels((int)x, w.ClientSize.Height - 1 - (int)y, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, p);
+			return new int[] { p[0], p[1], p[2] };
+		}
+
+		static void hold(App app, Key k, int n)
+		{
+			w.input.keyEvent(k, true);
+			for (int i = 0; i < n; i++) w.step(app);
+			w.input.keyEvent(k, false);
+			w.step(app);
+		}
+
+		static void click(App app, float x, float y)
+		{
+			w.input.mouseMove(x, y);
+			w.step(app);
+			w.input.mouseButton(MouseButton.Left, true);
+			w.step(app);
+			w.input.mouseButton(MouseButton.Left, false);
+			w.step(app);
+		}
+
+		/// App01: GAME locks the mouse and W walks the camera along the floor of the level, which its lit spawns light
+		[Fact]
+		public void app01GameButtonWalksTheCameraThroughTheLitLevel()
+		{
+			var app = new App01();
+			TestWindow.frames(app, 60);
+			System3D cam = field<System3D>(app, "cam");
+			Vector4 p0 = cam.Pos;
+			Rect g = spot(app, "game");
+			click(app, g.X + g.Width / 2, g.Y + g.Height / 2);
+			Assert.True(app.mouseLock);
+			hold(app, Key.W, 30);
+			Assert.True((cam.Pos - p0).Xz.Length > 0.2f, "walked " + (cam.Pos - p0));
+			Assert.InRange(cam.Pos.Y - p0.Y, -0.05f, 0.05f);
+			Assert.True(field<Buffer<float>>(app, "lights").Count >= 3);
+			app.mouseLock = false;
+			w.step(app);
+		}
+
+		/// App03: turned toward its two point lights, the first frame shows their warm light on the wall; turned away, the fog
+		[Fact]
+		public void app03LightsTheWallNearItsTwoLights()
+		{
+			int cx = w.ClientSize.Width / 2, cy = w.ClientSize.Height / 2;
+			var app = new App03_experimental();
+			System3D cam = field<System3D>(app, "cam");
+			cam.steer(0, 135, 0);
+			// as at the start of a run, no program is bound before the first frame
+			GL.UseProgram(0);
+			w.step(app);
+			int[] lit = pixel(cx, cy);
+			Assert.True(lit[0] > lit[2] + 100, "lit " + string.Join(",", lit));
+			int prog = field<HWLayer>(app, "gfx").shader.handle;
+			int[] n = new int[1];
+			GL.GetUniform(prog, GL.GetUniformLocation(prog, "numLights"), n);
+			Assert.Equal(2, n[0]);
+			cam.steer(0, -45, 0);
+			w.step(app);
+			int[] fog = pixel(cx, cy);
+			Assert.True(fog[2] > fog[0], "unlit " + string.Join(",", fog));
+		}
+
+		/// App70: M on the canvas starts the motor, which drives the boat (and the view) forward and burns gas; textures come from ressources
+		[Fact]
+		public void app70MotorDrivesTheBoatForward()
+		{
+			var app = new App70_swamp();
+			Assert.True(app.texMoon.tw == 8 && app.texClouds.tw == 8, "textures loaded");
+			w.input.mouseMove(320, 240);
+			TestWindow.frames(app, 2);
+			System3D cam = field<Swamp>(app, "swamp").cam;
+			Vector4 p0 = cam.Pos;
+			hold(app, Key.M, 1);
+			Assert.True(field<bool>(app, "motor"));
+			TestWindow.frames(app, 60);
+			Vector3 d = (cam.Pos - p0).Xyz;
+			Assert.True(Vector3.Dot(d, cam.Dir) > 0.1f, "moved " + d);
+			Assert.True(field<float>(app, "kmh") > 1);
+			Assert.True(field<float>(app, "gas") < 1);
+		}
+	}
+}
