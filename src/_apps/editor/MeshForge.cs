@@ -73,7 +73,7 @@ namespace OTK3._apps.editor {
 
         public BrushData() {
             string foliageFile = "foliage05w.png";
-            foliage = new HWTexture(@"C:\Users\Talvovel\Documents\CSharp\_ressources\trees\" + foliageFile, 4, false);
+            foliage = new HWTexture(paths.ress + "trees/" + foliageFile, 4, false);
             ftex.devtex();
             gfxQuads.setSampler("diffuse", foliage);
         }
