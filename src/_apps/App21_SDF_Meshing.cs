@@ -203,7 +203,8 @@ namespace OTK3._apps
                     }
                 }
 
-                if (editor.keyDelete) picks.killID = picks.selID;
+                // In edit mode editor.check has already moved the selection to killID.
+                if (editor.keyDelete && picks.killID == -1) picks.killID = picks.selID;
                 if (picks.killID != -1 && shapes[picks.killID].locked) picks.killID = -1;
                 if (picks.killID != -1) picks.selID = -1;
 

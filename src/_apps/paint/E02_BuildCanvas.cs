@@ -465,7 +465,9 @@ namespace OTK3._apps.paint
                 // edited blind.
                 btnTool = "cam";
             }
-            if (showGrid) grid.renderTo(cam, renderer, gndSys);
+            // The grid lies in its frame's XY plane, so it is turned onto the ground, whose normal
+            // is gndSys's Y axis.
+            if (showGrid) grid.renderTo(cam, renderer, new System3D(gndSys.mat.Row3, 90, 0, 0));
 
             guiRenderer.render(guiView, renderer);
         }

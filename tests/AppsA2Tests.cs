@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using OpenTK;
+using OpenTK.Input;
+using OpenTK.Graphics.OpenGL;
+using Xunit;
+using OTK3._apps;
+using OTK3._apps.paint;
+using OTK3._main;
+using OTK3.basic;
+using OTK3.layout;
+using OTK3.sdf;
+
+namespace OTK3.Tests
+{
+	/// DSketch (sketch and build tabs), SDF meshing, marching tetra and Delaunay3, run through their own code
+	public class AppsA2Tests
+	{
+		static HWWindow w { get { return TestWindow.get(); } }
+
+		static T field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		static Rect spot(object app, string name)
+		{
+			Hotspot s;
+			Assert.True(field<Layout>(app, "layout").tryGetSpot(name, out s), name);
+			return s.rect;
+		}
+
+		/// pixel of the last drawn frame at x, y from the top left, as r, g, b in 0..255
+		static int[] pixel(float x, float y)
+		{
+			byte[] p = new byte[4];
+			GL.ReadPixels((int)x, w.ClientSize.Height - 1 - (int)y, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, p);
+			return new int[] { p[0], p[1], p[2] };
+		}
+
+		/// drags with the left button from (x, y) to (x1, y1) in n frames
+		static void drag(App app, float x, float y, float x1, float y1, int n = 5)
+		{
+			w.input.mouseMove(x, y);
+			w.step(app);
+			w.input.mouseButton(MouseButton.Left, true);
+			for (int i = 1; i <= n; i++) { w.step(app); w.input.mouseMove(x + (x1 - x) * i / n, y + (y1 - y) * i / n); }
+			w.step(app);
+			w.input.mouseButton(MouseButton.Left, false);
+			w.step(app);
+		}
+
+		static void click(App app, Rect r) { drag(app, r.X + r.Width / 2, r.Y + r.Height / 2, r.X + r.Width / 2, r.Y + r.Height / 2, 1); }
+
+		/// the sketch tab paints a dark stroke across the canvas
+		[Fact]
+		public void dsketchPaintsAStrokeOnTheSketchCanvas()
+		{
+			var app = new App07_DSketch();
+			TestWindow.frames(app, 2);
+			click(app, spot(app, "sketch"));
+			Rect c = spot(field<E01_SketchCanvas>(app, "sketcher"), "canvas");
+			float y = c.Y + c.Height / 2;
+			int[] before = pixel(c.X + c.Width / 2, y);
+			drag(app, c.X + c.Width / 4, y, c.X + c.Width * 3 / 4, y, 20);
+			w.step(app);
+			int[] after = pixel(c.X + c.Width / 2, y);
+			Assert.True(after[2] < before[2] - 50);
+		}
+
+		/// the build tab shows the ground grid; its planePoint tool adds a point lifted above the ground where the drag started
+		[Fact]
+		public void dsketchBuildTabPlacesAPointByDrag()
+		{
+			var app = new App07_DSketch();
+			TestWindow.frames(app, 2);
+			click(app, spot(app, "build"));
+			var b = field<E02_BuildCanvas>(app, "builder");
+			click(app, spot(b, "planePoint"));
+			Rect c = spot(b, "canvas");
+			int lit = 0;
+			for (float y = c.Y + c.Height * 0.6f; y < c.Y + c.Height; y++) if (pixel(c.X + c.Width / 3, y)[1] > 100) lit++;
+			Assert.True(lit > 3);
+			drag(app, c.X + c.Width / 2, c.Y + c.Height * 0.8f, c.X + c.Width / 2, c.Y + c.Height * 0.6f);
+			Assert.Single(b.myMesh.pointList);
+			Assert.True(b.myMesh.pointList[0].Y > -5 + 0.5f);
+		}
+
+		/// the photo textures colour the wall; Ctrl+drag moves the picked box on the work plane, Ctrl+Delete removes it
+		[Fact]
+		public void sdfMeshingTexturesMovesAndDeletes()
+		{
+			var app = new App21_SDF_Meshing();
+			bool focus = w.input.focus;
+			w.input.focus = true;
+			TestWindow.frames(app, 2);
+			Assert.Equal(new[] { 128, 152, 176 }, pixel(30, 40));
+			var shapes = field<List<EditorPrimitive>>(app, "shapes");
+			EditorPrimitive box = shapes[3];
+			w.input.keyEvent(Key.ControlLeft, true);
+			w.step(app);
+			drag(app, 300, 380, 250, 380, 10);
+			Assert.InRange(box.sdf.sys.mat.Row3.X, -1f, -0.2f);
+			Assert.Equal(-1.25f, box.sdf.sys.mat.Row3.Y, 3);
+			w.input.keyEvent(Key.Delete, true);
+			w.step(app);
+			w.input.keyEvent(Key.Delete, false);
+			w.input.keyEvent(Key.ControlLeft, false);
+			w.step(app);
+			w.input.focus = focus;
+			Assert.Equal(4, shapes.Count);
+			Assert.DoesNotContain(box, shapes);
+		}
+
+		/// the lit iso-surface fills the centre; a drag turns the model
+		[Fact]
+		public void marchingTetraShowsTheSurfaceAndTurns()
+		{
+			var app = new App42_Marching_Tetra();
+			TestWindow.frames(app, 2);
+			Assert.True(pixel(w.ClientSize.Width / 2, w.ClientSize.Height / 2)[0] > 150);
+			drag(app, 200, 200, 300, 220);
+			Assert.True(field<System3D>(app, "mod").mat.Row0.X < 0.99f);
+		}
+
+		/// white triangles, green Voronoi edges and red points are drawn
+		[Fact]
+		public void delaunay3DrawsTrianglesAndVoronoiEdges()
+		{
+			var app = new App62_Delaunay3();
+			w.step(app);
+			int wd = w.ClientSize.Width, h = w.ClientSize.Height, white = 0, green = 0, red = 0;
+			byte[] px = new byte[wd * h * 4];
+			GL.ReadPixels(0, 0, wd, h, PixelFormat.Rgba, PixelType.UnsignedByte, px);
+			for (int i = 0; i < px.Length; i += 4)
+			{
+				if (px[i] > 200 && px[i + 1] > 200 && px[i + 2] > 200) white++;
+				if (px[i] < 50 && px[i + 1] > 200 && px[i + 2] < 50) green++;
+				if (px[i] > 200 && px[i + 1] < 50 && px[i + 2] < 50) red++;
+			}
+			Assert.True(white > 1000 && green > 1000 && red > 10);
+		}
+	}
+}
