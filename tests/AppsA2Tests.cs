@@ -20,6 +20,9 @@ namespace OTK3.Tests
 	{
 		static HWWindow w { get { return TestWindow.get(); } }
 
+		/// the apps make GL objects in their constructors
+		public AppsA2Tests() { TestWindow.get(); }
+
 		static T field<T>(object o, string name)
 		{
 			return (T)o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
