@@ -634,15 +634,17 @@ namespace OTK3._apps.action_2023
             }
 
             //delete
+            // A lone vertex is its own double, so checkDoubles in triangulate would empty the
+            // block; deleting a vertex of a block with two or fewer removes the whole block.
             if (spot.input.keyFire == "Delete")
             {
-                if (selPoint != -1 && poly.verts.Count >= 2)
+                if (selPoint != -1 && poly.verts.Count > 2)
                 {
                     poly.verts.RemoveAt(selPoint);
                     overPoint = selPoint = -1;
                     overLine = selLine = -1;
                 }
-                else if (selPoint == -1 || poly.verts.Count < 2)
+                else if (selPoint == -1 || poly.verts.Count < 3)
                 {
                     scene.polygons.Remove(poly);
                     Console.WriteLine("remove poly");
