@@ -29,6 +29,14 @@ namespace OTK3.Tests
 			return s.rect;
 		}
 
+		/// pixel of the last drawn frame at x, y from the top left, as r, g, b in 0..255
+		static int[] pixel(float x, float y)
+		{
+			byte[] p = new byte[4];
+			GL.ReadPixels((int)x, w.ClientSize.Height - 1 - (int)y, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, p);
+			return new int[] { p[0], p[1], p[2] };
+		}
+
 		static int indices(HWLayer l) { return l.ibs.Values.Sum(b => b.Count); }
 
 		static void hold(App app, Key k, int n)
@@ -81,6 +89,87 @@ namespace OTK3.Tests
 				hold(app, Key.Delete, 1);
 			}
 			Assert.Single(polys);
+		}
+
+		static Rect spot(App app, string name, string type)
+		{
+			return field<Layout>(app, "layout").spots.Single(s => s.name == name && s.type == type).rect;
+		}
+
+		static void press(App app, Rect r) { click(app, r.X + r.Width / 2, r.Y + r.Height / 2); }
+
+		/// a new mesh gets disks where the add tool clicks on the sketch plane; its quads are drawn
+		[Fact]
+		public void circleEditAddsDisksAndDrawsTheirQuads()
+		{
+			var app = new _apps.action_2023.AppCircleEdit();
+			TestWindow.frames(app, 2);
+			press(app, spot(app, "add", "button"));
+			Rect c = spot(app, "canvas");
+			foreach (var x in new[] { 0.3f, 0.7f })
+			{
+				press(app, spot(app, "add", "tool"));
+				click(app, c.X + c.Width * x, c.Y + c.Height / 2);
+			}
+			var disks = field<_apps.animate.CircleMesh>(app, "editMesh").disks;
+			Assert.Equal(2, disks.Count);
+			Assert.InRange(System.Math.Abs(disks[1].pos.X), 2, 8);
+			Assert.Equal(0, disks[0].pos.X + disks[1].pos.X, 2);
+			Assert.Equal(16 * 6, indices(field<HWLayer>(app, "gfxFaces")));
+		}
+
+		/// the 12 000 static boxes of the hash are drawn; the falling boxes come to rest on the
+		/// ground; a click picks a box along the ray
+		[Fact]
+		public void divGridDrawsTheHashAndTheBoxesLandOnTheGround()
+		{
+			var app = new AppDivGrid();
+			int box = indices(field<HWLayer>(app, "gfxMesh"));
+			Assert.Equal(12000 * box, indices(field<HWLayer>(app, "gfxFaces")));
+			TestWindow.frames(app, 260);
+			var dyn = field<NewPhysEnvironment>(app, "world").dynamics.Keys;
+			Assert.All(dyn, d => Assert.InRange(d.sys.Pos.Y, 0, 10));
+			w.input.mouseMove(w.ClientSize.Width / 2, w.ClientSize.Height / 2);
+			w.input.mouseButton(MouseButton.Left, true);
+			w.step(app);
+			Assert.True(indices(field<HWLayer>(app, "gfxDebug")) > 0);
+			w.input.mouseButton(MouseButton.Left, false);
+			w.step(app);
+		}
+
+		/// walking into an item collects it and removes its outline; inside the non-rigid trigger
+		/// the player stays and keeps touching it
+		[Fact]
+		public void divGrid2CollectsItemsAndReportsTheTrigger()
+		{
+			var app = new AppDivGrid2();
+			w.step(app);
+			var player = field<NewPhysEnvironment>(app, "world").dynamics.Keys.Single();
+			var items = field<Dictionary<sdf.sdfPrimitive, string>>(app, "collectibles");
+			var item = items.Keys.First();
+			int lines = indices(field<HWLayer>(app, "gfxLines"));
+			player.sys.mat.Row3 = item.sys.Pos;
+			TestWindow.frames(app, 2);
+			Assert.Equal(9, items.Count);
+			Assert.True(indices(field<HWLayer>(app, "gfxLines")) < lines);
+			player.sys.mat.Row3 = new Vector4(4, 2, 0, 1);
+			TestWindow.frames(app, 3);
+			Assert.Equal(new Vector4(4, 2, 0, 1), player.sys.Pos);
+			Assert.Contains(field<NewPhysEnvironment>(app, "world").collisions.Values, e => e.keys == "player:trigger" && e.state == CollState.TOUCH);
+		}
+
+		/// the turtle string gives three outlines: a square, a cut corner (GD) and a rectangle below
+		[Fact]
+		public void polyParserDrawsTheThreeOutlines()
+		{
+			var app = new AppPolyParser();
+			w.step(app);
+			float cx = w.ClientSize.Width / 2, cy = w.ClientSize.Height / 2, u = 40;
+			System.Func<float, float, bool> lit = (x, y) => Enumerable.Range(-1, 3).Any(d => pixel(cx + x * u + d, cy + y * u + d)[0] > 200);
+			foreach (var p in new[] { new Vector2(-3, -1), new Vector2(-2, -2), new Vector2(1, -2), new Vector2(3, -1.5f), new Vector2(4, -0.5f), new Vector2(2, 1), new Vector2(2, 3) })
+				Assert.True(lit(p.X, p.Y), p.ToString());
+			Assert.False(lit(3, -2));
+			Assert.False(lit(2, 0.5f));
 		}
 	}
 }

@@ -53,7 +53,7 @@ namespace OTK3._apps.action_2023{
 
             var trigger = new sdfPrimitive(sdfType.BOX, new System3D(4, 2, 0), new Vector3(2, 2, 2));
             trigger.key = "trigger";
-            // Non-rigid so the player can walk into the zone and keep receiving ENTER and STAY
+            // Non-rigid so the player can walk into the zone and keep receiving ENTER and TOUCH
             // events instead of being pushed out.
             trigger.rigid = false;
             trigger.color = new Vector3(0, 0, 1);
