@@ -57,6 +57,13 @@ namespace OTK3.Tests
 			w.step(app);
 		}
 
+		static Rect spot(App app, string name, string type)
+		{
+			return field<Layout>(app, "layout").spots.Single(s => s.name == name && s.type == type).rect;
+		}
+
+		static void press(App app, Rect r) { click(app, r.X + r.Width / 2, r.Y + r.Height / 2); }
+
 		/// holds Ctrl and clicks a triangle (x, y), (x + 50, y), (x, y + 50) in screen pixels
 		static void ctrlTriangle(App app, float x, float y)
 		{
@@ -91,18 +98,11 @@ namespace OTK3.Tests
 			Assert.Single(polys);
 		}
 
-		static Rect spot(App app, string name, string type)
-		{
-			return field<Layout>(app, "layout").spots.Single(s => s.name == name && s.type == type).rect;
-		}
-
-		static void press(App app, Rect r) { click(app, r.X + r.Width / 2, r.Y + r.Height / 2); }
-
 		/// a new mesh gets disks where the add tool clicks on the sketch plane; its quads are drawn
 		[Fact]
 		public void circleEditAddsDisksAndDrawsTheirQuads()
 		{
-			var app = new _apps.action_2023.AppCircleEdit();
+			var app = new AppCircleEdit();
 			TestWindow.frames(app, 2);
 			press(app, spot(app, "add", "button"));
 			Rect c = spot(app, "canvas");
