@@ -1,0 +1,175 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using OpenTK;
+using OpenTK.Input;
+using OpenTK.Graphics.OpenGL;
+using Xunit;
+using OTK3._apps.action_2023;
+using OTK3._main;
+using OTK3.basic;
+using OTK3.layout;
+
+namespace OTK3.Tests
+{
+	/// apps of group E1 (action_2023), run through their own code: scripted input, then what they computed or drew
+	public class AppsE1Tests
+	{
+		static HWWindow w { get { return TestWindow.get(); } }
+
+		static T field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		static Rect spot(App app, string name)
+		{
+			Hotspot s;
+			Assert.True(field<Layout>(app, "layout").tryGetSpot(name, out s), name);
+			return s.rect;
+		}
+
+		/// pixel of the last drawn frame at x, y from the top left, as r, g, b in 0..255
+		static int[] pixel(float x, float y)
+		{
+			byte[] p = new byte[4];
+			GL.ReadPixels((int)x, w.ClientSize.Height - 1 - (int)y, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, p);
+			return new int[] { p[0], p[1], p[2] };
+		}
+
+		static int indices(HWLayer l) { return l.ibs.Values.Sum(b => b.Count); }
+
+		static void hold(App app, Key k, int n)
+		{
+			w.input.keyEvent(k, true);
+			for (int i = 0; i < n; i++) w.step(app);
+			w.input.keyEvent(k, false);
+			w.step(app);
+		}
+
+		static void click(App app, float x, float y)
+		{
+			w.input.mouseMove(x, y);
+			w.step(app);
+			w.input.mouseButton(MouseButton.Left, true);
+			w.step(app);
+			w.input.mouseButton(MouseButton.Left, false);
+			w.step(app);
+		}
+
+		static Rect spot(App app, string name, string type)
+		{
+			return field<Layout>(app, "layout").spots.Single(s => s.name == name && s.type == type).rect;
+		}
+
+		static void press(App app, Rect r) { click(app, r.X + r.Width / 2, r.Y + r.Height / 2); }
+
+		/// holds Ctrl and clicks a triangle (x, y), (x + 50, y), (x, y + 50) in screen pixels
+		static void ctrlTriangle(App app, float x, float y)
+		{
+			w.input.keyEvent(Key.ControlLeft, true);
+			click(app, x, y); click(app, x + 50, y); click(app, x, y + 50);
+			w.input.keyEvent(Key.ControlLeft, false);
+			w.step(app);
+		}
+
+		/// Ctrl+clicks draw a block, shown in 3D; after a vertex click then an empty click Ctrl draws
+		/// a second one; deleting its vertices one by one removes it without a throw
+		[Fact]
+		public void polyBlocksDrawsSelectsAndDeletesBlocks()
+		{
+			var app = new AppPolyBlocks();
+			TestWindow.frames(app, 2);
+			Rect c = spot(app, "canvas");
+			float x = c.X + 20, y = c.Y + 20;
+			var polys = field<PolyBlockScene>(app, "scene").polygons;
+			ctrlTriangle(app, x, y);
+			Assert.Equal(3, polys.Single().verts.Count);
+			Assert.True(indices(field<HWLayer>(app, "gfx3D")) > 0);
+			click(app, x + 50, y);
+			click(app, x + 150, y + 150);
+			ctrlTriangle(app, x + 100, y);
+			Assert.Equal(2, polys.Count);
+			foreach (var d in new[] { 50, 0 })
+			{
+				click(app, x + 100 + d, y + 50 - d);
+				hold(app, Key.Delete, 1);
+			}
+			Assert.Single(polys);
+		}
+
+		/// a new mesh gets disks where the add tool clicks on the sketch plane; its quads are drawn
+		[Fact]
+		public void circleEditAddsDisksAndDrawsTheirQuads()
+		{
+			var app = new AppCircleEdit();
+			TestWindow.frames(app, 2);
+			press(app, spot(app, "add", "button"));
+			Rect c = spot(app, "canvas");
+			foreach (var x in new[] { 0.3f, 0.7f })
+			{
+				press(app, spot(app, "add", "tool"));
+				click(app, c.X + c.Width * x, c.Y + c.Height / 2);
+			}
+			var disks = field<_apps.animate.CircleMesh>(app, "editMesh").disks;
+			Assert.Equal(2, disks.Count);
+			Assert.InRange(System.Math.Abs(disks[1].pos.X), 2, 8);
+			Assert.Equal(0, disks[0].pos.X + disks[1].pos.X, 2);
+			Assert.Equal(16 * 6, indices(field<HWLayer>(app, "gfxFaces")));
+		}
+
+		/// the 12 000 static boxes of the hash are drawn; the falling boxes come to rest on the
+		/// ground; a click picks a box along the ray
+		[Fact]
+		public void divGridDrawsTheHashAndTheBoxesLandOnTheGround()
+		{
+			var app = new AppDivGrid();
+			int box = indices(field<HWLayer>(app, "gfxMesh"));
+			Assert.Equal(12000 * box, indices(field<HWLayer>(app, "gfxFaces")));
+			TestWindow.frames(app, 260);
+			var dyn = field<NewPhysEnvironment>(app, "world").dynamics.Keys;
+			Assert.All(dyn, d => Assert.InRange(d.sys.Pos.Y, 0, 10));
+			w.input.mouseMove(w.ClientSize.Width / 2, w.ClientSize.Height / 2);
+			w.input.mouseButton(MouseButton.Left, true);
+			w.step(app);
+			Assert.True(indices(field<HWLayer>(app, "gfxDebug")) > 0);
+			w.input.mouseButton(MouseButton.Left, false);
+			w.step(app);
+		}
+
+		/// walking into an item collects it and removes its outline; inside the non-rigid trigger
+		/// the player stays and keeps touching it
+		[Fact]
+		public void divGrid2CollectsItemsAndReportsTheTrigger()
+		{
+			var app = new AppDivGrid2();
+			w.step(app);
+			var player = field<NewPhysEnvironment>(app, "world").dynamics.Keys.Single();
+			var items = field<Dictionary<sdf.sdfPrimitive, string>>(app, "collectibles");
+			var item = items.Keys.First();
+			int lines = indices(field<HWLayer>(app, "gfxLines"));
+			player.sys.mat.Row3 = item.sys.Pos;
+			TestWindow.frames(app, 2);
+			Assert.Equal(9, items.Count);
+			Assert.True(indices(field<HWLayer>(app, "gfxLines")) < lines);
+			player.sys.mat.Row3 = new Vector4(4, 2, 0, 1);
+			TestWindow.frames(app, 3);
+			Assert.Equal(new Vector4(4, 2, 0, 1), player.sys.Pos);
+			Assert.Contains(field<NewPhysEnvironment>(app, "world").collisions.Values, e => e.keys == "player:trigger" && e.state == CollState.TOUCH);
+		}
+
+		/// the turtle string gives three outlines: a square, a cut corner (GD) and a rectangle below
+		[Fact]
+		public void polyParserDrawsTheThreeOutlines()
+		{
+			var app = new AppPolyParser();
+			w.step(app);
+			float cx = w.ClientSize.Width / 2, cy = w.ClientSize.Height / 2, u = 40;
+			System.Func<float, float, bool> lit = (x, y) => Enumerable.Range(-1, 3).Any(d => pixel(cx + x * u + d, cy + y * u + d)[0] > 200);
+			foreach (var p in new[] { new Vector2(-3, -1), new Vector2(-2, -2), new Vector2(1, -2), new Vector2(3, -1.5f), new Vector2(4, -0.5f), new Vector2(2, 1), new Vector2(2, 3) })
+				Assert.True(lit(p.X, p.Y), p.ToString());
+			Assert.False(lit(3, -2));
+			Assert.False(lit(2, 0.5f));
+		}
+	}
+}
