@@ -123,7 +123,9 @@ namespace OTK3.Tests
 		{
 			var app = new App42_Marching_Tetra();
 			TestWindow.frames(app, 2);
-			Assert.True(pixel(w.ClientSize.Width / 2, w.ClientSize.Height / 2)[0] > 150);
+			int[] c = pixel(w.ClientSize.Width / 2, w.ClientSize.Height / 2);
+			// the surface, not the 0.3 grey clear colour (the shared cubelight shader keeps uniforms other apps set)
+			Assert.True(Math.Abs(c[0] - 76) + Math.Abs(c[2] - 76) > 40);
 			drag(app, 200, 200, 300, 220);
 			Assert.True(field<System3D>(app, "mod").mat.Row0.X < 0.99f);
 		}

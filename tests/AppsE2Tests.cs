@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using OpenTK;
 using OpenTK.Input;
 using OpenTK.Graphics.OpenGL;
@@ -65,17 +64,12 @@ namespace OTK3.Tests
 			w.step(app);
 		}
 
-		[DllImport("libX11")] static extern IntPtr XOpenDisplay(IntPtr name);
-		[DllImport("libX11")] static extern int XSetInputFocus(IntPtr dpy, IntPtr win, int revert, IntPtr time);
-		[DllImport("libX11")] static extern int XCloseDisplay(IntPtr dpy);
-
-		/// gives the window the X input focus (win) or takes it away (0), as a window manager would
-		static void focus(IntPtr win)
+		/// gives the window input focus or takes it away, as a window manager would (Xvfb has none); no
+		/// ProcessEvents, which must run on the thread that made the window
+		static void focus(bool on)
 		{
-			IntPtr d = XOpenDisplay(IntPtr.Zero);
-			XSetInputFocus(d, win, 1, IntPtr.Zero);
-			XCloseDisplay(d);
-			for (int i = 0; i < 50 && w.Focused != (win != IntPtr.Zero); i++) { System.Threading.Thread.Sleep(10); w.ProcessEvents(); }
+			object impl = typeof(NativeWindow).GetField("implementation", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w);
+			impl.GetType().GetField("has_focus", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(impl, on);
 		}
 
 		/// the mondrian maze is drawn as lit boxes over the grey; G ghosts it (additive, no depth), which changes the picture
@@ -141,7 +135,7 @@ namespace OTK3.Tests
 		public void basicShooterLevel1WalkAndMenu()
 		{
 			var app = new AppBasicShooter();
-			focus(w.WindowInfo.Handle);
+			focus(true);
 			try
 			{
 				w.step(app);
@@ -159,7 +153,7 @@ namespace OTK3.Tests
 				key(app, Key.M);
 				Assert.Equal("menu", field<string>(app, "state"));
 			}
-			finally { focus(IntPtr.Zero); }
+			finally { focus(false); w.audio.stopMusic(); }
 		}
 	}
 }
