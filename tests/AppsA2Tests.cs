@@ -10,6 +10,7 @@ using OTK3._apps;
 using OTK3._apps.paint;
 using OTK3._main;
 using OTK3.basic;
+using OTK3.shader;
 using OTK3.layout;
 using OTK3.sdf;
 
@@ -121,10 +122,14 @@ namespace OTK3.Tests
 		[Fact]
 		public void marchingTetraShowsTheSurfaceAndTurns()
 		{
+			// the shared cubelight program as in a new process: App42 sets none of its uniforms, other apps did
+			HWShader sh = ExampleShaders.getCubelightShader();
+			foreach (string u in new[] { "lt", "rt", "tp", "bt", "fd", "bk", "values", "mainLightDir", "mainLightCol" }) sh.setVector(u, Vector4.Zero);
 			var app = new App42_Marching_Tetra();
 			TestWindow.frames(app, 2);
+			sh.uniforms.Clear();
 			int[] c = pixel(w.ClientSize.Width / 2, w.ClientSize.Height / 2);
-			// the surface, not the 0.3 grey clear colour (the shared cubelight shader keeps uniforms other apps set)
+			// the surface, not the 0.3 grey clear colour
 			Assert.True(Math.Abs(c[0] - 76) + Math.Abs(c[2] - 76) > 40);
 			drag(app, 200, 200, 300, 220);
 			Assert.True(field<System3D>(app, "mod").mat.Row0.X < 0.99f);
