@@ -80,6 +80,19 @@ namespace OTK3.Tests
 			Assert.Equal(0.4f, t, 3);
 		}
 
+		/// a QDS file's quads are read and fitted to the box -1..3 of radii 1 (its min at -0.5, max at 1.5, times 2)
+		[Fact]
+		public void qdsQuadsAreReadAndFittedToTheirBox()
+		{
+			TestWindow.get();
+			HWLayer l = new HWLayer(OTK3.basic.FillMode.Faces);
+			new QDSMesh(paths.ress + "bones/egypt/vase1.qds").drawTo(l, new System3D(), Vector3.One);
+			var x = Enumerable.Range(0, l.vertices.Count / HWLayer.stride).Select(i => l.vertices[i * HWLayer.stride]).ToList();
+			Assert.True(x.Count >= 4 && x.Count % 4 == 0);
+			Assert.Equal(-1, x.Min(), 3);
+			Assert.Equal(3, x.Max(), 3);
+		}
+
 		[Fact]
 		public void objNumbersReadWithADotOnAnyCulture()
 		{
