@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using OpenTK;
 using OpenTK.Input;
 using OpenTK.Graphics.OpenGL;
@@ -9,6 +8,7 @@ using OTK3._apps.swamp;
 using OTK3._main;
 using OTK3.basic;
 using OTK3.layout;
+using static OTK3.Tests.TestWindow;
 
 namespace OTK3.Tests
 {
@@ -16,44 +16,6 @@ namespace OTK3.Tests
 	public class AppsA1Tests
 	{
 		static HWWindow w { get { return TestWindow.get(); } }
-
-		static T field<T>(object o, string name)
-		{
-			return (T)o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
-		static Rect spot(App app, string name)
-		{
-			Hotspot s;
-			Assert.True(field<Layout>(app, "layout").tryGetSpot(name, out s), name);
-			return s.rect;
-		}
-
-		/// pixel of the last drawn frame at x, y from the top left, as r, g, b in 0..255
-		static int[] pixel(float x, float y)
-		{
-			byte[] p = new byte[4];
-			GL.ReadPixels((int)x, w.ClientSize.Height - 1 - (int)y, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, p);
-			return new int[] { p[0], p[1], p[2] };
-		}
-
-		static void hold(App app, Key k, int n)
-		{
-			w.input.keyEvent(k, true);
-			for (int i = 0; i < n; i++) w.step(app);
-			w.input.keyEvent(k, false);
-			w.step(app);
-		}
-
-		static void click(App app, float x, float y)
-		{
-			w.input.mouseMove(x, y);
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, true);
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, false);
-			w.step(app);
-		}
 
 		/// App01: GAME locks the mouse and W walks the camera along the floor of the level, which its lit spawns light
 		[Fact]

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using OpenTK;
 using OpenTK.Input;
 using OpenTK.Graphics.OpenGL;
@@ -13,6 +12,7 @@ using OTK3.basic;
 using OTK3.shader;
 using OTK3.layout;
 using OTK3.sdf;
+using static OTK3.Tests.TestWindow;
 
 namespace OTK3.Tests
 {
@@ -23,40 +23,6 @@ namespace OTK3.Tests
 
 		/// the apps make GL objects in their constructors
 		public AppsA2Tests() { TestWindow.get(); }
-
-		static T field<T>(object o, string name)
-		{
-			return (T)o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
-		static Rect spot(object app, string name)
-		{
-			Hotspot s;
-			Assert.True(field<Layout>(app, "layout").tryGetSpot(name, out s), name);
-			return s.rect;
-		}
-
-		/// pixel of the last drawn frame at x, y from the top left, as r, g, b in 0..255
-		static int[] pixel(float x, float y)
-		{
-			byte[] p = new byte[4];
-			GL.ReadPixels((int)x, w.ClientSize.Height - 1 - (int)y, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, p);
-			return new int[] { p[0], p[1], p[2] };
-		}
-
-		/// drags with the left button from (x, y) to (x1, y1) in n frames
-		static void drag(App app, float x, float y, float x1, float y1, int n = 5)
-		{
-			w.input.mouseMove(x, y);
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, true);
-			for (int i = 1; i <= n; i++) { w.step(app); w.input.mouseMove(x + (x1 - x) * i / n, y + (y1 - y) * i / n); }
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, false);
-			w.step(app);
-		}
-
-		static void click(App app, Rect r) { drag(app, r.X + r.Width / 2, r.Y + r.Height / 2, r.X + r.Width / 2, r.Y + r.Height / 2, 1); }
 
 		/// the sketch tab paints a dark stroke across the canvas
 		[Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using OpenTK;
 using OpenTK.Input;
 using OpenTK.Graphics.OpenGL;
@@ -13,6 +12,7 @@ using OTK3._main;
 using OTK3.basic;
 using OTK3.layout;
 using OTK3.sdf;
+using static OTK3.Tests.TestWindow;
 
 namespace OTK3.Tests
 {
@@ -20,11 +20,6 @@ namespace OTK3.Tests
 	public class AppsBTests
 	{
 		static HWWindow w { get { return TestWindow.get(); } }
-
-		static T field<T>(object o, string name)
-		{
-			return (T)o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
 
 		/// renders one frame of the app without swapping, so its pixels can be read
 		static void draw(App app)
@@ -48,17 +43,6 @@ namespace OTK3.Tests
 			Hotspot s;
 			Assert.True(layout.tryGetSpot(name, out s), name);
 			return s.rect;
-		}
-
-		/// presses and releases the left button at the centre of r, a frame each
-		static void click(App app, Rect r)
-		{
-			w.input.mouseMove(r.X + r.Width / 2, r.Y + r.Height / 2);
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, true);
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, false);
-			w.step(app);
 		}
 
 		static string[] console(Action a)

@@ -13,6 +13,7 @@ using OTK3.basic;
 using OTK3.layout;
 using OTK3.mesh;
 using OTK3.move;
+using static OTK3.Tests.TestWindow;
 
 namespace OTK3.Tests
 {
@@ -20,51 +21,6 @@ namespace OTK3.Tests
 	public class AppsCTests
 	{
 		static HWWindow w { get { return TestWindow.get(); } }
-
-		static T field<T>(object o, string name)
-		{
-			return (T)o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
-		static Rect spot(App app, string name)
-		{
-			Hotspot s;
-			Assert.True(field<Layout>(app, "layout").tryGetSpot(name, out s), name);
-			return s.rect;
-		}
-
-		/// presses and releases the left button at x, y, a frame each
-		static void click(App app, float x, float y)
-		{
-			w.input.mouseMove(x, y);
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, true);
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, false);
-			w.step(app);
-		}
-
-		static void click(App app, Rect r) { click(app, r.X + r.Width / 2, r.Y + r.Height / 2); }
-
-		/// holds the key for n frames
-		static void hold(App app, Key k, int n)
-		{
-			w.input.keyEvent(k, true);
-			for (int i = 0; i < n; i++) w.step(app);
-			w.input.keyEvent(k, false);
-		}
-
-		/// drags with the left button from (x, y) by (dx, dy) in n frames
-		static void drag(App app, float x, float y, float dx, float dy, int n = 5)
-		{
-			w.input.mouseMove(x, y);
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, true);
-			for (int i = 1; i <= n; i++) { w.step(app); w.input.mouseMove(x + dx * i / n, y + dy * i / n); }
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, false);
-			w.step(app);
-		}
 
 		/// a click on the canvas adds a site where it lands; the sites' cells are drawn with the texture
 		[Fact]
@@ -172,13 +128,13 @@ namespace OTK3.Tests
 			Vector4 pos = mdl.Pos;
 			Vector3 up = mdl.Up, right = mdl.Right;
 			w.input.keyEvent(Key.ControlLeft, true);
-			drag(app, x + 40, y - 40, 0, 80);
+			drag(app, x + 40, y - 40, x + 40, y + 40);
 			w.input.keyEvent(Key.ControlLeft, false);
 			Assert.Equal(pos, mdl.Pos);
 			Assert.True(Vector3.Dot(up, mdl.Up) < 0.9f);
 			Assert.Equal(1, Vector3.Dot(right, mdl.Right), 3);
 			w.input.keyEvent(Key.ShiftLeft, true);
-			drag(app, x, y, 60, 0);
+			drag(app, x, y, x + 60, y);
 			w.input.keyEvent(Key.ShiftLeft, false);
 			Assert.NotEqual(pos.X, mdl.Pos.X, 2);
 			Assert.Equal(pos.Y, mdl.Pos.Y, 3);
@@ -200,7 +156,7 @@ namespace OTK3.Tests
 			Vector4 at = view.spaceCoords(new Vector4(100, 100, 1, 1));
 			Assert.Equal(at.X, skel.joints[2].sys.Pos.X, 2);
 			Assert.Equal(at.Y, skel.joints[2].sys.Pos.Y, 2);
-			drag(app, 100, 100, 50, 40);
+			drag(app, 100, 100, 150, 140);
 			at = view.spaceCoords(new Vector4(150, 140, 1, 1));
 			Assert.Equal(at.X, skel.joints[2].sys.Pos.X, 2);
 			Assert.Equal(at.Y, skel.joints[2].sys.Pos.Y, 2);

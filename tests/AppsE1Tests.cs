@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using OpenTK;
 using OpenTK.Input;
 using OpenTK.Graphics.OpenGL;
@@ -9,6 +8,7 @@ using OTK3._apps.action_2023;
 using OTK3._main;
 using OTK3.basic;
 using OTK3.layout;
+using static OTK3.Tests.TestWindow;
 
 namespace OTK3.Tests
 {
@@ -17,52 +17,11 @@ namespace OTK3.Tests
 	{
 		static HWWindow w { get { return TestWindow.get(); } }
 
-		static T field<T>(object o, string name)
-		{
-			return (T)o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
-		static Rect spot(App app, string name)
-		{
-			Hotspot s;
-			Assert.True(field<Layout>(app, "layout").tryGetSpot(name, out s), name);
-			return s.rect;
-		}
-
-		/// pixel of the last drawn frame at x, y from the top left, as r, g, b in 0..255
-		static int[] pixel(float x, float y)
-		{
-			byte[] p = new byte[4];
-			GL.ReadPixels((int)x, w.ClientSize.Height - 1 - (int)y, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, p);
-			return new int[] { p[0], p[1], p[2] };
-		}
-
-		static int indices(HWLayer l) { return l.ibs.Values.Sum(b => b.Count); }
-
-		static void hold(App app, Key k, int n)
-		{
-			w.input.keyEvent(k, true);
-			for (int i = 0; i < n; i++) w.step(app);
-			w.input.keyEvent(k, false);
-			w.step(app);
-		}
-
-		static void click(App app, float x, float y)
-		{
-			w.input.mouseMove(x, y);
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, true);
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, false);
-			w.step(app);
-		}
-
+		/// the rect of the spot of that name and type; it hides TestWindow.spot, so that one is called by its full name here
 		static Rect spot(App app, string name, string type)
 		{
 			return field<Layout>(app, "layout").spots.Single(s => s.name == name && s.type == type).rect;
 		}
-
-		static void press(App app, Rect r) { click(app, r.X + r.Width / 2, r.Y + r.Height / 2); }
 
 		/// holds Ctrl and clicks a triangle (x, y), (x + 50, y), (x, y + 50) in screen pixels
 		static void ctrlTriangle(App app, float x, float y)
@@ -80,7 +39,7 @@ namespace OTK3.Tests
 		{
 			var app = new AppPolyBlocks();
 			TestWindow.frames(app, 2);
-			Rect c = spot(app, "canvas");
+			Rect c = TestWindow.spot(app, "canvas");
 			float x = c.X + 20, y = c.Y + 20;
 			var polys = field<PolyBlockScene>(app, "scene").polygons;
 			ctrlTriangle(app, x, y);
@@ -104,11 +63,11 @@ namespace OTK3.Tests
 		{
 			var app = new AppCircleEdit();
 			TestWindow.frames(app, 2);
-			press(app, spot(app, "add", "button"));
-			Rect c = spot(app, "canvas");
+			click(app, spot(app, "add", "button"));
+			Rect c = TestWindow.spot(app, "canvas");
 			foreach (var x in new[] { 0.3f, 0.7f })
 			{
-				press(app, spot(app, "add", "tool"));
+				click(app, spot(app, "add", "tool"));
 				click(app, c.X + c.Width * x, c.Y + c.Height / 2);
 			}
 			var disks = field<_apps.animate.CircleMesh>(app, "editMesh").disks;

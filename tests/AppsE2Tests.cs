@@ -9,6 +9,7 @@ using OTK3._apps.animate;
 using OTK3._main;
 using OTK3.basic;
 using OTK3.layout;
+using static OTK3.Tests.TestWindow;
 
 namespace OTK3.Tests
 {
@@ -16,11 +17,6 @@ namespace OTK3.Tests
 	public class AppsE2Tests
 	{
 		static HWWindow w { get { return TestWindow.get(); } }
-
-		static T field<T>(object o, string name)
-		{
-			return (T)o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
 
 		/// the last drawn frame as r, g, b of each pixel from the top left
 		static int[,,] frame()
@@ -51,16 +47,6 @@ namespace OTK3.Tests
 			w.input.keyEvent(k, true);
 			w.step(app);
 			w.input.keyEvent(k, false);
-			w.step(app);
-		}
-
-		static void click(App app, float x, float y)
-		{
-			w.input.mouseMove(x, y);
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, true);
-			w.step(app);
-			w.input.mouseButton(MouseButton.Left, false);
 			w.step(app);
 		}
 

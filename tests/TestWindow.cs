@@ -1,5 +1,11 @@
+using System.Linq;
+using System.Reflection;
+using OpenTK.Input;
+using OpenTK.Graphics.OpenGL;
+using Xunit;
 using OTK3._main;
 using OTK3.basic;
+using OTK3.layout;
 
 namespace OTK3.Tests
 {
@@ -28,5 +34,68 @@ namespace OTK3.Tests
 			HWWindow w = get();
 			for (int i = 0; i < n; i++) w.step(app);
 		}
+
+		/// a field of o by name, public or not
+		public static T field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		/// the rect of the hotspot name in the app's layout
+		public static Rect spot(App app, string name)
+		{
+			Hotspot s;
+			Assert.True(field<Layout>(app, "layout").tryGetSpot(name, out s), name);
+			return s.rect;
+		}
+
+		/// pixel of the last drawn frame at x, y from the top left, as r, g, b in 0..255
+		public static int[] pixel(float x, float y)
+		{
+			byte[] p = new byte[4];
+			GL.ReadPixels((int)x, get().ClientSize.Height - 1 - (int)y, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, p);
+			return new int[] { p[0], p[1], p[2] };
+		}
+
+		/// number of indices in the layer's index buffers
+		public static int indices(HWLayer l) { return l.ibs.Values.Sum(b => b.Count); }
+
+		/// holds the key for n frames, then releases it and steps one more frame
+		public static void hold(App app, Key k, int n)
+		{
+			HWWindow w = get();
+			w.input.keyEvent(k, true);
+			for (int i = 0; i < n; i++) w.step(app);
+			w.input.keyEvent(k, false);
+			w.step(app);
+		}
+
+		/// drags with the left button from (x, y) to (x1, y1) in n frames
+		public static void drag(App app, float x, float y, float x1, float y1, int n = 5)
+		{
+			HWWindow w = get();
+			w.input.mouseMove(x, y);
+			w.step(app);
+			w.input.mouseButton(MouseButton.Left, true);
+			for (int i = 1; i <= n; i++) { w.step(app); w.input.mouseMove(x + (x1 - x) * i / n, y + (y1 - y) * i / n); }
+			w.step(app);
+			w.input.mouseButton(MouseButton.Left, false);
+			w.step(app);
+		}
+
+		/// presses and releases the left button at x, y, a frame each
+		public static void click(App app, float x, float y)
+		{
+			HWWindow w = get();
+			w.input.mouseMove(x, y);
+			w.step(app);
+			w.input.mouseButton(MouseButton.Left, true);
+			w.step(app);
+			w.input.mouseButton(MouseButton.Left, false);
+			w.step(app);
+		}
+
+		/// clicks the centre of r
+		public static void click(App app, Rect r) { click(app, r.X + r.Width / 2, r.Y + r.Height / 2); }
 	}
 }
