@@ -30,7 +30,7 @@ namespace OTK3.basic {
 			Console.WriteLine("save grab");
 			// Pixels must be copied back into the texture bitmap before saving.
 			buffer.readBackToTexture();
-			string filename = "C:\\Users\\user\\Desktop\\test\\grab.png";
+			string filename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "grab.png");
 			if(buffer.tex.bitmap!=null){
 				// The bitmap is flipped for the file and flipped back afterwards, so the in-memory
 				// texture keeps its original orientation.
