@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using OpenTK;
 using OpenTK.Input;
-using OpenTK.Graphics.OpenGL;
 using Xunit;
 using OTK3._apps;
 using OTK3._apps.paint;
@@ -107,15 +106,9 @@ namespace OTK3.Tests
 		{
 			var app = new App62_Delaunay3();
 			w.step(app);
-			int wd = w.ClientSize.Width, h = w.ClientSize.Height, white = 0, green = 0, red = 0;
-			byte[] px = new byte[wd * h * 4];
-			GL.ReadPixels(0, 0, wd, h, PixelFormat.Rgba, PixelType.UnsignedByte, px);
-			for (int i = 0; i < px.Length; i += 4)
-			{
-				if (px[i] > 200 && px[i + 1] > 200 && px[i + 2] > 200) white++;
-				if (px[i] < 50 && px[i + 1] > 200 && px[i + 2] < 50) green++;
-				if (px[i] > 200 && px[i + 1] < 50 && px[i + 2] < 50) red++;
-			}
+			int white = count((r, g, b) => r > 200 && g > 200 && b > 200);
+			int green = count((r, g, b) => r < 50 && g > 200 && b < 50);
+			int red = count((r, g, b) => r > 200 && g < 50 && b < 50);
 			Assert.True(white > 1000 && green > 1000 && red > 10);
 		}
 	}

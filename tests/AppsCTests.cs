@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using OpenTK;
 using OpenTK.Input;
-using OpenTK.Graphics.OpenGL;
 using Xunit;
 using OTK3._apps;
 using OTK3._main;
@@ -238,10 +237,8 @@ namespace OTK3.Tests
 			var app = new App46_Stream();
 			w.renderer.startFrame(new Rect(0, 0, w.ClientSize.Width, w.ClientSize.Height));
 			app.render(w.renderer);
-			byte[] p = new byte[4];
-			GL.ReadPixels(w.ClientSize.Width / 2, w.ClientSize.Height / 2, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, p);
 			// p1/p1005.png is a blank of rgb(64, 128, 192)
-			Assert.Equal(new byte[] { 64, 128, 192 }, p.Take(3).ToArray());
+			Assert.Equal(new[] { 64, 128, 192 }, pixel(w.ClientSize.Width / 2, w.ClientSize.Height - 1 - w.ClientSize.Height / 2));
 		}
 	}
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using OpenTK;
 using OpenTK.Input;
-using OpenTK.Graphics.OpenGL;
 using Xunit;
 using OTK3._apps;
 using OTK3._apps.clicker;
@@ -32,10 +31,10 @@ namespace OTK3.Tests
 		{
 			var app = new App51_DoubleContour();
 			TestWindow.frames(app, 2);
-			int h = w.ClientSize.Height, wd = w.ClientSize.Width, lit = 0;
-			byte[] px = new byte[wd * h * 4];
-			GL.ReadPixels(0, 0, wd, h, PixelFormat.Rgba, PixelType.UnsignedByte, px);
-			for (int i = 0; i < px.Length; i += 4) if (px[i] == 255 && px[i + 1] == 255) { lit++; Assert.True(i / 4 / wd < h / 2); }
+			var f = frame();
+			int h = f.GetLength(1), lit = 0;
+			for (int x = 0; x < f.GetLength(0); x++)
+				for (int y = 0; y < h; y++) if (f[x, y, 0] == 255 && f[x, y, 1] == 255) { lit++; Assert.True(y >= h - h / 2); }
 			Assert.Equal(20, indices(field<HWLayer>(app, "gfxPoints")));
 			Assert.InRange(lit, 10, 80);
 		}

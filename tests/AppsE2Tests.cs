@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using OpenTK;
 using OpenTK.Input;
-using OpenTK.Graphics.OpenGL;
 using Xunit;
 using OTK3._apps.action_2023;
 using OTK3._apps.animate;
@@ -17,30 +16,6 @@ namespace OTK3.Tests
 	public class AppsE2Tests
 	{
 		static HWWindow w { get { return TestWindow.get(); } }
-
-		/// the last drawn frame as r, g, b of each pixel from the top left
-		static int[,,] frame()
-		{
-			int wd = w.ClientSize.Width, h = w.ClientSize.Height;
-			byte[] p = new byte[wd * h * 4];
-			GL.ReadPixels(0, 0, wd, h, PixelFormat.Rgba, PixelType.UnsignedByte, p);
-			var f = new int[wd, h, 3];
-			for (int y = 0; y < h; y++)
-				for (int x = 0; x < wd; x++)
-					for (int c = 0; c < 3; c++) f[x, h - 1 - y, c] = p[(y * wd + x) * 4 + c];
-			return f;
-		}
-
-		/// number of pixels of the last frame that match
-		static int count(Func<int, int, int, bool> match)
-		{
-			var f = frame();
-			int n = 0;
-			for (int x = 0; x < f.GetLength(0); x++)
-				for (int y = 0; y < f.GetLength(1); y++)
-					if (match(f[x, y, 0], f[x, y, 1], f[x, y, 2])) n++;
-			return n;
-		}
 
 		static void key(App app, Key k)
 		{

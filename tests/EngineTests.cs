@@ -5,6 +5,7 @@ using OpenTK.Graphics.OpenGL;
 using Xunit;
 using OTK3._main;
 using OTK3.basic;
+using static OTK3.Tests.TestWindow;
 
 namespace OTK3.Tests
 {
@@ -22,14 +23,6 @@ namespace OTK3.Tests
 				clicked |= input.mClick;
 				mpos = input.mpos;
 			}
-		}
-
-		/// pixel of the window at x, y counted from the top left, as r, g, b in 0..255
-		static int[] pixel(int x, int y)
-		{
-			byte[] p = new byte[4];
-			GL.ReadPixels(x, TestWindow.get().ClientSize.Height - 1 - y, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, p);
-			return new int[] { p[0], p[1], p[2] };
 		}
 
 		static HWRenderer pixelFrame()

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Reflection;
 using OpenTK.Input;
@@ -59,6 +60,31 @@ namespace OTK3.Tests
 
 		/// number of indices in the layer's index buffers
 		public static int indices(HWLayer l) { return l.ibs.Values.Sum(b => b.Count); }
+
+		/// the last drawn frame as r, g, b of each pixel from the top left
+		public static int[,,] frame()
+		{
+			HWWindow w = get();
+			int wd = w.ClientSize.Width, h = w.ClientSize.Height;
+			byte[] p = new byte[wd * h * 4];
+			GL.ReadPixels(0, 0, wd, h, PixelFormat.Rgba, PixelType.UnsignedByte, p);
+			var f = new int[wd, h, 3];
+			for (int y = 0; y < h; y++)
+				for (int x = 0; x < wd; x++)
+					for (int c = 0; c < 3; c++) f[x, h - 1 - y, c] = p[(y * wd + x) * 4 + c];
+			return f;
+		}
+
+		/// number of pixels of the last frame that match
+		public static int count(Func<int, int, int, bool> match)
+		{
+			var f = frame();
+			int n = 0;
+			for (int x = 0; x < f.GetLength(0); x++)
+				for (int y = 0; y < f.GetLength(1); y++)
+					if (match(f[x, y, 0], f[x, y, 1], f[x, y, 2])) n++;
+			return n;
+		}
 
 		/// holds the key for n frames, then releases it and steps one more frame
 		public static void hold(App app, Key k, int n)
