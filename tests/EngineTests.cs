@@ -14,12 +14,13 @@ namespace OTK3.Tests
 	{
 		class Recorder : App
 		{
-			public string keys = "";
+			public string keys = "", deletes = "";
 			public bool clicked;
 			public Vector4 mpos;
 			public override void mainloop(Rect viewport, InputData input)
 			{
 				keys += input.keyFire + input.key;
+				deletes += input.keys[Key.Delete] ? 1 : 0;
 				clicked |= input.mClick;
 				mpos = input.mpos;
 			}
@@ -58,6 +59,21 @@ namespace OTK3.Tests
 			Assert.True(app.clicked);
 			Assert.Equal(new Vector4(30, 40, 0, 0), app.mpos);
 			Assert.False(w.input.mClick || w.input.mDown);
+		}
+
+		[Fact]
+		public void charsAndTapsOfOneFrameAllComeOut()
+		{
+			HWWindow w = TestWindow.get();
+			Recorder app = new Recorder();
+			foreach (char c in "tube") w.input.keyChar(c);
+			w.input.keyEvent(Key.BackSpace, true);
+			w.input.keyEvent(Key.BackSpace, false);
+			w.input.keyEvent(Key.Delete, true);
+			w.input.keyEvent(Key.Delete, false);
+			for (int i = 0; i < 6; i++) w.step(app);
+			Assert.Equal("Deletetube" + (char)10 + "\0", app.keys);
+			Assert.Equal("100000", app.deletes);
 		}
 
 		[Fact]

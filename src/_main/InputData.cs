@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using OpenTK;
 using OpenTK.Input;
 
@@ -32,13 +33,17 @@ namespace OTK3._main
 		public int mNumClicks;
 
 		public KeyMap keys = new KeyMap();
-		/// character typed this frame; BackSpace gives (char)10
+		/// character typed this frame, one a frame in the order typed; BackSpace gives (char)10
 		public char key;
 		/// Key.ToString() of the key pressed this frame, else ""
 		public string keyFire = "";
 
 		double lastPress = -1;
 		bool upLater;
+		/// characters typed after key, handed on one a frame
+		Queue<char> typed = new Queue<char>();
+		/// keys pressed since the last endFrame, and those of them released since: held to the frame's end
+		KeyMap pressed = new KeyMap(), keysUpLater = new KeyMap();
 		float lastW, lastH;
 
 		public bool keyDown(Key k) { return keys[k]; }
@@ -54,13 +59,21 @@ namespace OTK3._main
 
 		public void keyEvent(Key k, bool down)
 		{
-			keys[k] = down;
+			if (down) { keys[k] = pressed[k] = true; keysUpLater[k] = false; }
+			else if (pressed[k]) keysUpLater[k] = true; // released in the frame of its press: held to the frame's end
+			else keys[k] = false;
 			if (!down) return;
 			keyFire = k.ToString();
-			if (k == Key.BackSpace) key = (char)10;
+			if (k == Key.BackSpace) type((char)10);
 		}
 
-		public void keyChar(char c) { if (c >= ' ') key = c; }
+		public void keyChar(char c) { if (c >= ' ') type(c); }
+
+		void type(char c)
+		{
+			if (key == '\0') key = c;
+			else typed.Enqueue(c);
+		}
 
 		public void mouseMove(float x, float y)
 		{
@@ -109,8 +122,12 @@ namespace OTK3._main
 			mClick = mRightClick = moving = false;
 			mSpeed = mSpeed2 = Vector2.Zero;
 			mWheel = 0;
-			key = '\0';
+			key = typed.Count > 0 ? typed.Dequeue() : '\0';
 			keyFire = "";
+			for (int i = 0; i < keys.down.Length; i++)
+				if (keysUpLater.down[i]) keys.down[i] = false;
+			Array.Clear(pressed.down, 0, pressed.down.Length);
+			Array.Clear(keysUpLater.down, 0, keysUpLater.down.Length);
 			if (time - lastPress > 0.5) mNumClicks = 0;
 		}
 	}
