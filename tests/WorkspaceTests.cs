@@ -109,6 +109,22 @@ namespace OTK3.Tests
 		}
 
 		[Fact]
+		public void paintUiDrawsErasesAndClearsItsCanvas()
+		{
+			WorkspaceApp app = open("PaintUi");
+			float y = spot(app, "canvas").rect.Height / 3, y2 = y * 2;
+			Func<float, float, bool> painted = (px, py) => TestWindow.pixel(px, py)[0] > 200;
+			TestWindow.drag(app, 50, y, 250, y);
+			TestWindow.drag(app, 50, y2, 250, y2 + 40);
+			Assert.True(painted(60, y) && painted(150, y) && painted(150, y2 + 20) && !painted(150, y + 20));
+			click(app, "erase");
+			TestWindow.drag(app, 150, y - 30, 150, y + 30);
+			Assert.True(!painted(150, y) && painted(100, y) && painted(150, y2 + 20));
+			click(app, "clear");
+			Assert.True(!painted(100, y) && !painted(150, y2 + 20));
+		}
+
+		[Fact]
 		public void stableUiOpensItsPanel()
 		{
 			WorkspaceApp app = open("StableUi");
@@ -141,6 +157,31 @@ namespace OTK3.Tests
 				max = Math.Max(max, knee());
 			}
 			Assert.True(min < -0.1f && max > 0.1f, min + " " + max);
+		}
+
+		/// left knee ahead of the torso after pose1 is held, then pose3 for a few frames, with setting clicked first
+		static float kneeAfterPose1Then3(string setting, string slider, string caption)
+		{
+			WorkspaceApp app = open("AnimationEditor");
+			AnimationEditor ed = (AnimationEditor)app.ws;
+			click(app, setting);
+			Assert.Equal(caption, spot(app, slider).caption);
+			foreach (string pose in new[] { "pose1", "pose3" })
+			{
+				Rect r = spot(app, pose).rect;
+				mouse(app, r.X + 10, r.Y + 10, true);
+				frames(app, pose == "pose1" ? 60 : 8);
+				mouse(app, r.X + 10, r.Y + 10, false);
+			}
+			return ed.body.parts["thighL"].names["end"].globalPos.Z - ed.body.parts["torso"].tSys.Pos.Z;
+		}
+
+		[Fact]
+		public void animationEditorHardAndSoftSetTheSlidersTheBodyFollows()
+		{
+			float hard = kneeAfterPose1Then3("hard", "dim", "dim: 0.25"), soft = kneeAfterPose1Then3("soft", "vel", "vel: 0.25");
+			// hard has swung the knee behind for pose3 already, soft still lags ahead from pose1
+			Assert.True(hard < -0.05f && soft > 0.05f, hard + " " + soft);
 		}
 	}
 }

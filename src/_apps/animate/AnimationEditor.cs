@@ -34,6 +34,8 @@ namespace OTK3._apps.animate
 		float ti;
 		float frameTime = 0.25f;
 		float control = 1.0f;
+		// what BodyPart.update takes of the pose's pull into speed (acc), of the speed into motion (vel), and keeps for the next step (dim)
+		float acc = 1, vel = 1, dim = 0.5f;
 		bool play,pause;
 		int cyclePose;
 		Steer steer = new Steer(InputType.XZCURSORS);
@@ -143,6 +145,20 @@ namespace OTK3._apps.animate
 			if (spot.name == "cycle")
 				play = spot.checkbox(play, "button");		
 
+			if (spot.name == "vel")
+				vel = spot.hSlider(vel, 0, 1, "vel: " + (Math.Floor(vel * 100) / 100).ToString(), 0);
+
+			if (spot.name == "acc")
+				acc = spot.hSlider(acc, 0, 1, "acc: " + (Math.Floor(acc * 100) / 100).ToString(), 0);
+
+			if (spot.name == "dim")
+				dim = spot.hSlider(dim, 0, 1, "dim: " + (Math.Floor(dim * 100) / 100).ToString(), 0);
+
+			// hard takes the whole pull at once and keeps little; soft takes a quarter and lets it linger
+			if (spot.name == "hard" && spot.click) { acc = vel = 1; dim = 0.25f; }
+			if (spot.name == "med" && spot.click) { acc = vel = 1; dim = 0.5f; }
+			if (spot.name == "soft" && spot.click) { acc = vel = 0.25f; dim = 0.75f; }
+
 			// the canvas: camera, then one step of the body
 			if (spot.name == "canvas")
 			{
@@ -151,7 +167,7 @@ namespace OTK3._apps.animate
 					cam.dolly(spot.down, spot.input);
 				body.solve(1, 0.5f);
 				foreach (BodyPart b in body.bones)
-					b.update(1, 1, 0.5f);
+					b.update(acc, vel, dim);
 			}
 
 		}
