@@ -124,6 +124,7 @@ namespace OTK3.Tests
 		}
 
 		/// the wharf is lit by the system's sun; a star clicked on the map becomes the target and travel flies there
+		/// (the system becomes the local one)
 		[Fact]
 		public void app05WharfIsLitAndTheMapTravelsToAClickedStar()
 		{
@@ -148,12 +149,14 @@ namespace OTK3.Tests
 				px = new Vector2(c.X + (p.X / p.W * 0.5f + 0.5f) * c.Width, c.Y + (0.5f - p.Y / p.W * 0.5f) * c.Height);
 				return p.W > 0 && c.containsPoint(px.X + 2, px.Y + 2) && c.containsPoint(px.X - 2, px.Y - 2);
 			});
-			click(app, new Rect(px.X, px.Y, 0, 0));
-			Assert.NotNull(cmd.selTarget);
+			// a click a few pixels off the centre still hits the drawn dot
+			click(app, px.X + 2, px.Y + 2);
+			Assert.Same(star, cmd.selTarget);
 			click(app, spot(map.layout, "travel"));
 			Assert.True(cmd.travelSequence > 0);
 			for (int i = 0; i < 100 && cmd.travelSequence > 0; i++) w.step(app, 1);
 			Assert.Equal(cmd.selTarget.sys.Pos.Xyz, cmd.spacePos.Xyz);
+			Assert.Same(cmd.selTarget, cmd.system);
 		}
 
 		[Fact]

@@ -116,5 +116,21 @@ namespace OTK3.Tests
 			}
 			finally { focus(false); w.audio.stopMusic(); }
 		}
+
+		/// the testbed's side panel shows its seed field and info beside the minimap, not under it
+		[Fact]
+		public void basicShooterTestbedPanelShowsBesideTheMinimap()
+		{
+			var app = new AppBasicShooter();
+			w.step(app);
+			click(app, spot(app, "Testbed"));
+			Rect rt = spot(app, "rt"), info = spot(app, "info"), map = field<View3D>(app, "viewMap").viewport;
+			Assert.True(map.X >= 0 && map.X + map.Width <= rt.X && info.Y < map.Height);
+			int[,,] f = frame();
+			// the info row's empty right end has the panel's colour, as the panel's foot does
+			int d = 0;
+			for (int c = 0; c < 3; c++) d += Math.Abs(f[(int)(rt.X + rt.Width) - 20, (int)(rt.Y + rt.Height) - 20, c] - f[(int)(info.X + info.Width) - 4, (int)(info.Y + info.Height / 2), c]);
+			Assert.True(d < 10, "info row " + d);
+		}
 	}
 }

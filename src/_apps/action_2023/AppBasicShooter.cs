@@ -166,6 +166,8 @@ namespace OTK3._apps.action_2023
                 layout.divideV("rt", "testbed:title-|id:edit-|info:label-|next:button-|prev:button-|-|NdotL:button-|fog:button-|cue:button-|.", 8, 0, 0);
 
                 layout.processSurface(input, handle);
+                // the minimap, drawn over the GUI, moves left of the panel
+                viewMap.viewport.X = layout.getRect("rt").X - viewMap.viewport.Width;
             }
         }
 

@@ -390,7 +390,7 @@ namespace OTK3._apps.elite
 
                         //interaction
                         mapEditor.update(view, spot.input);
-                        mapEditor.check(pickObjects);
+                        mapEditor.check(pickObjects, true, starSize);
                         if (pickObjects.selID != -1)
                         {
                             if (spot.click)
