@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using OpenTK;
 using OpenTK.Input;
 using OpenTK.Graphics.OpenGL;
@@ -34,6 +35,26 @@ namespace OTK3.Tests
 			Assert.True(field<Buffer<float>>(app, "lights").Count >= 3);
 			app.mouseLock = false;
 			w.step(app);
+		}
+
+		/// App01: the music loop's channels play at the volumes they were built with
+		[Fact]
+		public void app01MusicPlaysAtItsChannelVolumes()
+		{
+			string[] log = midi(() => new App01(), 40);
+			Assert.Equal(new[] { "ch=0 ctrl=7 value=70", "ch=1 ctrl=7 value=100", "ch=2 ctrl=7 value=90", "ch=3 ctrl=7 value=70", "ch=4 ctrl=7 value=110" },
+				log.Where(l => l.Contains("ctrl=7")).Select(l => l.Substring(l.IndexOf("ch="))));
+		}
+
+		/// App03: held for half a second, Left turns the view by tens of degrees
+		[Fact]
+		public void app03LeftKeyTurnsTheView()
+		{
+			var app = new App03_experimental();
+			System3D cam = field<System3D>(app, "cam");
+			Vector3 d0 = cam.Dir;
+			hold(app, Key.Left, 30);
+			Assert.InRange(Vector3.CalculateAngle(d0, cam.Dir) * 180 / Math.PI, 30, 90);
 		}
 
 		/// App03: turned toward its two point lights, the first frame shows their warm light on the wall; turned away, the fog

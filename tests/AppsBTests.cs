@@ -54,16 +54,6 @@ namespace OTK3.Tests
 			return s.ToString().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
 		}
 
-		/// the winmm stand-in's log of the frames the app runs
-		static string[] midi(Func<App> make, int frames)
-		{
-			string log = Path.GetTempFileName();
-			Environment.SetEnvironmentVariable("OTK3_WINMM_LOG", log);
-			try { TestWindow.frames(make(), frames); }
-			finally { Environment.SetEnvironmentVariable("OTK3_WINMM_LOG", null); }
-			return File.ReadAllLines(log);
-		}
-
 		static string[] programs(string[] log)
 		{
 			return log.Where(l => l.Contains(" program ch=")).Select(l => l.Substring(l.IndexOf("ch="))).ToArray();

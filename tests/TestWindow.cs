@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using OpenTK.Input;
@@ -123,5 +124,15 @@ namespace OTK3.Tests
 
 		/// clicks the centre of r
 		public static void click(App app, Rect r) { click(app, r.X + r.Width / 2, r.Y + r.Height / 2); }
+
+		/// the winmm stand-in's log of the frames the app runs
+		public static string[] midi(Func<App> make, int frames)
+		{
+			string log = Path.GetTempFileName();
+			Environment.SetEnvironmentVariable("OTK3_WINMM_LOG", log);
+			try { TestWindow.frames(make(), frames); }
+			finally { Environment.SetEnvironmentVariable("OTK3_WINMM_LOG", null); }
+			return File.ReadAllLines(log);
+		}
 	}
 }

@@ -22,7 +22,7 @@ namespace OTK3._apps
     /// </summary>
     class App01:App
     {
-        float test,fnt;
+        float fnt;
         /// <summary>
         /// Layout with 24 as the base unit; spots are rebuilt every frame from the divide calls in
         /// mainloop, so no hotspot survives between frames except by name.
@@ -349,8 +349,6 @@ namespace OTK3._apps
                     hs.type = "button";
                 }
             }
-            // test is never assigned here, so the volume stays at its default of 0.
-            sequencer.vol = test;
             // fnt runs from 0 to 1, giving font indices 0 to 11; this overrides the chosen theme's
             // font every frame.
             guiRenderer.style.font = (int)Math.Round(fnt*11);

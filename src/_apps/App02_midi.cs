@@ -116,7 +116,7 @@ namespace OTK3._apps
 			// The sequencer is advanced by the frame time so playback speed does not depend on
 			// frame rate.
 			sequencer.update(input.elapsed);
-			steer.update(input, 1.0f, 1.0f);
+			steer.update(input, 1.0f, 60.0f);
 
 			float spd = (float)input.elapsed;
 

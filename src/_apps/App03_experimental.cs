@@ -80,7 +80,7 @@ namespace OTK3._apps
 
 		public override void mainloop(Rect viewport, InputData input)
 		{
-			steer.update(input, 1.0f, 1.0f);
+			steer.update(input, 1.0f, 60.0f);
 
 			float spd = (float)input.elapsed;
 
