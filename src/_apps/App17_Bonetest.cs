@@ -428,6 +428,7 @@ namespace OTK3._apps {
                                     // The handle starts at b0 plus half of Row2. Only testPoint =
                                     // p0 takes effect, so the drag continues from the handle and
                                     // not from the ray hit.
+                                    b0 = bone.sys.mat.Row3;
                                     p0 = b0 + (bone.sys.mat.Row2 * 0.5f);
                                     testPoint = testPoint0;
                                     diff = (testPoint0 - p0);
