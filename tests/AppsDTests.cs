@@ -50,6 +50,8 @@ namespace OTK3.Tests
 			Assert.Equal(960 * 600, rooms.Sum(r => (r.c.X - r.a.X) * (r.c.Z - r.a.Z)), 0);
 			Assert.True(rooms.Sum(r => r.doors.Count) >= rooms.Count - 1);
 			Assert.True(indices(field<HWLayer>(app, "gfxFaces")) > 6 * rooms.Count);
+			// the red lines from the room centres to their doors show
+			Assert.True(count((r, g, b) => r > 200 && g < 60 && b < 60) > 0);
 			hold(app, Key.C, 1);
 			Assert.Single(field<List<mRoom>>(app, "rooms"));
 		}

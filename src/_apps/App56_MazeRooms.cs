@@ -412,6 +412,8 @@ namespace OTK3._apps
             // patches always show.
             gfxFaces.depthTest = false;
             renderer.drawLayer(gfxFaces);
+            renderer.drawLayer(gfxWalls);
+            renderer.drawLayer(gfxLines);
         }
     }
 }
