@@ -131,19 +131,19 @@ namespace OTK3._apps.action_2023
             ph.sdfStatic = sdf;
             DynObject dyn = new DynObject(name);
 
-            // Both branches set solid to true and report to false; only gravity, dynamics, sweep
+            // Both branches set solid to true and report from the caller; only gravity, dynamics, sweep
             // testing and life differ.
             if (fullPhysics)
             {
                 ph.solid = true;
-                ph.report = false;
+                ph.report = report;
                 ph.gFac = 1;
                 ph.sweepTest = true;
             }
             else
             {
                 ph.solid = true;
-                ph.report = false;
+                ph.report = report;
                 ph.gravity = false;
                 ph.dynamic = false;
                 ph.sweepTest = false;
