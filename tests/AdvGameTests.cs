@@ -56,6 +56,11 @@ namespace OTK3.Tests
 			Assert.Equal("newspaper", g.current.areaAt(150, -165).name);
 			g.command("use with", "crab", "water");
 			Assert.Equal(new[] { "Das interessiert die Krabbe nicht im Geringsten." }, g.messages);
+
+			// the hat on the lighthouse chair can be taken for the skeleton
+			g = started("leuchtturm");
+			g.command("take", "", "hat");
+			Assert.Equal("inv", g.states["hat"]);
 		}
 
 		[Fact]

@@ -124,7 +124,7 @@ namespace OTK3._apps.adv
             exec("crab:tube;lightbeam:off;fishhook:beach");
             // The lever starts in inventory here, but the clause "lever:plant" further down runs
             // later and overwrites it, so the lever actually starts in the plant.
-            exec("wrench:floor;lever:inv;lattice:down;hat:hidden;gully:closed;northdoor:closed");
+            exec("wrench:floor;lever:inv;lattice:down;hat:chair;gully:closed;northdoor:closed");
             exec("lighthouse:locked;key:mailbox;readnote:false;note:unread");
             exec("roundlattice:closed");
             exec("rope:up;tshirt:up;lever:plant;clown nose:dirt");
