@@ -141,9 +141,8 @@ namespace OTK3._apps
             sh.requireLayout("position", 3);
             sh.requireLayout("vcolor", 4);
             sh.requireLayout("vtexcoord", 2);
-            // The normal is registered with 2 components, while the vertex shader declares vnormal
-            // as vec3.
-            sh.requireLayout("vnormal", 2);
+            // The normal is registered with 3 components, matching the vertex shader's vec3 vnormal.
+            sh.requireLayout("vnormal", 3);
 
             sh.VS("# version 330 core  ");
             sh.VS("layout (location = 0) in vec3 position;    ");
