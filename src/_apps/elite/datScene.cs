@@ -609,7 +609,8 @@ namespace OTK3._apps.elite
 
             //shader
             gfxThingieFaces.shader.setSampler("diffuse", texShip);
-            gfxMapSky.cubelight.writeToShader(gfxThingieFaces.shader);
+            if(gfxMapSky != null)
+                gfxMapSky.cubelight.writeToShader(gfxThingieFaces.shader);
 
             gfxLabels.clear();
             gfxLabels.writeText3D(view, new Vector4(0,0,0,1), "origin", labelView.viewport, "h1");
