@@ -147,6 +147,11 @@ namespace OTK3.Tests
 			for (int i = 0; i < 100 && cmd.travelSequence > 0; i++) w.step(app, 1);
 			Assert.Equal(cmd.selTarget.sys.Pos.Xyz, cmd.spacePos.Xyz);
 			Assert.Same(cmd.selTarget, cmd.system);
+			// with the ship standing still, dragging the star size slider redraws the stars at the new size
+			float size = map.gfxSky.objects[0].size;
+			Rect s = spot(map.layout, "starsize");
+			drag(app, s.X + s.Width / 2, s.Y + s.Height / 2, s.X + s.Width - 2, s.Y + s.Height / 2);
+			Assert.True(map.gfxSky.objects[0].size > size);
 		}
 
 		[Fact]
