@@ -179,6 +179,8 @@ namespace OTK3.Tests
 			System.Drawing.Bitmap b = fb.readBackToTexture();
 			r.setViewport(new View3D(0), null);
 			Assert.Equal(System.Drawing.Color.FromArgb(255, 0, 0, 255), b.GetPixel(2, 5));
+			// read back while the window is the target, it still holds the buffer's pixels
+			Assert.Equal(System.Drawing.Color.FromArgb(255, 0, 0, 255), fb.readBackToTexture().GetPixel(2, 5));
 			Assert.Equal(System.Drawing.Color.FromArgb(255, 255, 0, 0), b.GetPixel(12, 5));
 		}
 	}

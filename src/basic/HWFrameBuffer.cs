@@ -91,7 +91,7 @@ namespace OTK3.basic
 
             var pixels = new byte[4];
 
-            GL.BindFramebuffer(FramebufferTarget.DrawFramebuffer, FBOHandle);
+            GL.BindFramebuffer(FramebufferTarget.Framebuffer, FBOHandle);
 
 
             var fmt = PixelFormat.Bgra;
@@ -140,7 +140,7 @@ namespace OTK3.basic
 
             var pixels = new byte[memsize];
 
-            GL.BindFramebuffer(FramebufferTarget.DrawFramebuffer, FBOHandle);
+            GL.BindFramebuffer(FramebufferTarget.Framebuffer, FBOHandle);
 
 
             GL.ReadPixels(0, 0, this.tex.tw, this.tex.th, PixelFormat.Bgra, PixelType.UnsignedByte, pixels);
