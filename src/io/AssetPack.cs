@@ -42,8 +42,8 @@ namespace OTK3.io
         {
             if (fileTable.ContainsKey(filename))
                 return;
-            // The index is assigned before the read, so if a read fails while rebuilding, its name
-            // points at the next asset's index.
+            // The index is assigned before the read; if a read fails while rebuilding, an empty
+            // entry is written so later indices stay in step.
             fileTable.Add(filename, numAssets);
             if (rebuild)
             {
@@ -65,7 +65,13 @@ namespace OTK3.io
 
                     numAssets++;
                 }
-                catch { Console.WriteLine("ASSETPACK: read error " + filename); }
+                catch
+                {
+                    Console.WriteLine("ASSETPACK: read error " + filename);
+                    byte[] emptyLength = BitConverter.GetBytes(0);
+                    packData.Write(emptyLength, 0, emptyLength.Length);
+                    numAssets++;
+                }
             }
             else
                 numAssets++;
