@@ -39,13 +39,14 @@ namespace OTK3.io {
 		}
 		public static ByteArray load(string fileName){
 			ByteArray bytes = new ByteArray();
-			// The file stream is never closed here, and a single Read is relied on to fill the
+			// The file stream is closed after reading, and a single Read is relied on to fill the
 			// array.
-			FileStream fs=File.Open(fileName, FileMode.Open);
-			int fLen = (int)fs.Length;
-			byte[] data=new byte[fLen];
-			fs.Read(data, 0, fLen);
-			bytes.data.AddRange(data);
+			using(FileStream fs=File.Open(fileName, FileMode.Open)){
+				int fLen = (int)fs.Length;
+				byte[] data=new byte[fLen];
+				fs.Read(data, 0, fLen);
+				bytes.data.AddRange(data);
+			}
 			return bytes;
 		}
 
