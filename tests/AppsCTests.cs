@@ -83,6 +83,8 @@ namespace OTK3.Tests
 			click(app, name.rect);
 			hold(app, Key.BackSpace, 2);
 			Assert.Single(blob.shapes);
+			// with no name left, save is greyed
+			Assert.True(dialog.layout.tryGetSpot("exec", out name) && name.greyed);
 			Assert.True(dialog.layout.tryGetSpot("cancel", out name));
 			click(app, name.rect);
 			Assert.False(dialog.show);

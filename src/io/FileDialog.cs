@@ -95,12 +95,12 @@ namespace OTK3.io
                 spot.caption = "";
                 // In save mode, "." plus the extension alone is not a valid name; it reaches here
                 // when the edit box is empty.
-                if (type == "save" && filename == extension)
+                if (type == "save" && filename == "." + extension)
                     spot.caption = "no filename";
                 if (type == "save" && fileExists)
                     spot.caption = "file exists";
                 if (type == "open" && !fileExists)
-                    spot.caption = (filename == "" || filename == extension) ? "no file selected" : "file does not exist";
+                    spot.caption = (filename == "" || filename == "." + extension) ? "no file selected" : "file does not exist";
             }
             if (spot.name == "up")
             {
@@ -167,7 +167,7 @@ namespace OTK3.io
                     spot.greyed = true;
                 if (type == "save" && fileExists)
                     spot.caption = "OVERWRITE";
-                if (type == "save" && filename == extension)
+                if (type == "save" && filename == "." + extension)
                     spot.greyed = true;
 
                 // An empty filename disables the button before any click is taken.
