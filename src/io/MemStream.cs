@@ -37,7 +37,7 @@ namespace OTK3.io {
 		/// finalization closes twice.
 		/// </summary>
 		~MemStream() {
-			kill();
+			if (stream != null) kill();
 		}
 		public void kill() {
 			stream.Close();
