@@ -107,9 +107,9 @@ namespace OTK3.layout
         {
             if (click)
                 currentValue = newValue;
-            // This compares references through IEquatable, not values, so boxed value types never
-            // match unless the same instance is passed.
-            if (newValue == currentValue)
+            // This compares values through Equals, so equal boxed value types match even when
+            // they are different instances.
+            if (object.Equals(newValue, currentValue))
                 check = true;
             renderType = type;
             return currentValue;
