@@ -91,6 +91,7 @@ namespace OTK3.layout
             if (parentIndex > -1)
             {
                 var p = sprites[parentIndex];
+                csize = orientation == "h" ? p.pickRect.X : p.pickRect.Y;
                 List<SSprite> list = new List<SSprite>();
                 for (int i = 0; i < spots.Length; i++)
                 {
