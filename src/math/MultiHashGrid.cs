@@ -26,6 +26,7 @@ namespace OTK3.math
         }
         public void update(sdfPrimitive sdf)
         {
+            tryRemoveItem(sdf);
             tryAddItem(sdf);
         }
         /// <summary>
@@ -57,6 +58,7 @@ namespace OTK3.math
             {
                 removed |= grid.tryRemoveItem(sdf);
             }
+            removed |= rest.members.Remove(sdf);
             return removed;
         }
         /// <summary>
