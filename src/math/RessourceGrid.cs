@@ -482,9 +482,9 @@ namespace OTK3.math
                 for (int y = -ry; y < ry; y++)
                     for (int z = -rz; z < rz; z++)
                     {
-                        int gx = (x + (int)(pos.X / cellSize + 0.5));
-                        int gy = (y + (int)(pos.Y / cellSize + 0.5));
-                        int gz = (z + (int)(pos.Z / cellSize + 0.5));
+                        int gx = (x + (int)Math.Floor(pos.X / cellSize + 0.5));
+                        int gy = (y + (int)Math.Floor(pos.Y / cellSize + 0.5));
+                        int gz = (z + (int)Math.Floor(pos.Z / cellSize + 0.5));
                         double px = (x + Math.Floor(pos.X / cellSize + 0.5) + 0.5) * (cellSize);
                         double py = (y + Math.Floor(pos.Y / cellSize + 0.5) + 0.5) * (cellSize );
                         double pz = (z + Math.Floor(pos.Z / cellSize + 0.5) + 0.5) * (cellSize );
