@@ -49,6 +49,9 @@ namespace OTK3.Tests
 			Assert.Equal(12, volume(a.union(b).triangulate()), 2);
 			Assert.Equal(4, volume(a.subtract(b).triangulate()), 2);
 			Assert.Equal(4, volume(a.intersect(b).triangulate()), 2);
+			// disjoint boxes intersect to nothing, and a box joined with nothing stays the box
+			CSG none = a.intersect(CSG.Cube(new System3D(5, 0, 0), new Vector3(1, 1, 1)));
+			Assert.Equal(8, volume(a.union(none).triangulate()), 2);
 		}
 
 		[Fact]

@@ -144,7 +144,7 @@ namespace OTK3.mesh
 
 		/// <summary>
 		/// Turns solid into empty space: it flips every polygon and plane and swaps the children.
-		/// It assumes plane is set, so an empty node throws here.
+		/// An empty node has no plane to flip.
 		/// </summary>
 		public void invert()
 		{
@@ -152,7 +152,8 @@ namespace OTK3.mesh
 			{
 				polygons[i].flip();
 			}
-			plane.flip();
+			if(plane != null)
+				plane.flip();
 			if(front != null)
 				front.invert();
 			if(back != null)
