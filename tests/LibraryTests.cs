@@ -83,7 +83,7 @@ namespace OTK3.Tests
 			Assert.Equal(0.4f, t, 3);
 		}
 
-		/// a QDS file's quads are read and fitted to the box -1..3 of radii 1 (its min at -0.5, max at 1.5, times 2)
+		/// a QDS file's quads are read and fitted to the box -1..1 of radii 1 (its min at -0.5, max at 0.5, times 2)
 		[Fact]
 		public void qdsQuadsAreReadAndFittedToTheirBox()
 		{
@@ -93,7 +93,7 @@ namespace OTK3.Tests
 			var x = Enumerable.Range(0, l.vertices.Count / HWLayer.stride).Select(i => l.vertices[i * HWLayer.stride]).ToList();
 			Assert.True(x.Count >= 4 && x.Count % 4 == 0);
 			Assert.Equal(-1, x.Min(), 3);
-			Assert.Equal(3, x.Max(), 3);
+			Assert.Equal(1, x.Max(), 3);
 		}
 
 		[Fact]

@@ -62,9 +62,9 @@ namespace OTK3.mesh
 				flag = mem.readString();
 			}
 
-			// scale is half the extent, so (v-min)/scale runs 0..2 and the final value -0.5..1.5.
+			// scale is the extent, so (v-min)/scale runs 0..1 and the final value -0.5..0.5.
 			// A flat axis gives scale 0 and divides by zero.
-			Vector3 scale = (max - min) * .5f;
+			Vector3 scale = (max - min);
 			for(int i = 0; i < quads.Count; i++)
 			{
 				Vector3 qq = quads[i] - min;
