@@ -125,6 +125,12 @@ namespace OTK3.Tests
 			Assert.Equal(-3, m.pointList.Min(p => p.Z));
 			Assert.Equal(3, m.pointList.Max(p => p.Z));
 			Assert.Equal(12, m.triangleList.Count);
+			// a second copy laid on the same corners keeps its own points, and its triangles index them
+			TriMesh two = new TriMesh();
+			two.addMesh(new System3D(), m);
+			two.addMesh(new System3D(), m);
+			Assert.Equal(16, two.pointList.Count);
+			Assert.Equal(15, two.triangleList.Max(t => Math.Max(t.v0, Math.Max(t.v1, t.v2))));
 		}
 	}
 }

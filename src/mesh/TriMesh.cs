@@ -211,7 +211,9 @@ namespace OTK3.mesh {
                 // The top cap winds a2 before a1, the reverse of the bottom cap, so it faces the
                 // opposite way. The offset is along X by depth, whatever the polygon normal is.
                 addTriangle(a0 + yDir, a2 + yDir, a1 + yDir);
+                if(i == 2) addQuad(a0, a1, a1 + yDir, a0 + yDir);
                 addQuad(a1, a2, a2 + yDir, a1 + yDir);
+                if(i == poly.verts.Count - 1) addQuad(a2, a0, a0 + yDir, a2 + yDir);
             }
         }
 
@@ -535,6 +537,7 @@ namespace OTK3.mesh {
             pointList.Clear();
             triangleList.Clear();
             normalList.Clear();
+            uvList.Clear();
             dirty = true;
         }
 
@@ -872,11 +875,10 @@ namespace OTK3.mesh {
         
         public void addMesh(System3D sys, TriMesh mesh) {
             // Indices are offset by the original point count. This assumes every added point is
-            // appended. Because unique is false, addPoint may merge a point with an existing one,
-            // which breaks that offset.
+            // appended, so unique is true and addPoint never merges a point with an existing one.
             int n = pointList.Count;
             for(int i=0; i<mesh.pointList.Count; i++) {
-                addPoint(sys.transform(mesh.pointList[i]), false);
+                addPoint(sys.transform(mesh.pointList[i]), true);
             }
             for(int i = 0; i < mesh.triangleList.Count; i++) {
                 Tri t = mesh.triangleList[i];
