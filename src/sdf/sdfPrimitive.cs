@@ -207,7 +207,7 @@ namespace OTK3.sdf
             // Shifts so the base sits at local y = -radii.Y.
             pos.Y += radii.Y;
 
-            Vector3 q = new Vector3(pos.Z, halfRad * pos.Y - .5f * pos.Z, halfRad * pos.X + .5f * pos.Y);
+            Vector3 q = new Vector3(pos.Z, halfRad * pos.Y - .5f * pos.X, halfRad * pos.X + .5f * pos.Y);
 
             float s = Math.Max(-q.X, 0);
             float t = clamp((q.Y - .5f * pos.Z) / (m2 + .25f), 0, 1);
