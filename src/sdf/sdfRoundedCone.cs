@@ -12,15 +12,15 @@ namespace OTK3.sdf
         public float r2;
 
         /// <summary>
-        /// Axis endpoints are built along sys.Up, then distance() also maps into sys's local space
+        /// Axis endpoints are built along the local up axis; distance() maps into sys's local space
         /// first.
         /// </summary>
         public sdfRoundedCone(System3D sys, float h, float r1, float r2)
         {
             geometry = "roundedcone";
             this.sys = sys;
-            a = sys.Up * -h * 0.5f;
-            b = sys.Up * h * 0.5f;
+            a = Vector3.UnitY * -h * 0.5f;
+            b = Vector3.UnitY * h * 0.5f;
             this.r1 = r1;
             this.r2 = r2;
         }
