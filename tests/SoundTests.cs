@@ -37,5 +37,20 @@ namespace OTK3.Tests
 			// steps 0 and 2 of channel a's beat, step 0 of channel b's, nothing more in four steps
 			Assert.Equal(new[] { "note-on ch=0 note=50 vel=127", "note-on ch=1 note=66 vel=127", "note-on ch=0 note=57 vel=127" }, on);
 		}
+
+		/// each key line ends its note after its own hold: a long first line does not lengthen the second's
+		[Fact]
+		public void keyLinesHoldTheirOwnNotes()
+		{
+			Song song = new Song();
+			Part p = new Part("p", 1);
+			song.addChannel("a", 24, 0, 50, p);
+			p.beat = "x...";
+			p.addKey("0---");
+			p.addKey("1...");
+			var commands = new System.Collections.Generic.SortedList<int, System.Collections.Generic.List<byte[]>>();
+			song.channels[0].getPackages(0, "TTTT", 1, commands);
+			Assert.Equal(new[] { 1, 4 }, commands.Where(c => c.Value.Any(m => m[0] == (byte)Channel.Command.NoteOff)).Select(c => c.Key));
+		}
 	}
 }

@@ -166,7 +166,7 @@ namespace OTK3.sound
                             while (klen < 8 && (keyline.Substring((spos + klen) % keyline.Length, 1) == "-")) klen++;
                             // The longer of the beat hold and the key-line hold wins, capped at 8.
                             // For example, beat "x--x" at step 0 holds for 3 steps.
-                            len = Math.Max(len, klen);
+                            int nlen = Math.Max(len, klen);
 
                             {
                                 // TryParse sets val to 0 on failure, so '.' and '-' reach the next
@@ -183,7 +183,7 @@ namespace OTK3.sound
                                         addPackage(pos, Command.NoteOn, channel, (byte)val, (byte)vel, commands);
                                         // The note-off is queued len steps ahead, and the
                                         // sequencer sends it when pos reaches that step.
-                                        addPackage(pos + len, Command.NoteOff, channel, (byte)val, (byte)vel, commands);
+                                        addPackage(pos + nlen, Command.NoteOff, channel, (byte)val, (byte)vel, commands);
                                     }
                                 }
                             }
