@@ -60,6 +60,8 @@ namespace OTK3.sound
             speed = song.speed;
             theme = song.theme;
             pos = 0;
+            ti = 0;
+            commands.Clear();
         }
 
         public void update(double elapsed)
