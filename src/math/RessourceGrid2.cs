@@ -285,11 +285,11 @@ namespace OTK3.math
 			statGenerated = 0;
 			statKilled = 0;
 			
-			// Rounds by adding 0.5 and then truncating toward zero, which differs from Floor for
-			// negative coordinates.
-			int cx = (int)(pos.X / cellSize + 0.5);
-			int cy = (int)(pos.Y / cellSize + 0.5);
-			int cz = (int)(pos.Z / cellSize + 0.5);
+			// Rounds by adding 0.5 and then flooring, so negative coordinates round like positive
+			// ones.
+			int cx = (int)Math.Floor(pos.X / cellSize + 0.5);
+			int cy = (int)Math.Floor(pos.Y / cellSize + 0.5);
+			int cz = (int)Math.Floor(pos.Z / cellSize + 0.5);
 			string key = cx + "|" + cy + "|" + cz;
 
 			if (lastKey == key && !dirty) return false;
@@ -320,9 +320,9 @@ namespace OTK3.math
 			for (var x = -rx; x < rx; x++)
 				for (var z = -rz; z < rz; z++)
 				{
-					int gx = x + (int)(pos.X / cellSize + 0.5);
+					int gx = x + (int)Math.Floor(pos.X / cellSize + 0.5);
 					int gy = 0;
-					int gz = z + (int)(pos.Z / cellSize + 0.5);
+					int gz = z + (int)Math.Floor(pos.Z / cellSize + 0.5);
 
 					float value = 1;
 
