@@ -96,6 +96,7 @@ namespace OTK3._apps
 					break;
 
 			}
+			fileStream.Close();
 
 		}
 
