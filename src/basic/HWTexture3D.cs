@@ -40,7 +40,7 @@ namespace OTK3.basic {
 			int w = Math.Max(Math.Min(tw, (int)rect.Width), 0);
 			int h = Math.Max(Math.Min(th, (int)rect.Height), 0);
 			// The layer is clamped to 0..td, not 0..td-1.
-			int l = Math.Max(Math.Min(td, (int)layer), 0);
+			int l = Math.Max(Math.Min(td, layer), 0);
 			for (int i = x; i < w; ++i) {
 				for (int j = y; j < h; ++j) {
 					this.bitmap.SetPixel(i, j + th * l, col);

@@ -58,7 +58,7 @@ namespace OTK3.io {
 			writer.Write(data);
 		}
 		public byte[] readBytes(int count){
-			return reader.ReadBytes((int)count);
+			return reader.ReadBytes(count);
 		}
 
 		public void writeInt(int val){

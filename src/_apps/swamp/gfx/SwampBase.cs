@@ -30,7 +30,7 @@ namespace OTK3._apps.swamp.gfx {
 			float d=0;
 			float cityFac=Noise.lookup2D(pos.X-100,pos.Z,150)*0.5f+Noise.lookup2D(pos.X,pos.Z+1000,40)*0.5f;
 			if(cityFac<0.8) {
-				d=(float)Math.Pow((float)Noise.fNoise1D(citySeed),5)*0.9f+0.1f;
+				d=(float)Math.Pow(Noise.fNoise1D(citySeed),5)*0.9f+0.1f;
 				if(wDepth(pos)<0.5f) {
 					if(cityFac>0.4f) {
 						d=0;
