@@ -93,9 +93,7 @@ namespace OTK3.io
         public void load(string filename)
         {
             //gets binary data
-            byte[] compressed = File.ReadAllBytes(filename);
-
-            packData = new System.IO.MemoryStream(compressed);
+            packData = new System.IO.MemoryStream(File.ReadAllBytes(filename));
 
             Console.WriteLine("pack loaded.");
         }
