@@ -23,10 +23,10 @@ namespace OTK3.io {
 		public string fileName="";
 
 		/// <summary>
-		/// bla is unused. OpenOrCreate keeps existing content, so writes from position 0 overwrite
+		/// unused is not read. OpenOrCreate keeps existing content, so writes from position 0 overwrite
 		/// in place without truncating.
 		/// </summary>
-		public MemStream(int bla, string fileName) {
+		public MemStream(int unused, string fileName) {
 			this.fileName = fileName;
 			stream = new FileStream(fileName, FileMode.OpenOrCreate);
 			writer = new BinaryWriter(stream);

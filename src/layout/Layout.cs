@@ -285,10 +285,10 @@ namespace OTK3.layout
                     p.type = box.Length > 1 ? box[1] : "";
                     p.fix = _h;
                     p.flex = _f;
-                    // The ' count goes to pix and the '#' count goes to qds, matching the size
+                    // The ' count goes to dp and the '#' count goes to pix, matching the size
                     // formula below.
-                    p.pix = _dp;
-                    p.qds = _pix;
+                    p.dp = _dp;
+                    p.pix = _pix;
                     list.Add(p);
 
                     h += _h;
@@ -308,7 +308,7 @@ namespace OTK3.layout
             for (int i = 0; i < list.Count; i++)
             {
                 Proto p = list[i];
-                float size = p.fix * fixSize + p.flex * onef + p.pix * fset + p.qds * dpiSize;
+                float size = p.fix * fixSize + p.flex * onef + p.dp * fset + p.pix * dpiSize;
                 // An entry whose computed size is exactly 0 still gets one fixSize.
                 if (size == 0) size = fixSize;
                 string qname = p.name;

@@ -15,7 +15,7 @@ namespace OTK3.layout {
         /// </summary>
         public int id2;         
         public string type;
-        public int fix, flex, pix;
-        public int qds;
+        public int fix, flex, dp;
+        public int pix;
     }
 }

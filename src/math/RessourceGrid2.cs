@@ -116,7 +116,7 @@ namespace OTK3.math
 		{
 			// Stays default(T) with an empty key when nothing beats minD.
 			T fnd = default(T);
-			string lastKey = "";
+			string foundKey = "";
 
 
 			foreach (var item in items2)
@@ -131,13 +131,13 @@ namespace OTK3.math
 					{
 						minD = d;
 						fnd = c;
-						lastKey = item.Key;
+						foundKey = item.Key;
 					}
 				}
 			}
 
 			nearest = fnd;
-			key = lastKey;
+			key = foundKey;
 			return minD;
 		}
 
