@@ -54,7 +54,7 @@ namespace OTK3._apps.elite
                     string text;
                     if (commander.system != null)
                     {
-                        datSystem sys = (datSystem)commander.system;
+                        datSystem sys = commander.system;
                         text = "\n[h1b]System: " + sys.getName();
                         // size is multiplied by 13927000 to give km; the int cast drops the
                         // fraction and can overflow for very large sizes.

@@ -35,7 +35,7 @@ namespace OTK3._apps.riddle
 		View3D view = new View3D(90, 0.01f, 10000);
 		HWTexture texMap;
 		const float dist = 8;
-		System3D cam = new System3D(0,0,-8);
+		System3D cam = new System3D(0,0,-dist);
 		int counter;
 		string path = paths.ress + "riddle/";
 		Quad actQuad;

@@ -167,8 +167,7 @@ namespace OTK3._apps.space
 				c.sys.mat.Row3.Xyz -= camSys.Pos.Xyz;
 
 
-				Vector3 col = c.sys.Pos.Xyz;
-				float mod = col.Length;
+				float mod = c.sys.Pos.Xyz.Length;
 
 				string n;
 				if (names.tryGetFor(e, out n)) {

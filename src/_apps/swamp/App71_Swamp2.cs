@@ -351,7 +351,7 @@ namespace OTK3._apps.swamp
 				float dist = v.Length;
 				// f is never below 1, so str is at most 0.5. At 5000 units f = 1 and str = 0.5; at
 				// 20000 units f = 2 and str = 0.
-				float f = (float)Math.Max(1, dist / 10000);
+				float f = Math.Max(1, dist / 10000);
 				float str = ((1-f) * 0.5f + 0.5f);
 
 				v = v * (1 / dist);
