@@ -768,9 +768,9 @@ namespace OTK3._apps.editor
 
                 if (state.doSetPivot)
                 {
-                    Vector3 xx = overPos.Xyz - cam.sys.Pos.Xyz;
+                    Vector3 toHover = overPos.Xyz - cam.sys.Pos.Xyz;
                     // The pivot only moves to points in front of the camera.
-                    if (Vector3.Dot(xx, cam.sys.Dir) > 0)
+                    if (Vector3.Dot(toHover, cam.sys.Dir) > 0)
                     {
                         cam.pivot = overPos;
                         pivotGrad = overGrad;

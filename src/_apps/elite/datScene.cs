@@ -554,7 +554,7 @@ namespace OTK3._apps.elite
 
             //---speed indicators---
             gfxSpeed.clear();
-            float dimspeed2 = 5f;
+            float respawnRange = 5f;
             for (int i = 0; i < speedParts.Count; i++)
             {
                 var v = speedParts[i];
@@ -578,11 +578,11 @@ namespace OTK3._apps.elite
 
                 // Particles more than 5 units from the camera respawn in a ±5 cube around it.
                 var r = cam.Pos - v;
-                if (r.Xyz.Length > dimspeed2)
+                if (r.Xyz.Length > respawnRange)
                 {
-                    var x = (float)(rnd.NextDouble()) * dimspeed2 * 2 - dimspeed2;
-                    var y = (float)(rnd.NextDouble()) * dimspeed2 * 2 - dimspeed2;
-                    var z = (float)(rnd.NextDouble()) * dimspeed2 * 2 - dimspeed2;
+                    var x = (float)(rnd.NextDouble()) * respawnRange * 2 - respawnRange;
+                    var y = (float)(rnd.NextDouble()) * respawnRange * 2 - respawnRange;
+                    var z = (float)(rnd.NextDouble()) * respawnRange * 2 - respawnRange;
                     speedParts[i] = cam.Pos + new Vector4(x, y, z, 0);
                 }
             }

@@ -55,9 +55,9 @@ namespace OTK3._apps.elite
         private void generate()
         {
             mesh = new mesh.TriMesh();
-            System3D cam = new System3D(0, 0, 0);
+            System3D origin = new System3D(0, 0, 0);
             Random rnd = new Random();
-            global::OTK3.mesh.TriMesh msh = global::OTK3.mesh.TriMesh.createBox(cam, 10, 10, 10);
+            global::OTK3.mesh.TriMesh msh = global::OTK3.mesh.TriMesh.createBox(origin, 10, 10, 10);
             float dis = 5;
             float dish = dis * 0.5f;
             msh.taperZ(-5, 5, 0, new Vector3((float)rnd.NextDouble() * dis - dish, (float)rnd.NextDouble() * dis - dish, 0), new Vector3((float)rnd.NextDouble() * dis - dish, (float)rnd.NextDouble() * dis - dish, 0));

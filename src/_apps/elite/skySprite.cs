@@ -106,7 +106,7 @@ namespace OTK3._apps.elite
         {
             obj.inList = true;
             Vector4 pos = obj.sys.Pos - offset;
-            float tv = 0.25f;
+            float tileSize = 0.25f;
 
             float dist = (pos.Xyz).Length;
             // Linear fade from 1 at the sprite's origin to 0 at maxDist and beyond.
@@ -118,7 +118,7 @@ namespace OTK3._apps.elite
                 System3D sys = new System3D(pos, 0, 0, 0);
                 // Stars are billboards turned toward the eye.
                 sys.lookAt2(eye.Xyz - pos.Xyz);
-                gfx.drawTexQuad(sys, obj.size, obj.size, obj.col * fader, obj.tu, obj.tv, tv, tv);
+                gfx.drawTexQuad(sys, obj.size, obj.size, obj.col * fader, obj.tu, obj.tv, tileSize, tileSize);
             }
 
             //nebulae
@@ -135,11 +135,11 @@ namespace OTK3._apps.elite
                 // the cloud looks the same from every angle.
                 dir *= dir * fader;
 
-                gfx.drawTexQuad(sys, obj.size, obj.size, obj.col * dir.Z, obj.tu, obj.tv, tv, tv);
+                gfx.drawTexQuad(sys, obj.size, obj.size, obj.col * dir.Z, obj.tu, obj.tv, tileSize, tileSize);
                 sys.steer(0, 90, 0);
-                gfx.drawTexQuad(sys, obj.size, obj.size, obj.col * dir.X, obj.tu, obj.tv, tv, tv);
+                gfx.drawTexQuad(sys, obj.size, obj.size, obj.col * dir.X, obj.tu, obj.tv, tileSize, tileSize);
                 sys.steer(90, 0, 0);
-                gfx.drawTexQuad(sys, obj.size, obj.size, obj.col * dir.Y, obj.tu, obj.tv, tv, tv);
+                gfx.drawTexQuad(sys, obj.size, obj.size, obj.col * dir.Y, obj.tu, obj.tv, tileSize, tileSize);
             }
         }
     }
