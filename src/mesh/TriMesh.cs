@@ -195,7 +195,7 @@ namespace OTK3.mesh {
 
         public void addExtrudedPoly(Polygon poly, float depth) {
             if(poly.verts.Count < 3) return;
-            Vector4 yDir = new Vector4(depth, 0, 0, 0);
+            Vector4 offset = new Vector4(depth, 0, 0, 0);
 
             Vector4 normalTransform = new Vector4(poly.getNormal() * 0.1f, 0);
 
@@ -210,10 +210,10 @@ namespace OTK3.mesh {
                 addTriangle(a0, a1, a2);
                 // The top cap winds a2 before a1, the reverse of the bottom cap, so it faces the
                 // opposite way. The offset is along X by depth, whatever the polygon normal is.
-                addTriangle(a0 + yDir, a2 + yDir, a1 + yDir);
-                if(i == 2) addQuad(a0, a1, a1 + yDir, a0 + yDir);
-                addQuad(a1, a2, a2 + yDir, a1 + yDir);
-                if(i == poly.verts.Count - 1) addQuad(a2, a0, a0 + yDir, a2 + yDir);
+                addTriangle(a0 + offset, a2 + offset, a1 + offset);
+                if(i == 2) addQuad(a0, a1, a1 + offset, a0 + offset);
+                addQuad(a1, a2, a2 + offset, a1 + offset);
+                if(i == poly.verts.Count - 1) addQuad(a2, a0, a0 + offset, a2 + offset);
             }
         }
 
@@ -562,13 +562,12 @@ namespace OTK3.mesh {
             List<int> remove = new List<int>();
             for(int i = 0; i < pointList.Count; i++) {
                 Vector4 p = pointList[i];
-                Vector4 maximum = pivot;
                 // A ray is cast from each point toward the pivot. If the hit fraction is below s,
                 // the point moves to it. Otherwise the point is removed, along with every triangle
                 // that uses it.
-                float at = sdf.castRay(p, maximum, rad);
+                float at = sdf.castRay(p, pivot, rad);
                 if(at < s) {
-                    pointList[i] = p + (maximum - p) * at;
+                    pointList[i] = p + (pivot - p) * at;
                 } else {
                     remove.Add(i);
                 }

@@ -37,20 +37,20 @@ namespace OTK3.sdf
             float cx = c.X;
             float cy = c.Y;
 
-            float FM_yx = by - cy;
-            float FM_xx = cy - ay;
-            float FM_xy = ay - by;
-            float BN_yy = cx - bx;
-            float BN_xy = ax - cx;
-            float BN_yx = bx - ax;
+            float dyBC = by - cy;
+            float dyCA = cy - ay;
+            float dyAB = ay - by;
+            float dxCB = cx - bx;
+            float dxAC = ax - cx;
+            float dxBA = bx - ax;
 
-            float abSqr = ax * ax + ay * ay;
-            float FM_x = bx * bx + by * by;
-            float BN_y = cx * cx + cy * cy;
-            float t = 2 * (ax * FM_yx + bx * FM_xx + cx * FM_xy);
+            float aSqr = ax * ax + ay * ay;
+            float bSqr = bx * bx + by * by;
+            float cSqr = cx * cx + cy * cy;
+            float t = 2 * (ax * dyBC + bx * dyCA + cx * dyAB);
 
-            float x = (abSqr * FM_yx + FM_x * FM_xx + BN_y * FM_xy) / t;
-            float y = (abSqr * BN_yy + FM_x * BN_xy + BN_y * BN_yx) / t;
+            float x = (aSqr * dyBC + bSqr * dyCA + cSqr * dyAB) / t;
+            float y = (aSqr * dxCB + bSqr * dxAC + cSqr * dxBA) / t;
             return new Vector4(x, y, 0, 1);
         }
 

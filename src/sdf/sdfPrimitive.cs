@@ -193,9 +193,9 @@ namespace OTK3.sdf
             // Full base widths, the pyramid formula works on a unit base after dividing X and Z by
             // these.
             Vector3 d = (radii - new Vector3(rad, rad, rad)) * 2;
-            float halfRad = d.Y - rad * 2;
+            float height = d.Y - rad * 2;
 
-            float m2 = halfRad * halfRad + 0.25f;
+            float m2 = height * height + 0.25f;
 
 
             pos.X = Math.Abs(pos.X / d.X);
@@ -207,7 +207,7 @@ namespace OTK3.sdf
             // Shifts so the base sits at local y = -radii.Y.
             pos.Y += radii.Y;
 
-            Vector3 q = new Vector3(pos.Z, halfRad * pos.Y - .5f * pos.X, halfRad * pos.X + .5f * pos.Y);
+            Vector3 q = new Vector3(pos.Z, height * pos.Y - .5f * pos.X, height * pos.X + .5f * pos.Y);
 
             float s = Math.Max(-q.X, 0);
             float t = clamp((q.Y - .5f * pos.Z) / (m2 + .25f), 0, 1);

@@ -253,24 +253,24 @@ namespace OTK3.sdf
         public float rayHit(Ray3D ray)
         {
             // Nearest non-negative hit distance, or -1 when no triangle is hit.
-            float max = -1;
+            float nearest = -1;
             foreach (sdfTriangle t in tris)
             {
                 float a = t.rayHit(ray);
                 if (a >= 0)
                 {
-                    if (max < 0)
+                    if (nearest < 0)
                     {
-                        max = a;
+                        nearest = a;
                     }
                     else
                     {
-                        max = Math.Min(max, a);
+                        nearest = Math.Min(nearest, a);
                     }
                 }
             }
 
-            return max;
+            return nearest;
         }
         
         public override float distance(Vector4 pos, float r = 0.0f)
