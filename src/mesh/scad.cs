@@ -127,7 +127,7 @@ namespace OTK3.mesh
 		{
 			if (center)
 			{
-				target.drawBox(turtles.Peek(), w, h, d, new Vector4(1, 1, 1, 1));
+				target.drawBox(turtles.Peek(), w, h, d, wht);
 			}
 			else
 			{
@@ -135,7 +135,7 @@ namespace OTK3.mesh
 				// directions.
 				System3D temp = turtles.Peek().clone();
 				temp.move(w / 2, h / 2, d / 2);
-				target.drawBox(temp, w, h, d, new Vector4(1, 1, 1, 1));
+				target.drawBox(temp, w, h, d, wht);
 			}
 		}
 

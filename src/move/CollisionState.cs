@@ -1,7 +1,6 @@
 using OpenTK;
 using System.Drawing;
 using System.Runtime.CompilerServices;
-using OpenColor = System.Drawing.Color;
 
 namespace OTK3.move {
     /// <summary>

@@ -228,7 +228,7 @@ namespace OTK3.sdf
                 t += (float)Math.Min(stepSize, d);
                 // len doubles each step up to stepSize per step, so with t0 = 0 it stays 0 and the
                 // ratio is NaN.
-                len += (float)Math.Min(stepSize, len);
+                len += Math.Min(stepSize, len);
             }
 
             return t / len;

@@ -58,7 +58,7 @@ namespace OTK3.sound
                 int len = 1;
                 while (len < maxNoteLen && (beat1.Substring((n + len) % beat1.Length, 1) == "-")) len++;
 
-                int val = (int)(keyline1.Substring(n % keyline1.Length, 1).ToCharArray()[0] - 48);
+                int val = keyline1.Substring(n % keyline1.Length, 1).ToCharArray()[0] - 48;
 
                 if (sel1 == "x" && val >= 0)
                 {

@@ -119,8 +119,8 @@ namespace OTK3.sound
                 return;
             }
 
-            sendMidiMessage((byte)(0xC0 + channel), instrument, 0); // set instrument
-            sendMidiMessage((byte)(0x90 + channel), key, velocity);
+            sendMidiMessage((byte)((byte)Command.Instrument + channel), instrument, 0); // set instrument
+            sendMidiMessage((byte)((byte)Command.NoteOn + channel), key, velocity);
         }
 
         // https://fmslogo.sourceforge.io/manual/midi-instrument.html
