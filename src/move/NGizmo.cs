@@ -90,43 +90,43 @@ namespace OTK3.move
 
     private void doRotate(EditorState state, HWLayer target)
     {
-      float num1 = 1f;
+      float torusRadius = 1f;
       // Positive when the ray approaches the axis plane from the side it points at; only then is
       // the torus radius shrunk toward the hit.
-      float num2 = Vector3.Dot(state.ray.dir, axis) * -Vector3.Dot(state.ray.pos.Xyz - center, axis);
+      float facing = Vector3.Dot(state.ray.dir, axis) * -Vector3.Dot(state.ray.pos.Xyz - center, axis);
       Vector4 p;
-      if ((double) num2 > 0.0 && pAxisPlane.rayHit(state.ray, out p))
-        num1 = Math.Min((p.Xyz - center).Length, num1);
-      rTorus.r0 = num1;
+      if ((double) facing > 0.0 && pAxisPlane.rayHit(state.ray, out p))
+        torusRadius = Math.Min((p.Xyz - center).Length, torusRadius);
+      rTorus.r0 = torusRadius;
       rTorus.sys = axisSys.clone();
       rTorus.dirty = true;
-      Vector3 vector3 = getCirclePosProjected(state.ray, center, axis);
+      Vector3 circlePos = getCirclePosProjected(state.ray, center, axis);
       
       // Seen from behind, the projected point is mirrored, so dragging keeps the same screen
       // sense.
-      if ((double) num2 < 0.0)
+      if ((double) facing < 0.0)
       {
         Vector3 normalized = projectOnto(state.ray.dir, axis).Normalized();
-        float num3 = Vector3.Dot(vector3, normalized);
-        vector3 -= num3 * normalized * 2f;
+        float alongView = Vector3.Dot(circlePos, normalized);
+        circlePos -= alongView * normalized * 2f;
       }
       if (state.click)
-        ps = vector3;
+        ps = circlePos;
       target.color(1f, 0.0f, 0.0f, 1f);
       target.drawCircleAligned(axisSys, 1f, 1f, 40f);
       target.drawLine(center + axis, center - axis);
       if (state.lDown)
       {
         drawPoint(target, ps + center);
-        drawPoint(target, vector3 + center);
-        float num3 = Vector3.Dot(ps, vector3);
+        drawPoint(target, circlePos + center);
+        float cosAngle = Vector3.Dot(ps, circlePos);
         // Acos is only defined inside -1 to 1; at the limits the rotation is left unchanged.
-        if ((double) num3 > -1.0 && (double) num3 < 1.0)
+        if ((double) cosAngle > -1.0 && (double) cosAngle < 1.0)
         {
           // Acos gives the angle in radians, converted here to degrees; its sign is then taken
           // from the cross product along the axis.
-          float val = (float) (Math.Acos(num3) / Math.PI * 180.0);
-          if ((double) Vector3.Dot(Vector3.Cross(ps, vector3), axis) < 0.0)
+          float val = (float) (Math.Acos(cosAngle) / Math.PI * 180.0);
+          if ((double) Vector3.Dot(Vector3.Cross(ps, circlePos), axis) < 0.0)
             val *= -1f;
           // Each frame applies the whole angle to the starting system, so errors do not build up.
           sys.copyFrom(sys0);
@@ -142,60 +142,60 @@ namespace OTK3.move
 
     private void doMove(EditorState state, HWLayer target)
     {
-      float idle = 1f;
+      float radius = 1f;
       Vector3 currPos;
       currPos = workPlane.surfaceProjection(center).Xyz;
       Vector3 move1;
       move1 = new Vector3();
        // True when the press ray points straight at the center, which selects the move along the
        // plane normal.
-       bool flag1 = this.rayCompare(state.ray0, this.center);
+       bool normalMove = this.rayCompare(state.ray0, this.center);
       // handle angled move cursor
-      bool flag2 = false;
+      bool planeMove = false;
       Vector4 p1;
       p1 = new Vector4();
-      if (!flag1 && workPlane.rayHit(state.ray0, out p1))
+      if (!normalMove && workPlane.rayHit(state.ray0, out p1))
       {
         Vector3.Distance(currPos, p1.Xyz);
-        flag2 = true;
+        planeMove = true;
       }
-      if (flag2)
-        flag1 = false;
+      if (planeMove)
+        normalMove = false;
       if (state.lDown)
       {
         Vector4 p2;
-        if (flag2 && workPlane.rayHit(state.ray, out p2))
+        if (planeMove && workPlane.rayHit(state.ray, out p2))
           move1 = p2.Xyz - p1.Xyz;
         Vector4 p3;
-        if (flag1 && pRayPlane.rayHit(state.ray0, out p1) && pRayPlane.rayHit(state.ray, out p3))
+        if (normalMove && pRayPlane.rayHit(state.ray0, out p1) && pRayPlane.rayHit(state.ray, out p3))
         {
           Vector3 v = p3.Xyz - p1.Xyz;
           // Keeps only the part of the drag along the work plane normal.
           move1 = workPlane.normal * Vector3.Dot(v, workPlane.normal);
         }
       }
-      Vector3 vector3_3 = center + move1;
-      Vector3 xyz1 = workPlane.surfaceProjection(vector3_3).Xyz;
-      System3D system3D = wpln.clone();
-      system3D.setTo(xyz1);
-      if (flag2)
+      Vector3 newPos = center + move1;
+      Vector3 planePos = workPlane.surfaceProjection(newPos).Xyz;
+      System3D circleSys = wpln.clone();
+      circleSys.setTo(planePos);
+      if (planeMove)
       {
         target.color(1f, 1f, 1f, 1f);
       }
-      target.drawCircleAligned(system3D, idle, idle);
+      target.drawCircleAligned(circleSys, radius, radius);
       target.color(1f, 0.0f, 0.0f, 1f);
-      if (flag1)
+      if (normalMove)
         target.color(1f, 1f, 1f, 1f);
-      target.drawLine(xyz1, vector3_3);
-      drawPoint(target, vector3_3);
-      drawPoint(target, xyz1);
-      sys.setTo(vector3_3);
+      target.drawLine(planePos, newPos);
+      drawPoint(target, newPos);
+      drawPoint(target, planePos);
+      sys.setTo(newPos);
     }
 
     private void doScale(EditorState state, HWLayer target)
     {
       // The X axis is negated here.
-      float non = scaleAxis(-sys0.Right, radii0.X, state, target);
+      float x = scaleAxis(-sys0.Right, radii0.X, state, target);
       float y = scaleAxis(sys0.Up, radii0.Y, state, target);
       float z = scaleAxis(sys0.Dir, radii0.Z, state, target);
       sdfType type = state.obj.sdf.type;
@@ -203,12 +203,12 @@ namespace OTK3.move
       // priority when both have changed.
       if (type == sdfType.CAPSULE || type == sdfType.CYLINDER || (type == sdfType.CONE || type == sdfType.PYRAMID))
       {
-        if ((double) non != (double) radii0.X)
-          z = non;
+        if ((double) x != (double) radii0.X)
+          z = x;
         if ((double) z != (double) radii0.Z)
-          non = z;
+          x = z;
       }
-      state.obj.sdf.radii.X = non;
+      state.obj.sdf.radii.X = x;
       state.obj.sdf.radii.Y = y;
       state.obj.sdf.radii.Z = z;
     }
@@ -216,36 +216,36 @@ namespace OTK3.move
     private float scaleAxis(Vector3 axis, float rad0, EditorState state, HWLayer target)
     {
       float rad = rad0;
-      Vector3 vector3_1 = center;
-      Vector3 vector3_2 = center + axis * rad0;
-      bool flag = rayCompare(state.ray0, vector3_2);
+      Vector3 newCenter = center;
+      Vector3 handlePos = center + axis * rad0;
+      bool grabbed = rayCompare(state.ray0, handlePos);
       target.color(1f, 0.0f, 0.0f, 1f);
-      if (flag)
+      if (grabbed)
       {
         if (state.lDown)
         {
           Ray3D ray0 = new Ray3D(center, axis);
-          Vector3 xyz1 = ray0.rayDist(state.ray0).Xyz;
-          Vector3 xyz2 = ray0.rayDist(state.ray).Xyz;
-          Vector3 v = vector3_2 + (xyz2 - xyz1);
+          Vector3 startOnAxis = ray0.rayDist(state.ray0).Xyz;
+          Vector3 currOnAxis = ray0.rayDist(state.ray).Xyz;
+          Vector3 v = handlePos + (currOnAxis - startOnAxis);
           // Halved because the far end moves while the opposite end stays put, so the center
           // shifts by the same amount.
-          float num1 = (Vector3.Dot(v - center, axis) - rad0) * 0.5f;
-          rad = rad0 + num1;
-          float num2 = 1f;
+          float shift = (Vector3.Dot(v - center, axis) - rad0) * 0.5f;
+          rad = rad0 + shift;
+          float sign = 1f;
           // A negative radius is flipped to positive.
           if ((double) rad < 0.0)
-            num2 = -1f;
-          rad *= num2;
-          Vector3 vector3_3 = axis * num1;
-          vector3_1 = center + vector3_3;
+            sign = -1f;
+          rad *= sign;
+          Vector3 offset = axis * shift;
+          newCenter = center + offset;
           drawPoint(target, v);
           state.obj.meshDirty = true;
-          sys.setTo(vector3_1);
+          sys.setTo(newCenter);
         }
         target.color(1f, 1f, 1f, 1f);
       }
-      drawPoint(target, vector3_2);
+      drawPoint(target, handlePos);
       return rad;
     }
 
@@ -267,7 +267,7 @@ namespace OTK3.move
     /// </summary>
     private bool rayCompare(Ray3D ray, Vector3 v, float tolerance = 0.001f)
     {
-      Vector3 normalized = new Vector3(v - ray.pos.Xyz).Normalized();
+      Vector3 normalized = (v - ray.pos.Xyz).Normalized();
       return (double) Vector3.Dot(ray.dir, normalized) > 1.0 - (double) tolerance;
     }
 
@@ -282,8 +282,8 @@ namespace OTK3.move
     private Vector4 testTorus(sdfTorus torus, Ray3D ray)
     {
       // The torus distance is scaled to a reach of 100 before sampling the point on the ray.
-      float num1 = 100f;
-      return ray.rayAt(torus.rayDist(ray, num1) * num1);
+      float reach = 100f;
+      return ray.rayAt(torus.rayDist(ray, reach) * reach);
     }
 
     private Vector3 projectOnto(Vector3 v, Vector3 planeNormal)
