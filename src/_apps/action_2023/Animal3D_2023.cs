@@ -98,7 +98,7 @@ namespace OTK3._apps.action_2023
             Vector3 v2 = new Vector3(r.X + r.Width, 0, r.Y + r.Height);
             Vector3 v3 = new Vector3(r.X, 0, r.Y + r.Height);
 
-            Vector3 noise = new Vector3(0, h - 0.5f, 0);
+            Vector3 ceilOffset = new Vector3(0, h - 0.5f, 0);
             Vector3 up = new Vector3(0, h, 0);
 
             Vector3 c1 = new Vector3(1, 0.5f, 0.5f);
@@ -112,7 +112,7 @@ namespace OTK3._apps.action_2023
                 // above.
                 if (!(room.rect.Width > 20 && room.rect.Height > 20 && room.height < 7))
                 {
-                    drawFloorQuad(v0 + noise, v1 + noise, v2 + noise, v3 + noise, doorCol);
+                    drawFloorQuad(v0 + ceilOffset, v1 + ceilOffset, v2 + ceilOffset, v3 + ceilOffset, doorCol);
                     drawFloorQuad(v3 + up, v2 + up, v1 + up, v0 + up, doorCol);
                 }
                 
@@ -125,7 +125,7 @@ namespace OTK3._apps.action_2023
             {
                 Rect rep = room.rect.clone();
 
-                bool lerped = level.noise.NextFloat() > 0.5f;
+                bool hasLintel = level.noise.NextFloat() > 0.5f;
                 
                 drawFloorQuad(v3, v2, v1, v0, floorCol);
 
@@ -134,7 +134,7 @@ namespace OTK3._apps.action_2023
                 if (level.noise.NextFloat() > 0)
                 {
                     bool sep = level.noise.NextFloat() > 0.5f;
-                    lerped = true;
+                    hasLintel = true;
 
                     if (room.type == "wallH")
                     {
@@ -168,7 +168,7 @@ namespace OTK3._apps.action_2023
 
                 // Always true once the branch above runs, so every wall gets a lintel box from
                 // doorH up to the room height.
-                if (lerped)
+                if (hasLintel)
                     drawRectBox(room.rect, doorH, h - doorH, doorCol);
             }
             else if (room.type == "pillar")
@@ -258,8 +258,8 @@ namespace OTK3._apps.action_2023
 
             walls.Add(new mWall2(new Rect(0, -10, 150, 10)));
 
-            Rect bugger = new Rect(30, 0, 10, 100);
-            drawRect(bugger);
+            Rect splitter = new Rect(30, 0, 10, 100);
+            drawRect(splitter);
             foreach (mWall2 wall in walls)
                 drawRect(wall.rect);
         }

@@ -125,12 +125,12 @@ namespace OTK3._apps.action_2023
                 float y = w.Y - e.Y * t;
 
                 Vector2 d = new Vector2(x, y);
-                float len = Vector2.Dot(d, d);
+                float lenSq = Vector2.Dot(d, d);
                 if (i == 0)
                     dir = d;
-                if (len < md)
+                if (lenSq < md)
                 {
-                    md = len;
+                    md = lenSq;
                     dir = d;
                     id = i;
                 }

@@ -428,9 +428,9 @@ namespace OTK3._apps.action_2023 {
                 if (tool == "add") {
                     // The position along the line is found every frame so the preview in
                     // drawEditMesh follows the cursor before the click inserts.
-                    float newId = mesh.getLineDist(pOver.Xyz, false);
+                    float lineT = mesh.getLineDist(pOver.Xyz, false);
                     if (spot.click) {
-                        mesh.addDiskAtPos(selId, newId);
+                        mesh.addDiskAtPos(selId, lineT);
 
                         // Adding is a one-shot action: the panel tool resets after one insert.
                         btnTool = "";

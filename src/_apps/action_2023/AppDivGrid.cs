@@ -247,8 +247,8 @@ namespace OTK3._apps.action_2023
                 float f = input.tfac_1;
                 // Entities alternate their turn direction by index, so neighbors spin opposite
                 // ways.
-                float rnd = i % 2 == 0 ? 1*0.2f*f : -1*0.2f*f;
-                sdf.sys.steer(0, rnd, 0);
+                float turn = i % 2 == 0 ? 1*0.2f*f : -1*0.2f*f;
+                sdf.sys.steer(0, turn, 0);
                 sdf.sys.move(0, -0.5f * f, 0.5f * f);
 
             }

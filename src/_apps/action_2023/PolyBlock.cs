@@ -55,12 +55,12 @@ internal class PolyBlock {
     public string exportTxt() {
         // The custom format pads numbers to three integer digits and drops the fraction, so 12.7
         // prints as " 013".
-        var content = " 000;-000";
+        var format = " 000;-000";
         var txt = "//POLYBLOCK\n";
         txt += "name " + name + "\n";
         txt += "type " + type + "\n";
-        txt += "bottom " + bottom.ToString(content) + "\n";
-        txt += "height " + height.ToString(content) + "\n";
+        txt += "bottom " + bottom.ToString(format) + "\n";
+        txt += "height " + height.ToString(format) + "\n";
         txt += "numVerts " + verts.Count + "\n";
         int n = 0;
         int m = 4;
@@ -73,7 +73,7 @@ internal class PolyBlock {
                 txt += "   ";
             }
 
-            txt += v.X.ToString(content) + " " + v.Y.ToString(content);
+            txt += v.X.ToString(format) + " " + v.Y.ToString(format);
             n++;
         }
 
@@ -82,7 +82,7 @@ internal class PolyBlock {
 
     public string exportTris() {
         var tris = triangulate(true);
-        var content = " 000;-000";
+        var format = " 000;-000";
 
         var txt = "//OBJECT\n";
         txt += "name " + name + "\n";
@@ -99,7 +99,7 @@ internal class PolyBlock {
                 txt += "   ";
             }
 
-            txt += v.X.ToString(content) + " " + v.Y.ToString(content) + " " + v.Z.ToString(content);
+            txt += v.X.ToString(format) + " " + v.Y.ToString(format) + " " + v.Z.ToString(format);
             n++;
         }
 
@@ -113,34 +113,34 @@ internal class PolyBlock {
 
         // InvariantCulture keeps the decimal point a dot in OBJ output, whatever the machine's
         // locale.
-        var content = " 0.000;-0.000";
+        var format = " 0.000;-0.000";
         IFormatProvider pr = CultureInfo.InvariantCulture;
         var res2 = "";
         var res3 = "";
         var res4 = "f ";
         var res5 = "f ";
         var res6 = "";
-        int verts = this.verts.Count;
-        for (int j = 0; j < verts; j++) {
-            var v = this.verts[j];
+        int vertCount = this.verts.Count;
+        for (int j = 0; j < vertCount; j++) {
+            var v = verts[j];
             float v1 = bottom;
             float v2 = bottom + (height);
-            res2 = res2 + "v " + v.X.ToString(content, pr) + " " + v1.ToString(content, pr) + " " +
-                   v.Y.ToString(content, pr) + "\n";
-            res3 = res3 + "v " + v.X.ToString(content, pr) + " " + v2.ToString(content, pr) + " " +
-                   v.Y.ToString(content, pr) + "\n";
+            res2 = res2 + "v " + v.X.ToString(format, pr) + " " + v1.ToString(format, pr) + " " +
+                   v.Y.ToString(format, pr) + "\n";
+            res3 = res3 + "v " + v.X.ToString(format, pr) + " " + v2.ToString(format, pr) + " " +
+                   v.Y.ToString(format, pr) + "\n";
 
             int mm = j;
-            // Each vertex j has its bottom at index j and its top at j+verts, 1-based and offset
+            // Each vertex j has its bottom at index j and its top at j+vertCount, 1-based and offset
             // by lastId. For example, with 4 vertices the side face j=3 is 4 1 5 8.
-            int pp = (j + 1) % verts;
-            int pp2 = (pp + verts);
-            int mm2 = (mm + verts);
+            int pp = (j + 1) % vertCount;
+            int pp2 = (pp + vertCount);
+            int mm2 = (mm + vertCount);
 
             res5 = res5 + (mm2 + 1 + lastId) + " ";
             // The bottom cap lists its vertices in reverse order, 1 then n..2, so it faces away
             // from the top cap.
-            res4 = res4 + (((verts - mm) % verts) + 1 + lastId) + " ";
+            res4 = res4 + (((vertCount - mm) % vertCount) + 1 + lastId) + " ";
 
             res6 = res6 + "f " + (mm + 1 + lastId) + " " + (pp + 1 + lastId) + " " + (pp2 + 1 + lastId) + " " + (mm2 + 1+ lastId) +
                    "\n";
@@ -343,8 +343,8 @@ internal class PolyBlock {
             float t = clamp(Vector2.Dot(w, e) / Vector2.Dot(e, e), 0.0f, 1.0f);
             float b = w.X - e.X * t;
             float a = w.Y - e.Y * t;
-            Vector2 bla = new Vector2(b, a);
-            d = Math.Min(d, Vector2.Dot(bla, bla));
+            Vector2 diff = new Vector2(b, a);
+            d = Math.Min(d, Vector2.Dot(diff, diff));
 
             // winding number
             bool c1 = p.Y >= (verts[i].Y);

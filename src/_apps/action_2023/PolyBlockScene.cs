@@ -86,8 +86,8 @@ namespace OTK3._apps.action_2023
         public float distance(Vector3 pos)
         {
             float dist = float.MaxValue;
-            foreach(PolyBlock pred in polygons) {
-                dist = Math.Min(dist, pred.distance3d(pos));
+            foreach(PolyBlock block in polygons) {
+                dist = Math.Min(dist, block.distance3d(pos));
             }
             return dist;
         }

@@ -723,14 +723,13 @@ namespace OTK3._apps.adv
 
         private void turmzimmer(AdvScene scene)
         {
-            // The name is the opposite of its meaning: "dark" is true when the light beam is on,
-            // which shows the lit room with the ticket.
-            bool dark = exec("lightbeam?on");
-            scene.addLayer(dark ? "p1\\p1005a.png" : "p1\\p1005.png");
+            // lit is true when the light beam is on, which shows the lit room with the ticket.
+            bool lit = exec("lightbeam?on");
+            scene.addLayer(lit ? "p1\\p1005a.png" : "p1\\p1005.png");
             scene.addLayer("p1\\p1005_i1.png");
 
             scene.defArea("nordturm unten", 0, "go", -150, -225, 303, -40);
-            if (dark)
+            if (lit)
             {
                 scene.defArea("nordturm unten", 0, "go", 21, -107, 75, -59);
 
