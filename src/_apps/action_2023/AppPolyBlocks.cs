@@ -294,8 +294,7 @@ namespace OTK3._apps.action_2023
             }
             if (spot.name == "load" && spot.click && dlg.openDlg(out string fileC, filename, "*.pbl"))
             {
-                var clone = io.MemStream2.loadNew(fileC);
-                scene = PolyBlockScene.parse(clone);
+                scene = PolyBlockScene.parse(io.MemStream2.loadNew(fileC));
                 filename = fileC;
                 // selPoint appears twice, so overPoint and overLine are not reset here. They are
                 // recomputed on the next canvas pass.
@@ -312,9 +311,9 @@ namespace OTK3._apps.action_2023
                 if (dlg.saveDlg(out string file, filename.Split('.')[0], "*.txt"))
                 {
                     Console.WriteLine(file);
-                    using (StreamWriter newTask = new StreamWriter(file))
+                    using (StreamWriter writer = new StreamWriter(file))
                     {
-                        newTask.Write(data);
+                        writer.Write(data);
                     }
                 }
 
@@ -325,9 +324,9 @@ namespace OTK3._apps.action_2023
                 if (dlg.saveDlg(out string file, filename.Split('.')[0] + "_tris", "*.txt"))
                 {
                     Console.WriteLine(file);
-                    using (StreamWriter newTask = new StreamWriter(file))
+                    using (StreamWriter writer = new StreamWriter(file))
                     {
-                        newTask.Write(data);
+                        writer.Write(data);
                     }
                 }
             }
@@ -337,9 +336,9 @@ namespace OTK3._apps.action_2023
                 if (dlg.saveDlg(out string file, filename.Split('.')[0], "*.obj"))
                 {
                     Console.WriteLine(file);
-                    using (StreamWriter newTask = new StreamWriter(file))
+                    using (StreamWriter writer = new StreamWriter(file))
                     {
-                        newTask.Write(data);
+                        writer.Write(data);
                     }
                 }
             }
@@ -452,13 +451,11 @@ namespace OTK3._apps.action_2023
                 // under the cursor, the first in the list wins.
                 if (spot.click && (newPoly == null && overPoint == -1 && overLine == -1))
                 {
-                    int idx = 0;
-
                     selPoly = null;
                     selPoint = selLine = -1;
                     if (overPolys.Count > 0)
                     {
-                        selPoly = overPolys[idx];
+                        selPoly = overPolys[0];
                         if (onEmpty && selPoly != null)
                         {
                             Console.WriteLine("e2");

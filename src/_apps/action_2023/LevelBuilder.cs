@@ -152,10 +152,10 @@ namespace OTK3._apps.action_2023
                 // Raised rooms get a solid block from y 0 up to their floor level.
                 if (floor > 0)
                 {
-                    var ceilSys = new System3D(room.rect.X, 0, room.rect.Y);
+                    var baseSys = new System3D(room.rect.X, 0, room.rect.Y);
 
                     var material = outerWalls ? "floor" : "block";
-                    genBox(ceilSys, material, new Vector3(0, 0, 0), new Vector3(room.rect.Width, floor, room.rect.Height));
+                    genBox(baseSys, material, new Vector3(0, 0, 0), new Vector3(room.rect.Width, floor, room.rect.Height));
                 }
             }
         }
@@ -175,7 +175,7 @@ namespace OTK3._apps.action_2023
 
             // The door is capped so wall depth plus the height difference still fits under the
             // wall height.
-            float doorHeight0 = Math.Min(this.doorHeight, size.Y - size.Z - (float)Math.Abs(dHeight));
+            float doorHeight0 = Math.Min(this.doorHeight, size.Y - size.Z - Math.Abs(dHeight));
             if (rndA > 0.5f)
             {
                 size0 = minDoorWidth * 2.5f;
@@ -194,10 +194,10 @@ namespace OTK3._apps.action_2023
             // at most 7.
             size0 = Math.Min(size0, size.X - 3);
 
-            doorHeight0 += (float)Math.Abs(dHeight);
+            doorHeight0 += Math.Abs(dHeight);
             var doorHeight1 = doorHeight0;
 
-            float pillarHeight = (float)Math.Abs(dHeight) + 0.5f;
+            float pillarHeight = Math.Abs(dHeight) + 0.5f;
             if (size.X < maxPillarSpan && rndA > 1-pillarChance)
             {
                 doorHeight1 = pillarHeight;
@@ -249,11 +249,11 @@ namespace OTK3._apps.action_2023
                 {
 
                     float offs = (offs0 - pDist) * 0.5f;
-                    float offsrnd = (size.Z - pDist) * 0.5f;
+                    float offsZ = (size.Z - pDist) * 0.5f;
                     if (offs0 > pWidth)
                     {
-                        genPillar(sys, "roundpillar", new Vector3(offs, doorHeight1, offsrnd), new Vector3(pDist, doorHeight0 - doorHeight1, pDist));
-                        genPillar(sys, "roundpillar", new Vector3(offs0 + size0 + offs, doorHeight1, offsrnd), new Vector3(pDist, doorHeight0 - doorHeight1, pDist));
+                        genPillar(sys, "roundpillar", new Vector3(offs, doorHeight1, offsZ), new Vector3(pDist, doorHeight0 - doorHeight1, pDist));
+                        genPillar(sys, "roundpillar", new Vector3(offs0 + size0 + offs, doorHeight1, offsZ), new Vector3(pDist, doorHeight0 - doorHeight1, pDist));
                         createsPillar = true;
                     }
                 }
@@ -288,7 +288,6 @@ namespace OTK3._apps.action_2023
                 {
                     float myy = hstep * (i + 1);
                     float myz = dstep * i;
-                    float myhalf = size0;
                     if (dir == "V")
                     {
                         // Either "V" direction or a downward step mirrors the run along Z; doing
@@ -300,7 +299,7 @@ namespace OTK3._apps.action_2023
                         myy = -myy;
                         myz = size.Z - myz - dstep;
                     }
-                    genBox(sys, "stairs", new Vector3(offs0, -0.11f, myz), new Vector3(myhalf, myy + 0.1f, dstep));
+                    genBox(sys, "stairs", new Vector3(offs0, -0.11f, myz), new Vector3(size0, myy + 0.1f, dstep));
 
                 }
             }
@@ -311,12 +310,12 @@ namespace OTK3._apps.action_2023
             // 10% that extends 0.3 into each disc.
             var border = size.X * 0.1f;
             Vector3 baseSize = new Vector3(size.X, 0.3f, size.Z); ;
-            Vector3 topPos = new Vector3(pos.X + border, pos.Y - 0.3f, pos.Z + border);
-            Vector3 topSize = new Vector3(size.X - border * 2, size.Y + 0.6f, size.Z - border * 2);
+            Vector3 shaftPos = new Vector3(pos.X + border, pos.Y - 0.3f, pos.Z + border);
+            Vector3 shaftSize = new Vector3(size.X - border * 2, size.Y + 0.6f, size.Z - border * 2);
             Vector3 capPos = new Vector3(pos.X, pos.Y + size.Y - 0.3f, pos.Z);
             genBox(sys, material, pos, baseSize, sdfType.CYLINDER);
             genBox(sys, material, capPos, baseSize, sdfType.CYLINDER);
-            genBox(sys, material, topPos, topSize, sdfType.ELLIPSOID);
+            genBox(sys, material, shaftPos, shaftSize, sdfType.ELLIPSOID);
 
 
         }

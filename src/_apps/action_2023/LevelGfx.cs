@@ -219,7 +219,7 @@ namespace OTK3._apps.action_2023 {
             else {
                 // Only primitives are drawn. Anything that is neither a union nor a primitive is
                 // skipped.
-                sdfPrimitive asset = (sdfPrimitive)sdf as sdfPrimitive;
+                sdfPrimitive asset = (sdfPrimitive)sdf;
                 // A hue is drawn even when nothing is drawn, which advances the noise sequence.
                 float h = noise.NextFloat();
           
@@ -237,7 +237,7 @@ namespace OTK3._apps.action_2023 {
                     xdrawSdfAssets((sdfUnion)a);
                 }
                 else {
-                    sdfPrimitive asset = (sdfPrimitive)a as sdfPrimitive;
+                    sdfPrimitive asset = (sdfPrimitive)a;
                     float h = noise.NextFloat();
 
                     if (asset != null) {
