@@ -30,34 +30,30 @@ namespace OTK3._apps
         /// <exception cref="T:System.IO.IOException">An I/O error occurs.</exception>
         public override int ReadInt32()
 		{
-			byte[] scan0 = ReadBytes(4);
-			Array.Reverse(scan0);
-			int scan1 = BitConverter.ToInt32(scan0, 0);
-			return scan1;
+			byte[] bytes = ReadBytes(4);
+			Array.Reverse(bytes);
+			return BitConverter.ToInt32(bytes, 0);
 		}
 
 		public override short ReadInt16()
 		{
-			byte[] scan0 = ReadBytes(2);
-			Array.Reverse(scan0);
-			int scan1 = BitConverter.ToInt16(scan0, 0);
-			return (short)scan1;
+			byte[] bytes = ReadBytes(2);
+			Array.Reverse(bytes);
+			return BitConverter.ToInt16(bytes, 0);
 		}
 
 		public override long ReadInt64()
 		{
-			byte[] scan0 = ReadBytes(8);
-			Array.Reverse(scan0);
-			long scan1 = BitConverter.ToInt64(scan0, 0);
-			return scan1;
+			byte[] bytes = ReadBytes(8);
+			Array.Reverse(bytes);
+			return BitConverter.ToInt64(bytes, 0);
 		}
 
 		public override uint ReadUInt32()
 		{
-			byte[] scan0 = ReadBytes(4);
-			Array.Reverse(scan0);
-			uint scan1 = BitConverter.ToUInt32(scan0, 0);
-			return scan1;
+			byte[] bytes = ReadBytes(4);
+			Array.Reverse(bytes);
+			return BitConverter.ToUInt32(bytes, 0);
 		}
 	}
 	
@@ -78,11 +74,11 @@ namespace OTK3._apps
 				reader = new BinaryReader(fileStream);
 			}
             
-            int check5 = reader.ReadInt16();
-			Console.WriteLine(check5);
+            int version = reader.ReadInt16();
+			Console.WriteLine(version);
 
             // Only versions 1 and 6 are handled; any other value reads nothing further.
-            switch (check5)
+            switch (version)
             {
 				case 1:
 					readVer12(reader);
@@ -104,11 +100,11 @@ namespace OTK3._apps
 		private string readChars(BinaryReader ebr, int n)
 		{
 			byte[] chars = ebr.ReadBytes(n);
-			string scan0 = "";
+			string text = "";
 			for (int i=0; i<chars.Length; i++) 
-				scan0 += ((char)chars[i]).ToString();
+				text += ((char)chars[i]).ToString();
 
-			return scan0;
+			return text;
 		}
 
 		private void readVer12(BinaryReader reader)
@@ -117,18 +113,18 @@ namespace OTK3._apps
 
 		private void readVer6(BinaryReader ebr)
 		{
-			int boundsLeft = 0;
-			int boundsTop = 0;
+			int width = 0;
+			int height = 0;
 
-			int fileVersion = ebr.ReadInt16();
+			int subVersion = ebr.ReadInt16();
 			string brshID = readChars(ebr, 4);
 			Console.WriteLine(brshID);
-			string ccsat = readChars(ebr, 4);
-			Console.WriteLine(ccsat);
+			string sectionKey = readChars(ebr, 4);
+			Console.WriteLine(sectionKey);
 			
-			int ctshInt = ebr.ReadInt32();
+			int sectionLength = ebr.ReadInt32();
 			// Upper bound for the sample loop, taken as an absolute stream position.
-			int brshTotalLen = ctshInt + 12;
+			int brshTotalLen = sectionLength + 12;
 
 			int sampleCnt = 0;
 			while (ebr.BaseStream.Position < brshTotalLen - 1)
@@ -144,7 +140,7 @@ namespace OTK3._apps
 				string name = ebr.ReadString();
 				
 				// info for computed the data of brush
-				switch (fileVersion) 
+				switch (subVersion) 
                 {
 					case 0x1:
 						{
@@ -157,24 +153,24 @@ namespace OTK3._apps
 							int boundTop = ebr.ReadInt32();
 							int boundLeft = ebr.ReadInt32();
 							int boundBottom = ebr.ReadInt32();
-							// boundsLeft ends up holding the width (right minus left) and
-							// boundsTop the height (bottom minus top). Only the first four Int32
+							// width ends up holding right minus left and height bottom minus
+							// top. Only the first four Int32
 							// values differ between sub-versions.
-							boundsLeft = ebr.ReadInt32() - boundLeft;
-							boundsTop = boundBottom - boundTop;
+							width = ebr.ReadInt32() - boundLeft;
+							height = boundBottom - boundTop;
 
 							break;
 						}
 					case 0x2:
 						{
 							// Sub-version 2 has 264 bytes before the bounds that are not parsed.
-							byte[] scan0 = ebr.ReadBytes(264);
+							byte[] skipped = ebr.ReadBytes(264);
 
 							int boundTop = ebr.ReadInt32();
 							int boundLeft = ebr.ReadInt32();
 							int boundBottom = ebr.ReadInt32();
-							boundsLeft = ebr.ReadInt32() - boundLeft;
-							boundsTop = boundBottom - boundTop;
+							width = ebr.ReadInt32() - boundLeft;
+							height = boundBottom - boundTop;
 
 							break;
 						}
@@ -191,24 +187,24 @@ namespace OTK3._apps
 				// Int16 byte count per row, e.g. rows of 10, 12 and 8 bytes give 30 bytes to skip.
 				if (brushCompression == 0)
 				{
-					byte[] scan0 = ebr.ReadBytes(boundsTop * boundsLeft);
+					byte[] skipped = ebr.ReadBytes(height * width);
 				}
 				else
 				{
 					int sumLen = 0;
-					for (int i=0; i < boundsTop; i++)
+					for (int i=0; i < height; i++)
                     {
 						sumLen += ebr.ReadInt16();
 					}
 
-					byte[] scan0 = ebr.ReadBytes(sumLen);
+					byte[] skipped = ebr.ReadBytes(sumLen);
 				}
 
 				sampleCnt++;
 
 				// An unknown sub-version skips no trailer, which leaves the stream misaligned for
 				// the next node.
-				switch (fileVersion) 
+				switch (subVersion) 
                 {
 					case 0x1:
 						{
