@@ -80,7 +80,7 @@ namespace OTK3._apps {
 
             Vector2 abPerp = new Vector2(-ab.Y, ab.X); // Perpendicular to AB
             Vector2 acPerp = new Vector2(-ac.Y, ac.X); // Perpendicular to AC
-            Vector2 acMidToBMid = ac_mid - ab_mid; // Direction vector from ab_mid to ac_mid
+            Vector2 abMidToAcMid = ac_mid - ab_mid; // Direction vector from ab_mid to ac_mid
 
             // Solve for intersection of two perpendicular bisectors
             float denominator = Cross2D(abPerp, acPerp);
@@ -94,7 +94,7 @@ namespace OTK3._apps {
 
             // t is where the bisector through ab_mid meets the bisector through ac_mid, a 2D line
             // intersection. Example: a(0,0), b(2,0), c(0,2) give t=1 and centre (1,1).
-            float t = Cross2D(acMidToBMid, acPerp) / denominator;
+            float t = Cross2D(abMidToAcMid, acPerp) / denominator;
             Vector2 circumcenter = ab_mid + abPerp * t;
 
             return circumcenter;

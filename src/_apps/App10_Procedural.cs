@@ -94,10 +94,10 @@ namespace OTK3._apps
 
 
             // base view
-            float breite = viewport.Height + viewport.Y;
+            float viewportBottom = viewport.Height + viewport.Y;
             // Places the offscreen viewport against the bottom of the window's extent, sized to
             // the texture so one pixel maps to one texel.
-            Rect newvp = new Rect(0, breite - heightfield.th, heightfield.tw, heightfield.th);
+            Rect newvp = new Rect(0, viewportBottom - heightfield.th, heightfield.tw, heightfield.th);
   
             hfView.resize(newvp);
             

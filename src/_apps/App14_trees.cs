@@ -42,8 +42,8 @@ namespace OTK3._apps {
             foliages.Add(htex);
         }
         void importObj() {
-            string[] aa = File.ReadAllLines(paths.ress + "trees/treemesh3.obj");
-            foreach (string line in aa) {
+            string[] lines = File.ReadAllLines(paths.ress + "trees/treemesh3.obj");
+            foreach (string line in lines) {
                 string[] vals = line.Split(' ');
                 switch (vals[0]) {
                     case "o":
@@ -183,115 +183,115 @@ namespace OTK3._apps {
         }
         HWShader getFoliageShader() {
             new HWShader();
-            HWShader rbo = new HWShader();
-            rbo.requireLayout("position", 3);
-            rbo.requireLayout("vnormal", 3);
+            HWShader shader = new HWShader();
+            shader.requireLayout("position", 3);
+            shader.requireLayout("vnormal", 3);
 
-            rbo.requireLayout("vcolor", 4);
-            rbo.requireLayout("vtexcoord", 2);
+            shader.requireLayout("vcolor", 4);
+            shader.requireLayout("vtexcoord", 2);
 
-            rbo.VS(@"# version 330 core  ");
-            rbo.VS(@"layout (location = 0) in vec3 position;    ");
-            rbo.VS(@"layout (location = 1) in vec3 vnormal;    ");
-            rbo.VS(@"layout (location = 2) in vec4 vcolor;    ");
-            rbo.VS(@"layout (location = 3) in vec2 vtexcoord;    ");
-            rbo.VS(@"uniform mat4 mvp;    ");
-            rbo.VS(@"uniform mat4 view;    ");
-            rbo.VS(@"uniform mat4 model;    ");
-            rbo.VS(@"uniform mat4 cam;    ");
-            rbo.VS(@"uniform vec4 vals;    ");
-            rbo.VS(@"out vec4 color;    ");
-            rbo.VS(@"out vec3 normal;    ");
-            rbo.VS(@"out vec2 texcoord;    ");
-            rbo.VS(@"void main(){    ");
-            rbo.VS(@"    vec4 pos = vec4(position, 1.0); ");
-            rbo.VS(@"    vec4 offset=vec4((vtexcoord.xy-0.5) * vals.x,0,0); ");
-            rbo.VS(@"    offset = cam * offset; ");
-            rbo.VS(@"    pos=pos+offset; ");
-            rbo.VS(@"    pos = mvp * pos; ");
-            rbo.VS(@"    gl_Position = pos; ");
-            rbo.VS(@"    color = vcolor; ");
-            rbo.VS(@"    texcoord = vtexcoord; ");
-            rbo.VS(@"    normal = vnormal; ");
-            rbo.VS(@"}   ");
+            shader.VS(@"# version 330 core  ");
+            shader.VS(@"layout (location = 0) in vec3 position;    ");
+            shader.VS(@"layout (location = 1) in vec3 vnormal;    ");
+            shader.VS(@"layout (location = 2) in vec4 vcolor;    ");
+            shader.VS(@"layout (location = 3) in vec2 vtexcoord;    ");
+            shader.VS(@"uniform mat4 mvp;    ");
+            shader.VS(@"uniform mat4 view;    ");
+            shader.VS(@"uniform mat4 model;    ");
+            shader.VS(@"uniform mat4 cam;    ");
+            shader.VS(@"uniform vec4 vals;    ");
+            shader.VS(@"out vec4 color;    ");
+            shader.VS(@"out vec3 normal;    ");
+            shader.VS(@"out vec2 texcoord;    ");
+            shader.VS(@"void main(){    ");
+            shader.VS(@"    vec4 pos = vec4(position, 1.0); ");
+            shader.VS(@"    vec4 offset=vec4((vtexcoord.xy-0.5) * vals.x,0,0); ");
+            shader.VS(@"    offset = cam * offset; ");
+            shader.VS(@"    pos=pos+offset; ");
+            shader.VS(@"    pos = mvp * pos; ");
+            shader.VS(@"    gl_Position = pos; ");
+            shader.VS(@"    color = vcolor; ");
+            shader.VS(@"    texcoord = vtexcoord; ");
+            shader.VS(@"    normal = vnormal; ");
+            shader.VS(@"}   ");
 
-            rbo.FS(@"#version 330 core   ");
-            rbo.FS(@"in vec4 color; ");
-            rbo.FS(@"in vec3 normal; ");
-            rbo.FS(@"in vec2 texcoord; ");
-            rbo.FS(@"uniform sampler2D diffuse;");
-            rbo.FS(@"uniform vec4 neutral;");
-            rbo.FS(@"uniform vec4 vals;");
-            rbo.FS(@"out vec4 FragColor; ");
-            rbo.FS(@"void main(){    ");
+            shader.FS(@"#version 330 core   ");
+            shader.FS(@"in vec4 color; ");
+            shader.FS(@"in vec3 normal; ");
+            shader.FS(@"in vec2 texcoord; ");
+            shader.FS(@"uniform sampler2D diffuse;");
+            shader.FS(@"uniform vec4 neutral;");
+            shader.FS(@"uniform vec4 vals;");
+            shader.FS(@"out vec4 FragColor; ");
+            shader.FS(@"void main(){    ");
 
-            rbo.FS(@"    vec2 uv = (texcoord-0.5)*vals.y+0.5;");
-            rbo.FS(@"    if(uv.x<0 || uv.y<0 ||uv.x>1 || uv.y>1)discard;");
-            rbo.FS(@"    vec4 tex = texture(diffuse, uv);");
-            rbo.FS(@"    if(tex.w<0.5)discard;");
-            rbo.FS(@"    vec3 nrm = normalize(normal);");
-            rbo.FS(@"    vec3 lit = tex.xyz*(nrm.y+1);");
-            rbo.FS(@"    FragColor = vec4(lit*0.5*vec3(0.7,0.8,0.3),1);");
-            rbo.FS(@"}   ");
-            return rbo;
+            shader.FS(@"    vec2 uv = (texcoord-0.5)*vals.y+0.5;");
+            shader.FS(@"    if(uv.x<0 || uv.y<0 ||uv.x>1 || uv.y>1)discard;");
+            shader.FS(@"    vec4 tex = texture(diffuse, uv);");
+            shader.FS(@"    if(tex.w<0.5)discard;");
+            shader.FS(@"    vec3 nrm = normalize(normal);");
+            shader.FS(@"    vec3 lit = tex.xyz*(nrm.y+1);");
+            shader.FS(@"    FragColor = vec4(lit*0.5*vec3(0.7,0.8,0.3),1);");
+            shader.FS(@"}   ");
+            return shader;
 
         }
 
         public HWShader getTestShader() {
             new HWShader();
-            HWShader rbo = new HWShader();
-            rbo.requireLayout("position", 3);
-            rbo.requireLayout("vnormal", 3);
+            HWShader shader = new HWShader();
+            shader.requireLayout("position", 3);
+            shader.requireLayout("vnormal", 3);
 
-            rbo.requireLayout("vcolor", 4);
-            rbo.requireLayout("vtexcoord", 2);
+            shader.requireLayout("vcolor", 4);
+            shader.requireLayout("vtexcoord", 2);
 
-            rbo.VS(@"# version 330 core  ");
-            rbo.VS(@"layout (location = 0) in vec3 position;    ");
-            rbo.VS(@"layout (location = 1) in vec3 vnormal;    ");
-            rbo.VS(@"layout (location = 2) in vec4 vcolor;    ");
-            rbo.VS(@"layout (location = 3) in vec2 vtexcoord;    ");
-            rbo.VS(@"uniform mat4 mvp;    ");
-            rbo.VS(@"uniform vec4 lightDir;    ");
-            rbo.VS(@"uniform vec4 lightCol;    ");
-            rbo.VS(@"uniform vec4 x0;    ");
-            rbo.VS(@"uniform vec3 x1;    ");
-            rbo.VS(@"uniform vec3 y0;    ");
-            rbo.VS(@"uniform vec3 y1;    ");
-            rbo.VS(@"uniform vec3 z0;    ");
-            rbo.VS(@"uniform vec3 z1;    ");
-            rbo.VS(@"out vec4 color;    ");
-            rbo.VS(@"out vec2 texcoord;    ");
-            rbo.VS(@"out vec3 pos;    ");
-            rbo.VS(@"void main(){    ");
-            rbo.VS(@"    vec4 p = mvp * vec4(position, 1.0); ");
-            rbo.VS(@"    gl_Position = p; ");
-            rbo.VS(@"    pos = p.xyz; ");
-            rbo.VS(@"    float illu = max(0,dot(vnormal,lightDir.xyz))*0.5+0.5; ");
-            rbo.VS(@"    color = vcolor*illu;////vec4(applyFog(vcolor.xyz,pos.z),vcolor.w); ");
-            rbo.VS(@"    texcoord = vtexcoord; ");
-            rbo.VS(@"}   ");
+            shader.VS(@"# version 330 core  ");
+            shader.VS(@"layout (location = 0) in vec3 position;    ");
+            shader.VS(@"layout (location = 1) in vec3 vnormal;    ");
+            shader.VS(@"layout (location = 2) in vec4 vcolor;    ");
+            shader.VS(@"layout (location = 3) in vec2 vtexcoord;    ");
+            shader.VS(@"uniform mat4 mvp;    ");
+            shader.VS(@"uniform vec4 lightDir;    ");
+            shader.VS(@"uniform vec4 lightCol;    ");
+            shader.VS(@"uniform vec4 x0;    ");
+            shader.VS(@"uniform vec3 x1;    ");
+            shader.VS(@"uniform vec3 y0;    ");
+            shader.VS(@"uniform vec3 y1;    ");
+            shader.VS(@"uniform vec3 z0;    ");
+            shader.VS(@"uniform vec3 z1;    ");
+            shader.VS(@"out vec4 color;    ");
+            shader.VS(@"out vec2 texcoord;    ");
+            shader.VS(@"out vec3 pos;    ");
+            shader.VS(@"void main(){    ");
+            shader.VS(@"    vec4 p = mvp * vec4(position, 1.0); ");
+            shader.VS(@"    gl_Position = p; ");
+            shader.VS(@"    pos = p.xyz; ");
+            shader.VS(@"    float illu = max(0,dot(vnormal,lightDir.xyz))*0.5+0.5; ");
+            shader.VS(@"    color = vcolor*illu;////vec4(applyFog(vcolor.xyz,pos.z),vcolor.w); ");
+            shader.VS(@"    texcoord = vtexcoord; ");
+            shader.VS(@"}   ");
 
-            rbo.FS(@"#version 330 core   ");
-            rbo.FS(@"in vec4 color; ");
-            rbo.FS(@"in vec2 texcoord; ");
-            rbo.FS(@"in vec3 pos; ");
-            rbo.FS(@"uniform sampler2D diffuse;");
-            rbo.FS(@"uniform sampler2D normal;");
-            rbo.FS(@"out vec4 FragColor; ");
-            rbo.FS(@"vec3 applyFog(in vec3 rgb, in float distance){   ");
-            rbo.FS(@"    float b=0.3;");
-            rbo.FS(@"    float fogAmount = 1.0-exp(-distance * b);");
-            rbo.FS(@"    vec3 fogColor=vec3(0.05,0.1,0.15);");
-            rbo.FS(@"    return mix(rgb, fogColor, fogAmount);");
-            rbo.FS(@"}   ");
-            rbo.FS(@"void main(){    ");
-            rbo.FS(@"    vec4 col = texture(diffuse, texcoord)*color;");
-            rbo.FS(@"    vec4 col2 = texture(normal, texcoord)*color;");
-            rbo.FS(@"    FragColor = vec4(applyFog(col2.xyz,pos.z),col.w);");
-            rbo.FS(@"}   ");
+            shader.FS(@"#version 330 core   ");
+            shader.FS(@"in vec4 color; ");
+            shader.FS(@"in vec2 texcoord; ");
+            shader.FS(@"in vec3 pos; ");
+            shader.FS(@"uniform sampler2D diffuse;");
+            shader.FS(@"uniform sampler2D normal;");
+            shader.FS(@"out vec4 FragColor; ");
+            shader.FS(@"vec3 applyFog(in vec3 rgb, in float distance){   ");
+            shader.FS(@"    float b=0.3;");
+            shader.FS(@"    float fogAmount = 1.0-exp(-distance * b);");
+            shader.FS(@"    vec3 fogColor=vec3(0.05,0.1,0.15);");
+            shader.FS(@"    return mix(rgb, fogColor, fogAmount);");
+            shader.FS(@"}   ");
+            shader.FS(@"void main(){    ");
+            shader.FS(@"    vec4 col = texture(diffuse, texcoord)*color;");
+            shader.FS(@"    vec4 col2 = texture(normal, texcoord)*color;");
+            shader.FS(@"    FragColor = vec4(applyFog(col2.xyz,pos.z),col.w);");
+            shader.FS(@"}   ");
 
-            return rbo;
+            return shader;
         }
 
 

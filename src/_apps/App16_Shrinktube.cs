@@ -695,11 +695,11 @@ namespace OTK3._apps {
     }
 
     void previewShapes( System3D cam ) {
-      Vector4 cwhite = new Vector4(1,0,0,1);
-      Vector4 cwhite2 = new Vector4(1,0,0,0.2f);
-      Vector4 cwhite3 = new Vector4(1,0.5f,0,1);
-      Vector4 cwhite4 = new Vector4(1,1,0.5f,1);
-      Vector4 cwhite5 = new Vector4(1,1,1,1);
+      Vector4 cRed = new Vector4(1,0,0,1);
+      Vector4 cRedFaint = new Vector4(1,0,0,0.2f);
+      Vector4 cOrange = new Vector4(1,0.5f,0,1);
+      Vector4 cPaleYellow = new Vector4(1,1,0.5f,1);
+      Vector4 cWhite = new Vector4(1,1,1,1);
 
       System3D cameraC = cam.clone();
 
@@ -714,19 +714,19 @@ namespace OTK3._apps {
 
 
         if( i==overID || i==selID ) {
-          gfxLines.color( cwhite5 );
+          gfxLines.color( cWhite );
           Vector4 pos2 = dif;
           pos2.X = 0;
           gfxLines.drawLine( dif, pos2 );
         }
 
 
-        gfxLines.color( p.hidden ? cwhite2 : cwhite );
+        gfxLines.color( p.hidden ? cRedFaint : cRed );
         if( i==overID ) {
-          gfxLines.color( cwhite3 );
+          gfxLines.color( cOrange );
         }
         if( i==selID ) {
-          gfxLines.color( cwhite4 );
+          gfxLines.color( cPaleYellow );
         }
         gfxLines.drawPreviewSphere( p.pos, p.radii, 100 );
 
@@ -749,7 +749,7 @@ namespace OTK3._apps {
       for( int j=0; j<res; j++ ) {
         // Samples at Y from -1 up to just under 1 in 60 steps. A ray that misses, giving f >= 1,
         // falls back to the midpoint so the line stays continuous.
-        float d = (float)(j/res)*2 - 1;
+        float d = j/res*2 - 1;
 
         Vector4 p1 = new Vector4( dx, d, -1, 1 );
         Vector4 p2 = new Vector4( dx, d, 1, 1 );

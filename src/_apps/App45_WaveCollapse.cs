@@ -586,11 +586,11 @@ namespace OTK3._apps
 			{
 				// Minimum of summed rule counts over all directions; a tile is kept only if every
 				// direction has a count above zero.
-				int maxTotal = 100;
+				int minTotal = 100;
 				String tile = list.Substring(tiled, 1);
 				for (int i = 0; i < directions.Count; i++)
-					maxTotal = Math.Min(maxTotal, checkTile(tile, neighbors[i], "" + i));
-				if (maxTotal > 0)
+					minTotal = Math.Min(minTotal, checkTile(tile, neighbors[i], "" + i));
+				if (minTotal > 0)
 				{
 					newList += tile;
 				}
