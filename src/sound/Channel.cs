@@ -181,7 +181,7 @@ namespace OTK3.sound
                                         val = chord[val % chord.Length] + add + (oct * 12);
                                         val += 50;
                                         addPackage(pos, Command.NoteOn, channel, (byte)val, (byte)vel, commands);
-                                        // The note-off is queued len steps ahead, and the
+                                        // The note-off is queued nlen steps ahead, and the
                                         // sequencer sends it when pos reaches that step.
                                         addPackage(pos + nlen, Command.NoteOff, channel, (byte)val, (byte)vel, commands);
                                     }

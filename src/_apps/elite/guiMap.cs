@@ -89,8 +89,8 @@ namespace OTK3._apps.elite
             // short-circuiting would skip the later grids once an earlier one reported a change.
             if (needsRecalc | smallStars.collect(commander.spacePos) | largeStars.collect(commander.spacePos) | nebulae.collect(commander.spacePos) | farStars.collect(commander.spacePos))
             {
-                // Sprites and nebula lights are rebuilt from scratch only when some grid changed,
-                // so they stay relative to scanPos until the next rebuild.
+                // Sprites and nebula lights are rebuilt from scratch only when some grid changed
+                // or a slider was dragged, so they stay relative to scanPos until the next rebuild.
                 gfxSky.objects.Clear();
                 gfxSky.lights.Clear();
 
