@@ -46,7 +46,6 @@ namespace OTK3._apps.elite
         float physRad = 5;
         float starSize = 0.25f;
         float fogDensity = 0.3f;
-        bool skyDirty = false;
         float zoom = 0;
         public float ndist = -1f;
 
@@ -81,10 +80,8 @@ namespace OTK3._apps.elite
         }
 
        
-        private void redrawMap(float xphysRad)
+        private void redrawMap(float xphysRad, bool needsRecalc = false)
         {
-            bool needsRecalc = skyDirty;
-            skyDirty = false;
             // Single "|" is used rather than "||" so every grid's collect() runs each frame;
             // short-circuiting would skip the later grids once an earlier one reported a change.
             if (needsRecalc | smallStars.collect(commander.spacePos) | largeStars.collect(commander.spacePos) | nebulae.collect(commander.spacePos) | farStars.collect(commander.spacePos))
@@ -298,8 +295,7 @@ namespace OTK3._apps.elite
                 // live.
                 if (spot.down)
                 {
-                    skyDirty = true;
-                    redrawMap(physRad);
+                    redrawMap(physRad, true);
                 }
             }
 
