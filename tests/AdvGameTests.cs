@@ -61,6 +61,11 @@ namespace OTK3.Tests
 			g = started("leuchtturm");
 			g.command("take", "", "hat");
 			Assert.Equal("inv", g.states["hat"]);
+
+			// the lowered lattice blocks its gateway only: the gully cover below it takes clicks
+			g = started("innenhof");
+			Assert.Equal("lattice", g.current.areaAt(-130, -80).name);
+			Assert.Equal("gully/2", g.current.areaAt(-120, -220).spot);
 		}
 
 		[Fact]

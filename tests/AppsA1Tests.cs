@@ -80,7 +80,7 @@ namespace OTK3.Tests
 			Assert.True(fog[2] > fog[0], "unlit " + string.Join(",", fog));
 		}
 
-		/// App70: M on the canvas starts the motor, which drives the boat (and the view) forward and burns gas; textures come from ressources
+		/// App70: M on the canvas starts the motor, which drives the boat (and the view) forward and burns gas, and the distance shows; textures come from ressources
 		[Fact]
 		public void app70MotorDrivesTheBoatForward()
 		{
@@ -97,6 +97,11 @@ namespace OTK3.Tests
 			Assert.True(Vector3.Dot(d, cam.Dir) > 0.1f, "moved " + d);
 			Assert.True(field<float>(app, "kmh") > 1);
 			Assert.True(field<float>(app, "gas") < 1);
+			// the info label gives the distance from the last saved point
+			for (int i = 0; i < 20; i++) w.step(app, 0.5);
+			Hotspot info;
+			Assert.True(field<Layout>(app, "layout").tryGetSpot("info", out info));
+			Assert.True(int.Parse(info.caption.Split('\n').Single(l => l.StartsWith("dist")).Substring(4)) > 0, info.caption);
 		}
 	}
 }

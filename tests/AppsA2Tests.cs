@@ -57,7 +57,8 @@ namespace OTK3.Tests
 			Assert.True(b.myMesh.pointList[0].Y > -5 + 0.5f);
 		}
 
-		/// the photo textures colour the wall; Ctrl+drag moves the picked box on the work plane, Ctrl+Delete removes it
+		/// the photo textures colour the wall; Ctrl+drag moves the picked box on the work plane, Ctrl+Delete removes it;
+		/// round cone adds a cone
 		[Fact]
 		public void sdfMeshingTexturesMovesAndDeletes()
 		{
@@ -81,6 +82,10 @@ namespace OTK3.Tests
 			w.input.focus = focus;
 			Assert.Equal(4, shapes.Count);
 			Assert.DoesNotContain(box, shapes);
+			// each primitive button adds its shape, meshed
+			click(app, spot(app, "round cone"));
+			Assert.IsType<sdfRoundedCone>(shapes.Last().sdf);
+			Assert.NotEmpty(shapes.Last().mesh.pointList);
 		}
 
 		/// the lit iso-surface fills the centre; a drag turns the model

@@ -114,7 +114,7 @@ namespace OTK3.Tests
 		}
 
 		/// the wharf is lit by the system's sun; a star clicked on the map becomes the target and travel flies there
-		/// (the system becomes the local one)
+		/// (the system becomes the local one); dive moves it on
 		[Fact]
 		public void app05WharfIsLitAndTheMapTravelsToAClickedStar()
 		{
@@ -152,6 +152,11 @@ namespace OTK3.Tests
 			Rect s = spot(map.layout, "starsize");
 			drag(app, s.X + s.Width / 2, s.Y + s.Height / 2, s.X + s.Width - 2, s.Y + s.Height / 2);
 			Assert.True(map.gfxSky.objects[0].size > size);
+			// dive leaves the ship 10 further on
+			Vector4 at = cmd.spacePos;
+			click(app, spot(map.layout, "dive"));
+			w.step(app);
+			Assert.Equal(at.Z - 10, cmd.spacePos.Z, 2);
 		}
 
 		[Fact]

@@ -52,7 +52,7 @@ namespace OTK3.Tests
 			Assert.True(field<HWLayer>(app, "gfxPatches").ibs[0].Count > 6);
 		}
 
-		/// test.dat loads into a tube shrunk onto its blob; reload sketch reloads the shown sketch;
+		/// test.dat loads into a tube shrunk onto its blob, cut from the cutplane on; reload sketch reloads the shown sketch;
 		/// Backspace while the file dialog is open keeps the selected blob, Delete on the canvas removes it
 		[Fact]
 		public void shrinktubeLoadsShrinksAndDeletesOnlyFromTheCanvas()
@@ -71,6 +71,12 @@ namespace OTK3.Tests
 			BlobMesh blob = field<BlobMesh>(app, "boneMesh");
 			Assert.Single(blob.shapes);
 			Assert.True(blob.sverts.Count(v => Math.Abs((v.Xyz - new Vector3(0, 0.3f, 0)).Length - 0.5f) < 0.05f) > blob.sverts.Count / 2);
+			// the cut slices start at the cutplane slider's value
+			Rect cut = spot(app, "cutplane");
+			drag(app, cut.X + 2, cut.Y + cut.Height / 2, cut.X + cut.Width / 2, cut.Y + cut.Height / 2);
+			float dx = field<float>(app, "dx");
+			Assert.InRange(dx, 0.2f, 0.8f);
+			Assert.Equal(dx, field<List<Polygon>>(app, "polySlices")[0].verts.Average(v => v.X), 2);
 
 			Rect c = spot(app, "canvas");
 			click(app, c);
@@ -83,8 +89,10 @@ namespace OTK3.Tests
 			click(app, name.rect);
 			hold(app, Key.BackSpace, 2);
 			Assert.Single(blob.shapes);
-			// with no name left, save is greyed
+			// with no name left, save is greyed and takes no click
 			Assert.True(dialog.layout.tryGetSpot("exec", out name) && name.greyed);
+			click(app, name.rect);
+			Assert.True(dialog.show);
 			Assert.True(dialog.layout.tryGetSpot("cancel", out name));
 			click(app, name.rect);
 			Assert.False(dialog.show);
@@ -163,16 +171,19 @@ namespace OTK3.Tests
 			Assert.Equal(at.Y, skel.joints[2].sys.Pos.Y, 2);
 		}
 
-		/// a bought building produces its pumpkins per second
+		/// a building unlocks once its cost was earned; bought, it produces its pumpkins per second
 		[Fact]
 		public void idleGameBuildingsProducePumpkins()
 		{
 			var app = new App23_IdleGame();
 			w.step(app);
+			var templates = field<List<Ressource>>(app, "templates");
+			for (int i = 0; i < 14; i++) click(app, spot(app, "dig"));
+			// costs are stored negative: the dung hills stay unknown until their 15 were earned
+			Assert.True(templates[0].locked);
 			click(app, spot(app, "dig"));
-			field<RessourceVec>(app, "ressources").changeBy("pumpkins", 14, 1);
 			click(app, spot(app, "building0"));
-			Assert.Equal(1, field<List<Ressource>>(app, "templates")[0].count);
+			Assert.Equal(1, templates[0].count);
 			RessourceVec pumpkins = field<RessourceVec>(app, "ressources");
 			Assert.InRange(pumpkins.read("pumpkins"), 0, 0.5f);
 			float before = pumpkins.read("pumpkins");

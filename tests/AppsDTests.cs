@@ -39,7 +39,7 @@ namespace OTK3.Tests
 			Assert.InRange(lit, 10, 80);
 		}
 
-		/// P splits the rooms, which keep tiling the 960x600 plan; C resets to one room
+		/// P splits the rooms, which keep tiling the 960x600 plan, with their doors on their walls; C resets to one room
 		[Fact]
 		public void mazeRoomsSplitIntoATilingOfThePlan()
 		{
@@ -49,6 +49,9 @@ namespace OTK3.Tests
 			Assert.True(rooms.Count >= 2);
 			Assert.Equal(960 * 600, rooms.Sum(r => (r.c.X - r.a.X) * (r.c.Z - r.a.Z)), 0);
 			Assert.True(rooms.Sum(r => r.doors.Count) >= rooms.Count - 1);
+			// every door lies on its own room's wall
+			foreach (var r in rooms)
+				Assert.All(r.doors, d => Assert.True(d.pos.X >= r.a.X && d.pos.X <= r.c.X && d.pos.Z >= r.a.Z && d.pos.Z <= r.c.Z, d.pos + " " + r.a + " " + r.c));
 			Assert.True(indices(field<HWLayer>(app, "gfxFaces")) > 6 * rooms.Count);
 			// the red lines from the room centres to their doors show
 			Assert.True(count((r, g, b) => r > 200 && g < 60 && b < 60) > 0);

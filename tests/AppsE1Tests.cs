@@ -33,7 +33,8 @@ namespace OTK3.Tests
 		}
 
 		/// Ctrl+clicks draw a block, shown in 3D; after a vertex click then an empty click Ctrl draws
-		/// a second one; deleting its vertices one by one removes it without a throw
+		/// a second one; deleting its vertices one by one removes it without a throw; R and M edit
+		/// the selected one; the OBJ export matches the 3D blocks
 		[Fact]
 		public void polyBlocksDrawsSelectsAndDeletesBlocks()
 		{
@@ -55,9 +56,34 @@ namespace OTK3.Tests
 				hold(app, Key.Delete, 1);
 			}
 			Assert.Single(polys);
+			// R and M turn and mirror the selected block, and the 3D canvas shows each at once
+			bool focus = w.input.focus;
+			w.input.focus = true;
+			click(app, x, y);
+			var gfx3D = field<HWLayer>(app, "gfx3D");
+			foreach (var k in new[] { Key.R, Key.M })
+			{
+				var before = gfx3D.vertices.rawData.Take(gfx3D.vertices.Count).ToArray();
+				hold(app, k, 1);
+				Assert.NotEqual(before, gfx3D.vertices.rawData.Take(gfx3D.vertices.Count).ToArray());
+			}
+			w.input.focus = focus;
+			// the OBJ holds the block where the 3D canvas has it, every face turned outward
+			var obj = field<PolyBlockScene>(app, "scene").exportObj().Split('\n');
+			var v = obj.Where(l => l.StartsWith("v ")).Select(l => l.Substring(2).Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries)
+				.Select(n => float.Parse(n, System.Globalization.CultureInfo.InvariantCulture)).ToArray()).Select(n => new Vector3(n[0], n[1], n[2])).ToList();
+			Assert.Equal(polys[0].basePoly().Select(p => p.Xyz), v.Take(3));
+			Vector3 centre = v.Aggregate((a, b) => a + b) / v.Count;
+			foreach (var f in obj.Where(l => l.StartsWith("f ")))
+			{
+				var fv = f.Substring(2).Trim().Split(' ').Select(i => v[int.Parse(i) - 1]).ToList();
+				Vector3 mid = fv.Aggregate((a, b) => a + b) / fv.Count;
+				Assert.True(Vector3.Dot(Vector3.Cross(fv[1] - fv[0], fv[2] - fv[0]), mid - centre) > 0, f);
+			}
 		}
 
-		/// a new mesh gets disks where the add tool clicks on the sketch plane; its quads are drawn
+		/// a new mesh gets disks where the add tool clicks on the sketch plane; its quads are drawn; the next
+		/// new mesh keeps the sketch placement
 		[Fact]
 		public void circleEditAddsDisksAndDrawsTheirQuads()
 		{
@@ -75,6 +101,15 @@ namespace OTK3.Tests
 			Assert.InRange(System.Math.Abs(disks[1].pos.X), 2, 8);
 			Assert.Equal(0, disks[0].pos.X + disks[1].pos.X, 2);
 			Assert.Equal(16 * 6, indices(field<HWLayer>(app, "gfxFaces")));
+			// a mesh added next keeps the sketch where the tx slider put it
+			Rect tx = spot(app, "tx", "hSlider");
+			drag(app, tx.X + tx.Width / 2, tx.Y + tx.Height / 2, tx.X + tx.Width - 2, tx.Y + tx.Height / 2);
+			var first = field<_apps.animate.CircleMesh>(app, "editMesh");
+			Assert.True(first.sketchSys.Pos.X > 1);
+			click(app, spot(app, "add", "button"));
+			var added = field<_apps.animate.CircleMesh>(app, "editMesh");
+			Assert.NotSame(first, added);
+			Assert.Equal(first.sketchSys.Pos, added.sketchSys.Pos);
 		}
 
 		/// the 12 000 static boxes of the hash are drawn; the falling boxes come to rest on the

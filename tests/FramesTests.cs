@@ -28,6 +28,30 @@ namespace OTK3.Tests
 			near(s.Dir, -Vector3.UnitY);
 		}
 
+		/// after F (the X ring), a drag along the ring turns the object by the angle swept
+		[Fact]
+		public void gizmoRingTurnsByTheSweptAngle()
+		{
+			NGizmo g = new NGizmo();
+			System3D sys = new System3D();
+			Vector3 cam = new Vector3(3, 2, -4);
+			EditorState st = new EditorState { camSys = new System3D(cam), obj = new mesh.SDFMesh(new sdf.sdfPrimitive(sdf.sdfType.BOX, sys, Vector3.One), Vector4.One) };
+			// F, then a press on the ring at 20 degrees, then a drag to 60 degrees
+			void at(float deg, bool flip, bool click)
+			{
+				Vector3 q = new Vector3(0, (float)Math.Cos(deg * Math.PI / 180), (float)Math.Sin(deg * Math.PI / 180)) * 0.8f;
+				st.ray = new Ray3D(cam, (q - cam).Normalized());
+				st.flip = flip;
+				st.click = click;
+				st.lDown = !flip;
+				g.update(new Plane3D(new System3D()), new System3D(), "rotate", sys, st, new HWLayer());
+			}
+			at(20, true, false);
+			at(20, false, true);
+			at(60, false, false);
+			Assert.Equal(40, Vector3.CalculateAngle(sys.Dir, Vector3.UnitZ) * 180 / Math.PI, 0);
+		}
+
 		[Fact]
 		public void lookAtAndRotateAxisKeepAnOrthonormalFrame()
 		{

@@ -132,5 +132,17 @@ namespace OTK3.Tests
 			Assert.Equal(16, two.pointList.Count);
 			Assert.Equal(15, two.triangleList.Max(t => Math.Max(t.v0, Math.Max(t.v1, t.v2))));
 		}
+
+		/// taperY lifts the points off X and Z across its axis, growing from start to end
+		[Fact]
+		public void taperYLiftsBothCrossAxes()
+		{
+			TriMesh m = new TriMesh();
+			m.addBox(new System3D(), 2, 10, 2);
+			m.taperY(-5, 5, 0, Vector3.Zero, new Vector3(1, 0, 2));
+			Assert.Equal(2, m.pointList.Max(p => p.X));
+			Assert.Equal(-3, m.pointList.Min(p => p.Z));
+			Assert.Equal(-1, m.pointList.Where(p => p.Y < 0).Min(p => p.Z));
+		}
 	}
 }

@@ -767,8 +767,7 @@ namespace OTK3._apps {
     }
 
     /// <summary>
-    /// Cuts six slices across X, spaced every 11 scaled units starting at 0. The ddx parameter is
-    /// overwritten, so the passed cutplane value has no effect here.
+    /// Cuts six slices across X, spaced every 11 scaled units starting at the cutplane value ddx.
     /// </summary>
     void polyCut( SDF field, float ddx ) {
       gfxLaser.clear();
@@ -789,7 +788,7 @@ namespace OTK3._apps {
 
       for( int j=0; j<6; j++ ) {
         float step = 11;
-        ddx = ((j*step)  )/boneMesh.scale;
+        float sx = ddx + ((j*step)  )/boneMesh.scale;
         Vector4 op = new Vector4();
         Polygon pol = new Polygon(new Vector4[]{} );
 
@@ -804,8 +803,8 @@ namespace OTK3._apps {
           Vector4 p1 = new Vector4( 0, dy, dz, 1 );
           Vector4 p2 = new Vector4( 0,-dy,-dz, 1 );
 
-          p1.X = ddx;
-          p2.X = ddx;
+          p1.X = sx;
+          p2.X = sx;
 
           float f = field.castRay( p1, p2, boneMesh.inset );
           if( f >= 1 ) { f = 0.5f; }

@@ -228,6 +228,7 @@ namespace OTK3._apps
                     if (spot.name == "quad") shapes.Add(new EditorPrimitive(0, new sdfQuad(new System3D(0, -1, 5), 1f, 1f)));
                     if (spot.name == "box") shapes.Add(new EditorPrimitive(0, new sdfBox(new System3D(0, -0.5f, 5), new Vector3(1f,1f,1f))));
                     if (spot.name == "ellipsoid") shapes.Add(new EditorPrimitive(0, new sdfEllipsoid(new System3D(0, -0.5f, 5), new Vector3(1, 1, 1))));
+                    if (spot.name == "round cone") shapes.Add(new EditorPrimitive(0, new sdfRoundedCone(new System3D(0, -0.5f, 5), 1f, 0.4f, 0.2f)));
                     if (shapes.Count > l) {
 
                         picks.selID = l;

@@ -198,7 +198,7 @@ namespace OTK3._apps
                 bool req = true;
                 if(i > 0 && templates[i - 1].count == 0) req = false;
                 
-                if (req && everEarned.read("pumpkins") >= est.cost.read("pumpkins")) est.locked = false;
+                if (req && everEarned.read("pumpkins") >= Math.Abs(est.cost.read("pumpkins"))) est.locked = false;
                 
                 {
 

@@ -189,7 +189,7 @@ namespace OTK3._apps
                             {
                                 // Door centres are shifted half a cell off the coarse grid so they
                                 // sit between cut lines.
-                                var dx = rndGridPos(room.a.X + grid / 2, room.c.X - grid / 2, grid)+grid/2;
+                                var dx = rndGridPos(room.a.X, room.c.X - grid, grid)+grid/2;
                                 roomA.addDoor(dx, splitHPos, 0);
                                 roomB.addDoor(dx, splitHPos, 0);
                             }
@@ -233,7 +233,7 @@ namespace OTK3._apps
                             float count = (float)Math.Floor((room.c.Z - room.a.Z) / grid * chance) + 1;
                             for (int i = 0; i < count; i++)
                             {
-                                var dz = rndGridPos(room.a.Z + grid / 2, room.c.Z - grid / 2, grid)+grid/2;
+                                var dz = rndGridPos(room.a.Z, room.c.Z - grid, grid)+grid/2;
                                 roomA.addDoor(splitVPos, dz, 1);
                                 roomB.addDoor(splitVPos, dz, 1);
                             }

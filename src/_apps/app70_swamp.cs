@@ -226,7 +226,6 @@ namespace OTK3._apps
             if (spot.name == "info")
             {
                 spot.renderType = "label";
-                // dist is computed but is not part of the message.
                 int dist = (int)Math.Floor((swamp.cam.Pos.Xyz - lastpos.Pos.Xyz).Length * 0.3f);
                 spot.textAlign = "left";
               
@@ -237,6 +236,7 @@ namespace OTK3._apps
                 msg += "speed " + Math.Floor(kmh) + "\n";
                 msg += "motor " + (motor ? "ON" : "OFF") + "\n";
                 msg += "integrity " + (Math.Floor(integrity*100)) + "%\n";
+                msg += "dist  " + dist.ToString() + "\n";
                 spot.caption = msg;
             }
 

@@ -176,7 +176,7 @@ namespace OTK3.io
                     spot.greyed = true;
                     return;
                 }
-                if (spot.click)
+                if (spot.click && !spot.greyed)
                 {
                     file = Path.Combine(path, filename);
                     canceled = false;

@@ -1004,6 +1004,12 @@ namespace OTK3.mesh {
                 if(p.X > midRad) {
                     p.X += lift.X;
                 }
+                if(p.Z <= -midRad) {
+                    p.Z -= lift.Z;
+                }
+                if(p.Z > midRad) {
+                    p.Z += lift.Z;
+                }
                 pointList[i] = p;
             }
         }

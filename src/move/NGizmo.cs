@@ -78,7 +78,7 @@ namespace OTK3.move
       axis = axisSys.Dir;
       pRayPlane = new Plane3D(center, (state.ray.pos.Xyz - center).Normalized());
       pCamPlane = new Plane3D(center, state.camSys.Dir);
-      pAxisPlane = new Plane3D(sys0);
+      pAxisPlane = new Plane3D(axisSys);
       target.color(1f, 0.0f, 0.0f, 1f);
       if (type == "rotate")
         doRotate(state, target);

@@ -207,7 +207,8 @@ namespace OTK3._apps.action_2023 {
                     if (editMesh != null) {
                         // A new mesh inherits the current sketch placement so it lines up with the
                         // same image.
-                        a.sketchSys = editMesh.sketchSys.clone();
+                        a.pRotate = editMesh.pRotate;
+                        a.pTranslate = editMesh.pTranslate;
                     }
                     project.meshes.Add(a);
                     currentMeshId = project.meshes.Count-1;

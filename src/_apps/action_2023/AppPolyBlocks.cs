@@ -586,10 +586,12 @@ namespace OTK3._apps.action_2023
             if (flagRot && poly != null)
             {
                 poly.rotate(1);
+                dirty = true;
             }
             if (flagMirr && poly != null)
             {
                 poly.mirror(1);
+                dirty = true;
             }
 
             //mouse move/drag

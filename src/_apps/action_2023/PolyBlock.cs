@@ -126,9 +126,9 @@ internal class PolyBlock {
             float v1 = bottom;
             float v2 = bottom + (height);
             res2 = res2 + "v " + v.X.ToString(format, pr) + " " + v1.ToString(format, pr) + " " +
-                   v.Y.ToString(format, pr) + "\n";
+                   (-v.Y).ToString(format, pr) + "\n";
             res3 = res3 + "v " + v.X.ToString(format, pr) + " " + v2.ToString(format, pr) + " " +
-                   v.Y.ToString(format, pr) + "\n";
+                   (-v.Y).ToString(format, pr) + "\n";
 
             int mm = j;
             // Each vertex j has its bottom at index j and its top at j+vertCount, 1-based and offset

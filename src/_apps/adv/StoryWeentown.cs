@@ -450,7 +450,7 @@ namespace OTK3._apps.adv
             {
                 // The lattice has an empty verb list, so it only takes clicks away from the
                 // hotspots behind it while it is down.
-                scene.defArea("lattice", 0, "", -209, 125, 338, -374, 2);
+                scene.defArea("lattice", 0, "", -209, 125, 101, -283, 2);
                 scene.defArea("lattice", 0, "look|use with", -196, 122, 88, -280);
                 if (lever_mounted)
                     scene.defArea("lever", 0, "look|use", -228, -31, 27, -27, 1);

@@ -282,6 +282,7 @@ namespace OTK3._apps.elite
                 // at 2.
                 commander.spacePos += new Vector4(0, 0, -10, 1);
                 commander.spacePos.W = 1;
+                probe.mat.Row3 = commander.spacePos;
             }
 
             if (spot.name == "fogdensity" || spot.name == "starsize")
@@ -460,6 +461,7 @@ namespace OTK3._apps.elite
             gfxFaces.shader.setSampler("diffuse", tex);
             renderer.drawLayer(gfxFaces);
             renderer.drawLayer(gfxLines);
+            renderer.drawLayer(gfxBuoys);
 
 
             gfxLabels.render(labelView, renderer);
