@@ -82,7 +82,7 @@ namespace OTK3.Tests
 			w.input.focus = focus;
 			Assert.Equal(4, shapes.Count);
 			Assert.DoesNotContain(box, shapes);
-			// each primitive button adds its shape, meshed
+			// the round cone button adds a meshed cone
 			click(app, spot(app, "round cone"));
 			Assert.IsType<sdfRoundedCone>(shapes.Last().sdf);
 			Assert.NotEmpty(shapes.Last().mesh.pointList);
