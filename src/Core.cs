@@ -458,6 +458,12 @@ namespace mesh {
 				shapes.Add(new BuildObject(data));
 			}
 			Console.WriteLine(tlen+"");
+			// A file saved before the depth was kept ends here; reading on gives 0 and "", and the
+			// default depth image stays.
+			depthfac = data.readFloat();
+			string dfile = data.readString();
+			if(dfile != "")
+				changeDepth(dfile);
 			
 			if(texfile == "")
 				texfile = wtexfile;
@@ -485,6 +491,8 @@ namespace mesh {
 			for(int i=0; i<shapes.Count; i++) {
 				shapes[i].serialize(data);
 			}
+			data.writeFloat(depthfac);
+			data.writeString(depthfile);
 		}
 		
 		public void exportObj(string filename) {

@@ -53,7 +53,8 @@ namespace OTK3.Tests
 		}
 
 		/// test.dat loads into a tube shrunk onto its blob, cut from the cutplane on; reload sketch reloads the shown sketch;
-		/// Backspace while the file dialog is open keeps the selected blob, Delete on the canvas removes it
+		/// Backspace while the file dialog is open keeps the selected blob, Delete on the canvas removes it;
+		/// a saved file keeps the depth
 		[Fact]
 		public void shrinktubeLoadsShrinksAndDeletesOnlyFromTheCanvas()
 		{
@@ -99,6 +100,15 @@ namespace OTK3.Tests
 			click(app, c);
 			hold(app, Key.Delete, 2);
 			Assert.Empty(blob.shapes);
+			// a saved file brings back the depth factor and depth image
+			blob.depthfac = 0.4f;
+			blob.changeDepth(paths.ress + "bones/depth/putin01_d.png");
+			string saved = Path.GetTempFileName();
+			typeof(App16_Shrinktube).GetMethod("save", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app, new object[] { saved });
+			typeof(App16_Shrinktube).GetMethod("load", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app, new object[] { saved });
+			File.Delete(saved);
+			Assert.Equal(0.4f, field<BlobMesh>(app, "boneMesh").depthfac);
+			Assert.Equal(blob.depthfile, field<BlobMesh>(app, "boneMesh").depthfile);
 		}
 
 		/// holding a pose button pulls the joints toward that pose

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using OpenTK;
 using Xunit;
+using OTK3._apps.action_2023;
 using OTK3.basic;
 using OTK3.math;
 using OTK3.mesh;
@@ -143,6 +144,29 @@ namespace OTK3.Tests
 			Assert.Equal(2, m.pointList.Max(p => p.X));
 			Assert.Equal(-3, m.pointList.Min(p => p.Z));
 			Assert.Equal(-1, m.pointList.Where(p => p.Y < 0).Min(p => p.Z));
+		}
+
+		/// xxMazeRoom.trySplit leaves a room too small for a wall whole; a way on a wall parallel to
+		/// the new one goes to the half holding it, and a cut way keeps its own ends
+		[Fact]
+		public void mazeRoomSplitKeepsWaysAndRefusesSmallRooms()
+		{
+			var rooms = new List<xxMazeRoom>();
+			var small = new xxMazeRoom(0, 0, 20, 10);
+			Assert.False(small.trySplit(rooms));
+			Assert.Same(small, Assert.Single(rooms));
+			foreach (bool wide in new[] { true, false })
+			{
+				rooms.Clear();
+				var room = wide ? new xxMazeRoom(0, 0, 60, 30) : new xxMazeRoom(0, 0, 30, 60);
+				// on the low walls, near the low corner: the split lies at 11 or beyond
+				room.tryAddWay(new xxMazeWay("h", new Vector3(0, 0, 4), 4, room, null));
+				room.tryAddWay(new xxMazeWay("v", new Vector3(4, 0, 0), 4, room, null));
+				Assert.True(room.trySplit(rooms));
+				var low = rooms[0].ways;
+				Assert.Contains(low, w => w.dir == "h" && w.pos.X == 0 && w.width == 4);
+				Assert.Contains(low, w => w.dir == "v" && w.pos.Z == 0 && w.width == 4);
+			}
 		}
 	}
 }

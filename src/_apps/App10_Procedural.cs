@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using OpenTK;
+using OpenTK.Graphics.OpenGL;
 
 using OTK3.layout;
 using OTK3.sdf;
@@ -113,7 +114,9 @@ namespace OTK3._apps
             {
                 System3D sys = stamps[i];
                 // Stamps are drawn in list order; because each fragment depends on the canvas,
-                // changing the order changes the result.
+                // changing the order changes the result. The barrier lets each stamp read what the
+                // previous ones wrote to the canvas it draws into.
+                GL.TextureBarrier();
                 renderer.drawLayer(brush, 0, sys);
             }
 

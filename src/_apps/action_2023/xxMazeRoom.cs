@@ -124,7 +124,8 @@ namespace OTK3._apps.action_2023
         /// <summary>
         /// Splits across the longer side, or at a random Z when the room is square, with the other
         /// axis at the midpoint. Existing ways are cut at the new wall, and a new way joins the two
-        /// halves. Always returns true.
+        /// halves. When getRndPos finds no room for the wall, this room is added to newRooms
+        /// unchanged and false is returned.
         /// </summary>
         public bool trySplit(List<xxMazeRoom> newRooms)
         {
@@ -136,6 +137,7 @@ namespace OTK3._apps.action_2023
             bool success = true;
             float splitX = horz ? getRndPos(a.X, c.X, 10 ) : (a.X + c.X) * 0.5f;
             float splitZ = horz ? (a.Z + c.Z) * 0.5f : getRndPos(a.Z, c.Z, 10);
+            if (splitX == float.MinValue || splitZ == float.MinValue) { newRooms.Add(this); return false; }
             // The passage spans the short side less both wall thicknesses and 1 unit, e.g. 20 - 2
             // - 1 = 17.
             float newWaywidth = (horz ? height : width) - (wallThickness*2.0f)-1.0f;
@@ -145,6 +147,9 @@ namespace OTK3._apps.action_2023
 
             foreach (xxMazeWay way in ways)
             {
+                // A way on a wall parallel to the new one is not cut; the half holding that wall
+                // takes it.
+                if ((way.dir == "h") == horz) { ma.tryAddWay(way); mb.tryAddWay(way); }
 
                 if (horz)
                 {
@@ -152,14 +157,15 @@ namespace OTK3._apps.action_2023
                     {
                         Console.WriteLine("v");
                         // The span [ax, ex] is cut so that wallThickness + 0.5 stays clear on each
-                        // side of splitX. For a way at 15 with width 10 and a split at 18, part A
-                        // is 6.5 wide at 13.25 and part B is 0.5 wide at 19.75.
+                        // side of splitX, and no part reaches past the way's own ends. For a way
+                        // at 15 with width 10 and a split at 18, part A is 6.5 wide at 13.25 and
+                        // part B is 0.5 wide at 19.75.
                         float ax = way.pos.X - way.width * 0.5f;
                         float ex = ax + way.width;
 
 
-                        float left = splitX - wallThickness-0.5f;
-                        float right = splitX + wallThickness+0.5f;
+                        float left = Math.Min(splitX - wallThickness-0.5f, ex);
+                        float right = Math.Max(splitX + wallThickness+0.5f, ax);
 
                         float wayWidthA = left - ax;
                         Vector3 wayPosA = way.pos; wayPosA.X = (ax + left) * 0.5f;
@@ -197,8 +203,8 @@ namespace OTK3._apps.action_2023
                     float ay = way.pos.Z - way.width * 0.5f;
                     float ey = ay + way.width;
 
-                    float top = splitZ - wallThickness-0.5f;
-                    float bottom = splitZ + wallThickness+0.5f;
+                    float top = Math.Min(splitZ - wallThickness-0.5f, ey);
+                    float bottom = Math.Max(splitZ + wallThickness+0.5f, ay);
 
                     float wayWidthA = top - ay;
                     Vector3 wayPosA = way.pos; wayPosA.Z = (ay + top) * 0.5f;
